@@ -1,0 +1,6 @@
+namespace AutoPlex
+{
+    internal class PlaceholderControl
+    {
+    }
+}

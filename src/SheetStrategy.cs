@@ -1,0 +1,110 @@
+using AutoPlex.Config.Rule;
+using System.Runtime.CompilerServices;
+
+internal partial class SheetStrategy : Strategy
+{
+    protected object syncLock = new();
+    private double[] sheetProbabilities = new double[2];
+    private int sheetCount = 1;
+    private double winRate = 1d;
+    private int lastTarget = 0;
+
+    public override double GetPrimaryFactor()
+    {
+        return GetFactor(80);
+    }
+
+    public override double GetSecondaryFactor()
+    {
+        return GetFactor(66);
+    }
+
+    public override bool IsBetAllowed(PlayerEntry player)
+    {
+        // Allowed only when the first value computed over the pending text is above 0.5. Empty
+        // pending text or another rule type returns false.
+        if (player != null && player.GetPendingText() != string.Empty && GetRule() is SheetProbabilityRule Rule)
+            return ComputeSheetProbabilities(player.GetPendingText(), Rule.Sheet, out double[] doubleArray).Item1 > 0.5;
+
+        return false;
+    }
+
+    public override int CalculateBet(TableState tableInfo, Progression progression, bool recalculate, bool simulate, ref string detail)
+    {
+        if(GetRule() is not SheetProbabilityRule Rule || tableInfo == null)
+            return 0;
+
+        string history = tableInfo.RawCode.Replace("T", "");
+        // No bet until the history is at least sheetCount long, while the two values are equal, or
+        // below MinPercent.
+        if (history.Length < sheetCount || sheetProbabilities[0] == sheetProbabilities[1] || Rule.MinPercent > Math.Max(sheetProbabilities[0] * 100, sheetProbabilities[1] * 100))
+            return 0;
+
+        // The base bet repeats the result sheetCount places back.
+        int result = history[^sheetCount];
+        // The base bet is flipped when exactly one holds: "opposite" beats "same", or winRate is
+        // below half.
+        if ((sheetProbabilities[0] < sheetProbabilities[1]) != (winRate < 0.5))
+            result = result == 66 ? 80 : 66;
+
+        detail = $"매수: {sheetCount}매, 동일: {sheetProbabilities[0] * 100:0.##}%, 반대: {sheetProbabilities[1] * 100:0.##}%, 승률: {winRate * 100:0.##}%";
+        if (!simulate)
+            lastTarget = result;
+
+        return result;
+    }
+
+    public override void Reset()
+    {
+        base.Reset();
+        lock (syncLock)
+        {
+            sheetProbabilities[0] = sheetProbabilities[1] = 0;
+            winRate = 0;
+            lastTarget = 0;
+        }
+    }
+
+    public override void OnNotice(string text)
+    {
+        base.OnNotice(text);
+        if (GetRule() is not SheetProbabilityRule Rule)
+            return;
+
+        // The sheet length passed on is capped at 9.
+        UpdateProbabilities(text, Math.Min(Rule.Sheet, 9));
+    }
+
+    public override void OnTableReset()
+    {
+        base.OnTableReset();
+        lock (syncLock)
+        {
+            sheetProbabilities[0] = sheetProbabilities[1] = 0;
+            winRate = 0;
+            lastTarget = 0;
+        }
+    }
+
+    private void UpdateProbabilities(string text, int sheet)
+    {
+        (winRate, _, sheetCount) = ComputeSheetProbabilities(text.Replace("T", ""), sheet, out double[] doubleArray);
+        for (int i = 0; i < 2; i++)
+            sheetProbabilities[i] = doubleArray[i];
+    }
+
+    /// <summary>
+    /// Returns 0 before any real bet. Otherwise it gives the larger value for the side last bet and
+    /// the smaller one for the other side.
+    /// </summary>
+    private double GetFactor(int side)
+    {
+        if (lastTarget == 0)
+            return 0;
+
+        if (lastTarget != side)
+            return Math.Min(sheetProbabilities[0], sheetProbabilities[1]);
+
+        return Math.Max(sheetProbabilities[0], sheetProbabilities[1]);
+    }
+}

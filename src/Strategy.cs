@@ -1,0 +1,122 @@
+using AutoPlex.Config.Rule;
+using System;
+
+/// <summary>
+/// Base strategy that keeps the last settled hand and offers no-op hooks for subclasses. Create
+/// maps a RuleType to a subclass, and both TwoSpins types share one class.
+/// </summary>
+public class Strategy
+{
+    public int LastHand;
+    public int LastLevel;
+    public int LastOutcome;
+
+    private double primaryFactor = 1.0;
+    private double secondaryFactor = 1.0;
+    private BaseRule rule;
+
+    public static Strategy Create(BaseRule baseRule)
+    {
+        // A null or unmapped rule gives null, which callers handle with ?. on Strategy.
+        Strategy strategy = baseRule?.Type switch
+        {
+            RuleType.Classic => new PatternStrategy(),
+            RuleType.Smart => new ImpulseStrategy(),
+            RuleType.Echo => new VerticalSheetStrategy(),
+            RuleType.Pause15 => new StepPatternStrategy(),
+            RuleType.Pause615 => new TiePairStrategy(),
+            RuleType.Record => new ProbabilityStrategy(),
+            RuleType.TwoSpins => new DoubleProbabilityStrategy(),
+            RuleType.TwoSpinsHoldStop => new DoubleProbabilityStrategy(),
+            _ => null,
+        };
+        strategy?.SetRule(baseRule);
+        return strategy;
+    }
+
+    private void SetRule(BaseRule baseRule)
+    {
+        rule = baseRule;
+    }
+
+    public BaseRule GetRule()
+    {
+        return rule;
+    }
+
+    public virtual double GetPrimaryFactor()
+    {
+        return primaryFactor;
+    }
+
+    public virtual void SetPrimaryFactor(double value)
+    {
+        primaryFactor = value;
+    }
+
+    public virtual double GetSecondaryFactor()
+    {
+        return secondaryFactor;
+    }
+
+    public virtual void SetSecondaryFactor(double value)
+    {
+        secondaryFactor = value;
+    }
+
+    public virtual void Reset()
+    {
+        LastHand = 0;
+        LastLevel = 0;
+        LastOutcome = 0;
+    }
+
+    public virtual bool IsBetAllowed(PlayerEntry player)
+    {
+        return true;
+    }
+
+    /// <summary>
+    /// The base returns 0 and an empty message.
+    /// </summary>
+    public virtual int CalculateBet(TableState tableInfo, Progression progression, bool primaryFlag, bool secondaryFlag, ref string message)
+    {
+        message = "";
+        return 0;
+    }
+
+    public virtual void RecordResult(int hand, int level, string tableId, uint result, int outcome, bool isMirrored)
+    {
+        // An unsettled bet (outcome 0) leaves the last result as it was.
+        if (outcome == 0)
+        {
+            return;
+        }
+
+        LastHand = hand;
+        LastLevel = level;
+        LastOutcome = outcome;
+    }
+
+    public virtual void ClearLastResult()
+    {
+        LastHand = 0;
+        LastLevel = 0;
+        LastOutcome = 0;
+    }
+
+    public virtual void OnNotice(string message)
+    {
+    }
+
+    public virtual void OnTableReset()
+    {
+        LastHand = 0;
+        LastLevel = 0;
+        LastOutcome = 0;
+    }
+
+    public virtual void OnSessionReset()
+    {
+    }
+}
