@@ -166,7 +166,7 @@ public abstract class GameAutomation
 
     public event Action<object, string, string, bool> PlayerInfoChanged;
 
-    public event Action<object, string, LogLevel, string> PlayerStatusChanged;
+    public event Action<object, string, RoomStatus, string> PlayerStatusChanged;
 
     public event Action<object, string, string> TableOpened;
 
@@ -425,7 +425,7 @@ public abstract class GameAutomation
         this.PlayerInfoChanged?.Invoke(this, playerId, text, append);
     }
 
-    public void RaisePlayerStatusChanged(string playerId, LogLevel level, string message)
+    public void RaisePlayerStatusChanged(string playerId, RoomStatus level, string message)
     {
         this.PlayerStatusChanged?.Invoke(this, playerId, level, message);
     }
@@ -536,7 +536,7 @@ internal class PlayerRegistry
         }
     }
 
-    public void OnPlayerStatusChanged(object sender, string playerId, LogLevel level, string message)
+    public void OnPlayerStatusChanged(object sender, string playerId, RoomStatus level, string message)
     {
         // Status for a player that has not been registered is dropped.
         PlayerEntry entry = this.players.GetValueOrDefault(playerId);
@@ -552,7 +552,7 @@ public class PlayerEntry
     public SortOrder Order;
     public uint Amount;
     public uint Limit;
-    public LogLevel Status;
+    public RoomStatus Status;
     public string PlayerId = "";
     public string Nickname = "";
     private string pendingText = "";
@@ -1067,11 +1067,29 @@ public partial class TableState
         this.Tally.ShoeCount = tally.ShoeCount;
         for (int i = 0; i < 3; i++)
         {
-            this.Tally.struct14_0[i].Amount = tally.struct14_0[i].Amount;
-            this.Tally.struct14_0[i].uint_0 = tally.struct14_0[i].uint_0;
-            this.Tally.struct14_0[i].uint_1 = tally.struct14_0[i].uint_1;
+            this.Tally.tallies[i].Amount = tally.tallies[i].Amount;
+            this.Tally.tallies[i].WinCount = tally.tallies[i].WinCount;
+            this.Tally.tallies[i].LossCount = tally.tallies[i].LossCount;
         }
 
+    }
+
+    /// <summary>
+    /// A dealt card (1 to 52; 0 is face down) goes into the first free cell of its hand's row:
+    /// row 1 when flag is set, else row 0. A full row drops it.
+    /// </summary>
+    public void ApplyCountdown(object sender, string tableId, string gameId, bool flag, uint card)
+    {
+        int row = flag ? 1 : 0;
+        for (int j = 0; card != 0 && j < this.ChipGrid.GetLength(1); j++)
+        {
+            if (this.ChipGrid[row, j] == 0u)
+            {
+                this.ChipGrid[row, j] = card;
+                this.filledCount++;
+                return;
+            }
+        }
     }
 
     public void ApplyRoundEnd(object sender, string tableId, string dealer)

@@ -115,10 +115,31 @@ internal partial class DoubleProbabilityStrategy : ProbabilityStrategy
 
     private void InitializeWinRate(string text)
     {
-        text.Replace("T", "");
+        text = text.Replace("T", "");
         var (rate, samples, dictionary) = ComputeWinRate(text);
         winRate = rate;
         sampleCount = samples;
+    }
+
+    /// <summary>
+    /// Replays UpdateWinRate over a tie-free history: before each result the side is picked from
+    /// the counts of the results before it, then the result is scored and counted.
+    /// </summary>
+    private static (double rate, double samples, Dictionary<string, int[]> counts) ComputeWinRate(string history)
+    {
+        double rate = 1d;
+        double samples = 1d;
+        var counts = new Dictionary<string, int[]>();
+        for (int i = 0; i < history.Length; i++)
+        {
+            ComputeProbabilities(history[..i], counts, out double[] probabilities);
+            bool betPlayer = (rate < 0.5) == (probabilities[0] < probabilities[1]);
+            rate = (rate * samples + (betPlayer == (history[i] == 'P') ? 1d : 0d)) / (samples + 1d);
+            samples++;
+            CountNext(counts, history, i);
+        }
+
+        return (rate, samples, counts);
     }
 
     private void UpdateWinRate(int result)

@@ -123,6 +123,66 @@ internal class PragmaticBaccaratProvider : GameAutomation
     }
 
     /// <summary>
+    ///     배팅: the stake goes out as chips on the bet panel; the placed sum is returned.
+    /// </summary>
+    public override async Task<uint> ReadBalance(string tableId, string gameId, int betSlot, uint amount)
+    {
+        return await BetByChips(betSlot, amount);
+    }
+
+    /// <summary>
+    ///     Locator in the game document: the page itself, or its iframe on a MultiVideo page.
+    /// </summary>
+    private ILocator GameLocator(IPage popup, string selector)
+    {
+        return State() == PageKind.Normal ? popup.Locator(selector) : popup.FrameLocator("iframe").Locator(selector);
+    }
+
+    /// <summary>
+    ///     멀티플레이 열기
+    /// </summary>
+    public override async Task<bool> TryStartRound(IPage? popup)
+    {
+        try
+        {
+            if (popup is null || popup.IsClosed || (State() != PageKind.Normal && State() != PageKind.MultiVideo))
+            {
+                return false;
+            }
+
+            await GameLocator(popup, "button[data-testid='multiplay-button']").ClickAsync(new LocatorClickOptions { Timeout = 10000f });
+        }
+        catch (Exception)
+        {
+            return false;
+        }
+
+        return true;
+    }
+
+    public override async Task<bool> TryCollectWin(IPage popup)
+    {
+        return await TryStartRound(popup);
+    }
+
+    /// <summary>
+    ///     게임 화면이 2초 안에 보이는지 확인
+    /// </summary>
+    public override async Task<bool> TryRefreshPage(IPage popup)
+    {
+        try
+        {
+            await Assertions.Expect(GameLocator(popup, "body")).ToBeVisibleAsync(new LocatorAssertionsToBeVisibleOptions { Timeout = 2000f });
+        }
+        catch
+        {
+            return false;
+        }
+
+        return true;
+    }
+
+    /// <summary>
     ///     게임내 (바카라 테이블이 있는) 로비 열기
     /// </summary>
     public override async Task<bool> TryEnterGame(IPage popup)
@@ -333,12 +393,27 @@ internal class PragmaticBaccaratProvider : GameAutomation
     /// </summary>
     protected override void OnMultiFrame(object? sender, IWebSocketFrame frame)
     {
+        reciveMutli(frame.Text);
+    }
+
+    /// <summary>
+    ///     게임방 페이로드 분석. The controller hands every payload without "lobby." here, so JSON
+    ///     lobby payloads go on to the lobby handler.
+    /// </summary>
+    protected override void reciveMutli(string payload)
+    {
+        if (payload != null && payload.TrimStart().StartsWith('{'))
+        {
+            reciveLobby(payload);
+            return;
+        }
+
         try
         {
             var xmlDocument = new XmlDocument();
             // Binary frames have no text, so they load as an empty string, fail to parse and are
             // dropped.
-            xmlDocument.LoadXml(frame.Text ?? "");
+            xmlDocument.LoadXml(payload ?? "");
             var documentElement = xmlDocument.DocumentElement;
             if (documentElement == null)
             {
@@ -395,10 +470,15 @@ internal class PragmaticBaccaratProvider : GameAutomation
     /// </summary>
     protected override void OnLobbyFrame(object? sender, IWebSocketFrame frame)
     {
+        reciveLobby(frame.Text);
+    }
+
+    protected override void reciveLobby(string payload)
+    {
         try
         {
             // A frame that is not valid JSON is dropped silently.
-            using var jsonDocument = JsonDocument.Parse(frame.Text ?? "");
+            using var jsonDocument = JsonDocument.Parse(payload ?? "");
             HandleLobbyMessage(jsonDocument.RootElement);
         }
         catch (Exception)
@@ -590,7 +670,7 @@ internal class PragmaticBaccaratProvider : GameAutomation
         }
 
         RaisePlayerInfoChanged(tableId ?? "", text2, false);
-        RaisePlayerStatusChanged(tableId ?? "", @bool ? LogLevel.Info : LogLevel.Warning, "");
+        RaisePlayerStatusChanged(tableId ?? "", @bool ? RoomStatus.Info : RoomStatus.Warning, "");
     }
 
     private bool TryGetTableId(string gameId, out string? tableId)
@@ -769,7 +849,7 @@ internal class PragmaticBaccaratProvider : GameAutomation
                 var xmlNode = element.SelectSingleNode(array[i]);
                 if (xmlNode != null)
                 {
-                    ref BetTally.OutcomeTally tally = ref value2.Outcomes[i];
+                    ref BetTally.OutcomeTally tally = ref value2.tallies[i];
                     // Any missing or unparsable attribute on a present node throws, and no
                     // statistics are raised for that message.
                     tally.Amount = double.Parse(xmlNode.Attributes?["total"]?.Value ?? "");

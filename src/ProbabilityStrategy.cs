@@ -168,6 +168,49 @@ internal partial class ProbabilityStrategy : Strategy
     }
 
     /// <summary>
+    /// Counts, for each suffix of up to six results that ends before index, the side at index:
+    /// [0] for P, [1] for B.
+    /// </summary>
+    protected static void CountNext(Dictionary<string, int[]> counts, string history, int index)
+    {
+        for (int length = 1; length <= Math.Min(6, index); length++)
+        {
+            string key = history.Substring(index - length, length);
+            if (!counts.TryGetValue(key, out int[]? value))
+                counts[key] = value = new int[2];
+            value[history[index] == 'P' ? 0 : 1]++;
+        }
+    }
+
+    /// <summary>
+    /// Adds every transition of a tie-free history to counts: "PPB" counts P after "P", B after
+    /// "P" and B after "PP".
+    /// </summary>
+    protected static void BuildPatternCounts(string history, ref Dictionary<string, int[]> counts)
+    {
+        counts ??= new Dictionary<string, int[]>();
+        for (int index = 1; index < history.Length; index++)
+            CountNext(counts, history, index);
+    }
+
+    /// <summary>
+    /// Counts a settled P or B after the last six results and appends it to them. Before the
+    /// counts are built from a history, the result is left to that history.
+    /// </summary>
+    private void UpdatePatternCounts(int result)
+    {
+        if ((result != 'P' && result != 'B') || !initialized)
+            return;
+
+        lock (syncLock)
+        {
+            string history = recentHistory + (char)result;
+            CountNext(patternCounts, history, recentHistory.Length);
+            recentHistory = history.Length > 6 ? history[^6..] : history;
+        }
+    }
+
+    /// <summary>
     /// Averages each matching suffix's split, weighted by suffix length. Suffixes with counts [3,1]
     /// at length 1 and [1,1] at length 2 give P = (0.75 + 2×0.5)/3 ≈ 0.583 and B ≈ 0.417.
     /// </summary>

@@ -1,3 +1,4 @@
+using AutoPlex;
 using AutoPlex.Config.Rule;
 using System.ComponentModel;
 using System.Windows.Controls;
@@ -39,7 +40,7 @@ internal abstract class RuleControlBase<T> : UserControl where T : IRule, new()
         return true;
     }
 
-    public virtual void UpdateState(Strategy strategy, ConnectionMode mode, params object[] args)
+    public virtual void UpdateState(Strategy strategy, TableEvent mode, params object[] args)
     {
     }
 

@@ -94,6 +94,48 @@ internal partial class SheetStrategy : Strategy
     }
 
     /// <summary>
+    /// Over a history (ties dropped) and each sheet count n from 1 to maxSheet, counts how often a
+    /// result equals the one n places back. The n with the most one-sided split is chosen (the
+    /// smaller on a draw); probabilities get its shares [same, opposite], and CalculateBet's rule
+    /// for it is replayed over the history to give its running win rate and sample count.
+    /// </summary>
+    private static (double winRate, double samples, int sheetCount) ComputeSheetProbabilities(string history, int maxSheet, out double[] probabilities)
+    {
+        history = history.Replace("T", "");
+        probabilities = new double[2];
+        int sheetCount = 1;
+        double bestSplit = -1d;
+        for (int n = 1; n <= Math.Max(1, maxSheet); n++)
+        {
+            int same = 0, total = 0;
+            for (int i = n; i < history.Length; i++, total++)
+                same += history[i] == history[i - n] ? 1 : 0;
+            if (total == 0 || Math.Abs(2 * same - total) / (double)total <= bestSplit)
+                continue;
+            bestSplit = Math.Abs(2 * same - total) / (double)total;
+            sheetCount = n;
+            probabilities[0] = same / (double)total;
+            probabilities[1] = 1d - probabilities[0];
+        }
+
+        double rate = 1d, samples = 1d;
+        int runningSame = 0, runningOpposite = 0;
+        for (int i = sheetCount; i < history.Length; i++)
+        {
+            bool repeat = history[i] == history[i - sheetCount];
+            if (runningSame != runningOpposite)
+            {
+                bool betRepeat = (runningSame < runningOpposite) == (rate < 0.5);
+                rate = (rate * samples + (betRepeat == repeat ? 1d : 0d)) / (samples + 1d);
+                samples++;
+            }
+            if (repeat) runningSame++; else runningOpposite++;
+        }
+
+        return (rate, samples, sheetCount);
+    }
+
+    /// <summary>
     /// Returns 0 before any real bet. Otherwise it gives the larger value for the side last bet and
     /// the smaller one for the other side.
     /// </summary>

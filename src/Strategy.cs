@@ -1,9 +1,10 @@
+using AutoPlex;
 using AutoPlex.Config.Rule;
 using System;
 
 /// <summary>
 /// Base strategy that keeps the last settled hand and offers no-op hooks for subclasses. Create
-/// maps a RuleType to a subclass, and both TwoSpins types share one class.
+/// maps each RuleType to its own subclass.
 /// </summary>
 public class Strategy
 {
@@ -20,14 +21,14 @@ public class Strategy
         // A null or unmapped rule gives null, which callers handle with ?. on Strategy.
         Strategy strategy = baseRule?.Type switch
         {
-            RuleType.Classic => new PatternStrategy(),
-            RuleType.Smart => new ImpulseStrategy(),
-            RuleType.Echo => new VerticalSheetStrategy(),
-            RuleType.Pause15 => new StepPatternStrategy(),
-            RuleType.Pause615 => new TiePairStrategy(),
-            RuleType.Record => new ProbabilityStrategy(),
-            RuleType.TwoSpins => new DoubleProbabilityStrategy(),
-            RuleType.TwoSpinsHoldStop => new DoubleProbabilityStrategy(),
+            RuleType.Pattern => new PatternStrategy(),
+            RuleType.Impulse => new ImpulseStrategy(),
+            RuleType.VerticalSheet => new VerticalSheetStrategy(),
+            RuleType.StepPattern => new StepPatternStrategy(),
+            RuleType.TiePairCombination => new TiePairStrategy(),
+            RuleType.PatternProbability => new ProbabilityStrategy(),
+            RuleType.DoublePatternProbability => new DoubleProbabilityStrategy(),
+            RuleType.SheetProbability => new SheetStrategy(),
             _ => null,
         };
         strategy?.SetRule(baseRule);

@@ -13,6 +13,9 @@ namespace AutoPlex
 	/// </summary>
 	public partial class App : Application
 	{
+		/// <summary>When the program's assembly was built, shown as the main window's title.</summary>
+		public static string AppBuildTime => System.IO.File.GetLastWriteTime(typeof(App).Assembly.Location).ToString("yyyy-MM-dd HH:mm");
+
 		protected override void OnStartup(StartupEventArgs e)
 		{
 			AppStartup.smethod_20(1376);
@@ -25,6 +28,7 @@ namespace AutoPlex
 			StartupUri = new(StringTable.smethod_20(248), UriKind.Relative);
 			AppClient.Instance.MainUrl = "http://203.0.113.10?act=tenplay";
 			AppConfig.Load(F.smethod_7());
+			if (AppConfig.Instance.LicenceUrl != "") AppClient.Instance.MainUrl = AppConfig.Instance.LicenceUrl;
 			AppSetting.Load(F.smethod_1());
 			MoneySet.ReloadNames("");
 			LogWriter.Instance.Initialize(F.smethod_9());

@@ -18,9 +18,9 @@ namespace AutoPlex;
 
 internal partial class AutoBetController
 {
-  private MoneyTable moneyTable;
+  private MoneySet moneyTable;
   private bool restartRequested;
-  private GameClient gameClient;
+  private GameAutomation gameClient;
   private bool isStarted;
   private ulong balance;
   private ulong virtualTotal;
@@ -35,13 +35,13 @@ internal partial class AutoBetController
   /// </summary>
   private AutoBetController.SessionMode sessionMode;
 
-  private EvolutionClient c3 { get; set; }
+  private EvolutionGameAdapter c3 { get; set; }
 
   public event Action<object> SessionReset;
 
   public event Action<object, bool> AutoStopRequested;
 
-  public event Action<object, string> MessageReceived;
+  public event Action<object, string> UrlDetected;
 
   public event Action<object, ulong> BalanceChanged;
 
@@ -90,7 +90,7 @@ internal partial class AutoBetController
     if (!enabled)
       return;
     this.GetProgression().SetStrategy(AppConfig.Instance?.MainConfig?.CurrentRule, false);
-    this.moneyTable = MoneyTable.Load(AppConfig.Instance?.MainConfig?.MoneyFile ?? "");
+    this.moneyTable = MoneySet.Load(AppConfig.Instance?.MainConfig?.MoneyFile ?? "");
   }
 
   public string ResolveTableName(string tableId)
@@ -180,7 +180,7 @@ internal partial class AutoBetController
 
   private void Reset()
   {
-    this.gameClient = (GameClient) null;
+    this.gameClient = (GameAutomation) null;
     this.balance = 0UL;
     this.resultHistory.Reset();
     this.tableHistories.Reset();
@@ -211,8 +211,8 @@ internal partial class AutoBetController
   /// </summary>
   private async Task<bool> DetectGameSiteAsync(IPage popup)
   {
-    Task<bool> evolTask = EvolutionClient.IsGameFrameReadyAsync(popup);
-    Task<bool> pragTask = PragmaticClient.IsLobbyTitleAsync(popup);
+    Task<bool> evolTask = EvolutionGameAdapter.IsGameFrameReadyAsync(popup);
+    Task<bool> pragTask = PragmaticBaccaratProvider.IsLobbyTitleAsync(popup);
     Task<bool> task = await Task.WhenAny<bool>(evolTask, pragTask);
     return task.Result ? true : (task == evolTask ? await pragTask : await evolTask);
   }
@@ -240,8 +240,8 @@ internal partial class AutoBetController
     int num = this.GetPatternTarget(ref reason);
     if (num != 0)
       return num;
-    ResultHistory history = !this.IsMultiplayMode() ? this.resultHistory : this.tableHistories?.GetTable(tableId);
-    IBetStrategy strategy = this.GetProgression().Strategy;
+    TableState history = !this.IsMultiplayMode() ? this.resultHistory : this.tableHistories?.GetTable(tableId);
+    Strategy strategy = this.GetProgression().Strategy;
     return strategy != null ? strategy.CalculateBet(history, this.progression, this.IsMultiplayMode(), checkOnly, ref reason) : 0;
   }
 
@@ -351,7 +351,7 @@ internal partial class AutoBetController
       return;
     if (!this.IsBettingEnabled())
       return;
-    CurrentBet bet = this.progression.CurrentBet;
+    BetRecord bet = this.progression.CurrentBet;
     bet.Reset();
     MainConfig mainConfig = AppConfig.Instance?.MainConfig;
     bool isReal = mainConfig != null && mainConfig.IsReal;
@@ -381,7 +381,7 @@ internal partial class AutoBetController
     }
     // Both reversals flip the same pair. When ReverseBetting and the NR rule both apply, the side
     // ends where it started.
-    if (!GameClient.IsBettingCode(target))
+    if (!GameAutomation.IsBettingCode(target))
     {
       if (mainConfig != null && mainConfig.ReverseBetting)
       {
@@ -406,7 +406,7 @@ internal partial class AutoBetController
     uint returnAmount = await this.PlaceBetAsync(tableId, bet.Target, (uint) bet.Stake, bet.IsMirrored, gameId);
     string str1 = this.ResolveTableName(tableId) ?? "";
     string str2 = bet.IsMirrored ? "실제" : "가상";
-    this.Log($">>>> {str1} {GameClient.DescribeBetCode(bet.Target)} - {returnAmount:n0}/{bet.Stake:n0}원 ({this.progression.GetLevel() + 1}단계 {this.progression.GetUnit() + 1}차) 배팅 {str2} ( {bet.Tag} )", LogLevel.Bet);
+    this.Log($">>>> {str1} {GameAutomation.DescribeBetCode(bet.Target)} - {returnAmount:n0}/{bet.Stake:n0}원 ({this.progression.GetLevel() + 1}단계 {this.progression.GetUnit() + 1}차) 배팅 {str2} ( {bet.Tag} )", LogLevel.Bet);
     // The amount returned by PlaceBetAsync is recorded, which is 0 when a real send had no client.
     this.progression.ConfirmBet(gameId, returnAmount);
     this.BetPlaced?.Invoke((object) this, tableId, gameId);
@@ -426,21 +426,21 @@ internal partial class AutoBetController
       MoveSet moveSet = AppSetting.Instance?.MoveSet;
       if (moveSet == null)
         return false;
-      ResultHistory history = this.tableHistories.GetTable(tableId);
+      TableState history = this.tableHistories.GetTable(tableId);
       if (history == null || moveSet.RoundLimit && (moveSet.StartRound != 0 || moveSet.EndRound != 0) && (moveSet.StartRound != 0 && history.RawCode.Length < moveSet.StartRound || moveSet.EndRound != 0 && history.RawCode.Length >= moveSet.EndRound))
         return false;
     }
-    TableInfo table = this.roomRegistry.GetPlayer(tableId);
+    PlayerEntry table = this.roomRegistry.GetPlayer(tableId);
     if (table == null)
       return false;
-    IBetStrategy strategy = this.progression.Strategy;
+    Strategy strategy = this.progression.Strategy;
     if (strategy == null || !strategy.IsBetAllowed(table))
       return false;
     string reason = "";
     return this.GetBetTarget(tableId, true, ref reason) != 0;
   }
 
-  public ResultHistory GetHistory()
+  public TableState GetHistory()
   {
     return this.resultHistory;
   }
@@ -452,7 +452,7 @@ internal partial class AutoBetController
     if (result != 0)
     {
       this.BetPlaced?.Invoke((object) this, tableId, gameId);
-      CurrentBet bet = this.GetProgression().CurrentBet;
+      BetRecord bet = this.GetProgression().CurrentBet;
       long delta = (long) (bet.Payout - bet.GetPotentialPayout());
       this.SetProfit(this.GetProfit() + delta);
       string str1;
@@ -588,7 +588,7 @@ internal partial class AutoBetController
     else
     {
       // When every bet is cancelled in multiplay with auto change, the current table is dropped.
-      if (this.progression.CurrentBet.Status != BetStatus.TOTAL_ALL_CANCEL || !this.IsMultiplayMode() || !this.IsAutoTableChange())
+      if (this.progression.CurrentBet.Status != DisplayMode.TOTAL_ALL_CANCEL || !this.IsMultiplayMode() || !this.IsAutoTableChange())
         return;
       this.tableChangePending = true;
       this.currentTableId = "";
@@ -622,8 +622,8 @@ internal partial class AutoBetController
     AutoBetController.EventRelay relay = new AutoBetController.EventRelay();
     relay.owner = this;
     relay.controller = this;
-    this.gameClient = (GameClient) new EvolutionClient();
-    this.c3 = (EvolutionClient) this.gameClient;
+    this.gameClient = (GameAutomation) new EvolutionGameAdapter();
+    this.c3 = (EvolutionGameAdapter) this.gameClient;
     if (this.gameClient == null)
       return false;
     this.sessionMode = AutoBetController.SessionMode.None;
@@ -643,7 +643,7 @@ internal partial class AutoBetController
     this.gameClient.StatusChanged += relay.HandleGameStatus;
     this.gameClient.PayoutReceived += relay.HandleGameResult;
     this.gameClient.ResultReceived += relay.HandleHistoryUpdate;
-    this.gameClient.HistoryReceived += relay.kq;
+    this.gameClient.HistoryReceived += relay.HandleBetAccepted;
     this.gameClient.SeatUpdated += relay.HandleRoundChanged;
     return true;
   }
@@ -670,20 +670,20 @@ internal partial class AutoBetController
     MoveSet ms = AppSetting.Instance?.MoveSet;
     if (ms == null)
       return false;
-    IEnumerable<TableInfo> source1 = this.roomRegistry.players.Select<KeyValuePair<string, TableInfo>, TableInfo>((Func<KeyValuePair<string, TableInfo>, TableInfo>) (pr => pr.Value)).Where<TableInfo>((Func<TableInfo, bool>) (ts => ts != null && ts.enum5_0 == RoomType.TABLE && ts != null && ts.Status == RoomStatus.ROOM_NORMAL)).Where<TableInfo>((Func<TableInfo, bool>) (ts => (ts != null ? ts.PlayerId : (string) null) != this.currentTableId));
+    IEnumerable<PlayerEntry> source1 = this.roomRegistry.players.Select<KeyValuePair<string, PlayerEntry>, PlayerEntry>((Func<KeyValuePair<string, PlayerEntry>, PlayerEntry>) (pr => pr.Value)).Where<PlayerEntry>((Func<PlayerEntry, bool>) (ts => ts != null && ts.Order == SortOrder.TABLE && ts != null && ts.Status == RoomStatus.ROOM_NORMAL)).Where<PlayerEntry>((Func<PlayerEntry, bool>) (ts => (ts != null ? ts.PlayerId : (string) null) != this.currentTableId));
     if (ms.RoundLimit)
     {
       if (ms.StartRound != 0 || ms.EndRound != 0)
       {
         if (ms.StartRound != 0)
-          source1 = source1.Where<TableInfo>((Func<TableInfo, bool>) (ts =>
+          source1 = source1.Where<PlayerEntry>((Func<PlayerEntry, bool>) (ts =>
           {
             int? length = ts?.GetPendingText().Length;
             int startRound = ms.StartRound;
             return length.GetValueOrDefault() >= startRound & length.HasValue;
           }));
         if (ms.EndRound != 0)
-          source1 = source1.Where<TableInfo>((Func<TableInfo, bool>) (ts =>
+          source1 = source1.Where<PlayerEntry>((Func<PlayerEntry, bool>) (ts =>
           {
             int? length = ts?.GetPendingText().Length;
             int num = ms.EndRound + 1;
@@ -691,28 +691,37 @@ internal partial class AutoBetController
           }));
       }
     }
-    IEnumerable<TableInfo> source2 = source1.Where<TableInfo>((Func<TableInfo, bool>) (ts =>
+    IEnumerable<PlayerEntry> source2 = source1.Where<PlayerEntry>((Func<PlayerEntry, bool>) (ts =>
     {
-      IBetStrategy strategy = this.progression.Strategy;
+      Strategy strategy = this.progression.Strategy;
       return strategy != null && strategy.IsBetAllowed(ts);
     }));
-    int count = source2.Count<TableInfo>();
+    int count = source2.Count<PlayerEntry>();
     if (count <= 0)
       return false;
-    TableInfo tableInfo = source2.ElementAt<TableInfo>(new Random().Next(0, count));
+    PlayerEntry tableInfo = source2.ElementAt<PlayerEntry>(new Random().Next(0, count));
     if (tableInfo == null)
       return false;
     this.Log(tableInfo.Name + " 방 입장 중... " + tableInfo.PlayerId);
-    return await this.gameClient.TrySelectTable(popup, tableInfo.PlayerId, tableInfo.Nickname, RoomType.TABLE);
+    return await this.gameClient.TrySelectTable(popup, tableInfo.PlayerId, tableInfo.Nickname, SortOrder.TABLE);
   }
 
+  /// <summary>
+  /// The running session: once Stop has been asked for, it ends and AutoStopRequested fires.
+  /// </summary>
   public async Task Runt()
   {
+    while (!this.restartRequested)
+      await Task.Delay(500);
+    this.isStarted = false;
+    this.restartRequested = false;
+    this.AutoStopped(false);
   }
 
   /// <summary>
   /// An empty site URL returns false. After that, it retries every 500 ms until the popup exists
-  /// and connect succeeds.
+  /// and connect succeeds, or until Stop; it returns whether it connected, and the session then
+  /// runs on until Stop.
   /// </summary>
   public async Task<bool> StartAsync()
   {
@@ -721,9 +730,13 @@ internal partial class AutoBetController
     this.InitializeSession();
     this.isStarted = true;
     this.restartRequested = false;
-    while (!ChromeMagnager.checkPopup() || !(await this.ConnectGameAsync()))
+    while (!this.restartRequested && (!ChromeMagnager.checkPopup() || !(await this.ConnectGameAsync())))
       await Task.Delay(500);
-    return true;
+    bool connected = !this.restartRequested;
+    if (connected)
+      this.UrlDetected?.Invoke((object) this, AppConfig.Instance.GameSite.Url);
+    _ = this.Runt();
+    return connected;
   }
 
   public void AutoStopped(bool autoStopped)
@@ -731,10 +744,10 @@ internal partial class AutoBetController
     this.AutoStopRequested?.Invoke((object) this, autoStopped);
   }
 
-  public MoneyTable CurrentMoneyTable => this.moneyTable;
+  public MoneySet CurrentMoneyTable => this.moneyTable;
 
   [SpecialName]
-  public BetProgression GetProgression() => this.progression;
+  public Progression GetProgression() => this.progression;
 
   public TimeSpan GetSessionDuration()
   {
@@ -797,10 +810,10 @@ internal partial class AutoBetController
     this.confirmedProfit = value;
   }
 
-  private BetProgression progression = new BetProgression();
-  private RoomRegistry roomRegistry = new RoomRegistry();
-  private ResultHistory resultHistory = new ResultHistory();
-  private TableHistories tableHistories = new TableHistories();
+  private Progression progression = new Progression();
+  private PlayerRegistry roomRegistry = new PlayerRegistry();
+  private TableState resultHistory = new TableState();
+  private TableRegistry tableHistories = new TableRegistry();
   private DateTime startTime = DateTime.MinValue;
   private DateTime lastBetTime = DateTime.MinValue;
   private string currentTableId = "";
@@ -858,9 +871,9 @@ internal partial class AutoBetController
     /// remainedTime − 8000. For example, 15000 ms left waits 7000 ms, so the bet goes out with
     /// about 8 s to spare.
     /// </summary>
-    internal async void HandleBettingWindow(object sender, string tableId, bool active, string _1, GameStatus status, string gameId, string _2, List<uint>[] _3, uint _4, uint remainedTime)
+    internal async void HandleBettingWindow(object sender, string tableId, bool active, string _1, ColorScheme status, string gameId, string _2, List<uint>[] _3, uint _4, uint remainedTime)
     {
-      if (this.controller.IsMultiplayMode() || !active || status != GameStatus.BS_POSSIBLE || remainedTime < 10000U)
+      if (this.controller.IsMultiplayMode() || !active || status != ColorScheme.BS_POSSIBLE || remainedTime < 10000U)
         return;
       if (!this.controller.IsMultiplayMode() && tableId != this.owner.currentTableId)
         return;
@@ -881,17 +894,17 @@ internal partial class AutoBetController
       this.controller.BalanceChanged?.Invoke(sender, balance);
     }
 
-    internal async void HandleGameStatus(object sender, string tableId, GameStatus status, string gameId, string gameNo, uint remainedTime)
+    internal async void HandleGameStatus(object sender, string tableId, ColorScheme status, string gameId, string gameNo, uint remainedTime)
     {
       if (!this.controller.IsMultiplayMode() && tableId != this.owner.currentTableId)
         return;
-      CurrentBet bet = this.controller.progression.CurrentBet;
+      BetRecord bet = this.controller.progression.CurrentBet;
       // Both modes use 10 s as the minimum time left and 1 s as the wait before betting.
       int _delay = this.controller.IsMultiplayMode() ? 10000 : 10000;
       int _delay2 = this.controller.IsMultiplayMode() ? 1000 : 1000;
       switch (status)
       {
-        case GameStatus.BS_POSSIBLE:
+        case ColorScheme.BS_POSSIBLE:
           // In multiplay mode, a table is taken when none is set, or when a change is pending and
           // this is a different table that passes CanEnterTable.
           if (this.controller.IsMultiplayMode() && (string.IsNullOrEmpty(this.controller.currentTableId) || this.controller.tableChangePending && this.controller.currentTableId != tableId) && this.controller.CanEnterTable(tableId))
@@ -906,23 +919,23 @@ internal partial class AutoBetController
             break;
           }
           break;
-        case GameStatus.BS_CANCELLED:
+        case ColorScheme.BS_CANCELLED:
           // Cancellation only applies to bets that were actually sent, using the same 1000
           // threshold as PlaceBetAsync.
           if (tableId == this.controller.currentTableId && bet.IsMirrored && bet.Stake >= 1000UL)
           {
-            this.controller.progression.SetBetStatus(gameId, BetStatus.BS_CANCEL, 0UL);
+            this.controller.progression.SetBetStatus(gameId, DisplayMode.BS_CANCEL, 0UL);
             this.controller.BetPlaced?.Invoke((object) this.controller, tableId, gameId);
             this.controller.Log("  배팅 취소");
             break;
           }
           break;
-        case GameStatus.BS_OPENED:
+        case ColorScheme.BS_OPENED:
           // Virtual and sub-1000 bets never reach the client, so they are settled as placed when
           // the round opens. Virtual stakes add to virtualTotal.
-          if (tableId == this.controller.currentTableId && (!bet.IsMirrored || bet.Stake < 1000UL) && bet.Status == BetStatus.BS_READY)
+          if (tableId == this.controller.currentTableId && (!bet.IsMirrored || bet.Stake < 1000UL) && bet.Status == DisplayMode.BS_READY)
           {
-            this.controller.progression.SetBetStatus(gameId, BetStatus.BS_RESULT, 0UL);
+            this.controller.progression.SetBetStatus(gameId, DisplayMode.BS_RESULT, 0UL);
             if (!bet.IsMirrored)
               this.controller.SetVirtualTotal(this.controller.GetVirtualTotal() + bet.Stake);
             this.controller.BetPlaced?.Invoke((object) this.controller, tableId, gameId);
@@ -931,6 +944,23 @@ internal partial class AutoBetController
           }
           break;
       }
+    }
+
+    /// <summary>
+    /// The game's answer to a sent bet: code 0 accepted the total, any other code rejected it.
+    /// Only a real bet still waiting for that answer takes it.
+    /// </summary>
+    internal void HandleBetAccepted(object sender, string tableId, string gameId, uint response, ulong[] amounts, ulong total)
+    {
+      if (this.controller.IsMultiplayMode() ? this.controller.currentTableId != tableId : tableId != this.owner.currentTableId)
+        return;
+      BetRecord bet = this.controller.progression.CurrentBet;
+      if (!bet.IsMirrored || bet.Status != DisplayMode.Wait && bet.Status != DisplayMode.Bet)
+        return;
+      bool accepted = response == 0U;
+      this.controller.progression.SetBetStatus(gameId, accepted ? DisplayMode.BetSuccess : DisplayMode.BetFail, total);
+      this.controller.BetPlaced?.Invoke((object) this.controller, tableId, gameId);
+      this.controller.Log(accepted ? $"  배팅 성공 {total:n0}원" : $"  배팅 실패 ({response})", accepted ? LogLevel.Normal : LogLevel.Lose);
     }
 
     internal void HandleGameResult(object sender, string tableId, string gameId, string gameNo, uint gameResult)
@@ -973,7 +1003,7 @@ internal partial class AutoBetController
       MoveSet moveSet = AppSetting.Instance?.MoveSet;
       if (moveSet == null || !moveSet.RoundLimit)
         return;
-      ResultHistory history = !this.controller.IsMultiplayMode() ? this.controller.GetHistory() : this.controller.tableHistories.GetTable(tableId);
+      TableState history = !this.controller.IsMultiplayMode() ? this.controller.GetHistory() : this.controller.tableHistories.GetTable(tableId);
       if (history == null || (moveSet.StartRound == 0 || history.NameLength >= moveSet.StartRound) && (moveSet.EndRound == 0 || history.NameLength <= moveSet.EndRound))
         return;
       this.controller.Log($"{moveSet.StartRound} ~ {moveSet.EndRound}회차 제한  방이동 ({history.NameLength}회차)", LogLevel.Notice);

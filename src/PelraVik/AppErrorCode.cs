@@ -17,4 +17,7 @@ public enum AppErrorCode : int
     SessionOut = 10,
     ReconnectTimeout = 30,
     InvalidParameter = 255,
+    NotExsistsUserId = 256,
+    NotMatchedMacAddress = 257,
+    ExpiredUserId = 258,
 }

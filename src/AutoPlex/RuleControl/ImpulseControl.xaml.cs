@@ -1,3 +1,5 @@
+using System.Windows;
+using System.Windows.Controls;
 namespace AutoPlex.RuleControl
 {
     internal partial class ImpulseControl : UserControl

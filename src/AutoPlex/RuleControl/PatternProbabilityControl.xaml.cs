@@ -1,3 +1,7 @@
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+using System.Windows.Threading;
 namespace AutoPlex.RuleControl
 {
     internal partial class PatternProbabilityControl : UserControl
@@ -103,7 +107,7 @@ namespace AutoPlex.RuleControl
         /// Strategies other than ProbabilityStrategy are ignored. Only MINDATASET reads args:
         /// args[0] must be a boxed int, and args[1] is formatted into the status text.
         /// </summary>
-        public void UpdateState(IBetStrategy db, TableEvent eParam, params object[] args)
+        public void UpdateState(Strategy db, TableEvent eParam, params object[] args)
         {
             if (db is not ProbabilityStrategy results)
             {

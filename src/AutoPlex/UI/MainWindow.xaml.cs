@@ -492,15 +492,15 @@ public partial class MainWindow : Window
         }
         else
         {
-            CurrentBet currentBet = AutoBetController.Instance().GetProgression().CurrentBet;
+            BetRecord currentBet = AutoBetController.Instance().GetProgression().CurrentBet;
 
             switch ( currentBet.Status )
             {
-                case BetStatus.Requested:
+                case DisplayMode.Requested:
                     UpdateState( TableEvent.BettingStarted );
                     break;
 
-                case BetStatus.Result:
+                case DisplayMode.Result:
                     UpdateState( TableEvent.BettingSuccess, currentBet.Outcome, currentBet.Payout );
                     break;
             }
@@ -510,18 +510,18 @@ public partial class MainWindow : Window
 
             switch ( currentBet.Status )
             {
-                case BetStatus.Requested:
-                case BetStatus.Ready:
+                case DisplayMode.Requested:
+                case DisplayMode.Ready:
                     resultStatus = BettingViewItemStatus.Pending;
                     resultString = "BET_STATUS_REQUESTED";
                     break;
 
-                case BetStatus.Punched:
+                case DisplayMode.Punched:
                     resultStatus = BettingViewItemStatus.Done;
                     resultString = "BET_STATUS_SUCCESS";
                     break;
 
-                case BetStatus.Result:
+                case DisplayMode.Result:
                     switch ( currentBet.Outcome )
                     {
                         case 'L':
@@ -541,12 +541,12 @@ public partial class MainWindow : Window
                     }
                     break;
 
-                case BetStatus.Canceled:
+                case DisplayMode.Canceled:
                     resultStatus = BettingViewItemStatus.Cancel;
                     resultString = "BET_STATUS_CANCELLED";
                     break;
 
-                case BetStatus.Failed:
+                case DisplayMode.Failed:
                     resultStatus = BettingViewItemStatus.Fail;
                     resultString = "BET_STATUS_FAIL";
                     break;
@@ -556,7 +556,7 @@ public partial class MainWindow : Window
 
             var existItem = BettingItemCollection.FirstOrDefault( item => currentBet.Id == item.Tag );
 
-            var targetNames = GameClient.DescribeBetCode( currentBet.Target );
+            var targetNames = GameAutomation.DescribeBetCode( currentBet.Target );
 
             if ( existItem is null )
             {
@@ -914,7 +914,7 @@ public partial class MainWindow : Window
     {
         MoneyFileComboBox.Items.Clear();
 
-        foreach ( var item in MoneyTable.Names )
+        foreach ( var item in MoneySet.Names )
         {
             MoneyFileComboBox.Items.Add( item );
         }
@@ -968,7 +968,7 @@ public partial class MainWindow : Window
         CurrentMoneySetCollection.Clear();
 
         if ( fileName == null ) return;
-        MoneyTable? manageMoney = MoneyTable.Load( fileName );
+        MoneySet? manageMoney = MoneySet.Load( fileName );
 
         if ( manageMoney == null ) return;
 
