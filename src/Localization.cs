@@ -84,8 +84,8 @@ internal class Localization
 
     private static string GetLanguageFilePath(Language language)
     {
-        // Builds the path from the executable's folder, e.g. Lang/English.json. None maps to
-        // None.json.
-        return Path.GetDirectoryName(Process.GetCurrentProcess()?.MainModule?.FileName) + "/Lang/" + Enum.GetName(typeof(Language), language) + ".json";
+        // Builds the path from the program's folder, e.g. Lang/English.json, also when the dotnet
+        // host runs it. None maps to None.json.
+        return AppContext.BaseDirectory + "/Lang/" + Enum.GetName(typeof(Language), language) + ".json";
     }
 }

@@ -28,7 +28,6 @@ namespace AutoPlex
 			StartupUri = new(StringTable.smethod_20(248), UriKind.Relative);
 			AppClient.Instance.MainUrl = "http://203.0.113.10?act=tenplay";
 			AppConfig.Load(F.smethod_7());
-			if (AppConfig.Instance.LicenceUrl != "") AppClient.Instance.MainUrl = AppConfig.Instance.LicenceUrl;
 			AppSetting.Load(F.smethod_1());
 			MoneySet.ReloadNames("");
 			LogWriter.Instance.Initialize(F.smethod_9());

@@ -95,7 +95,8 @@ namespace AutoPlex
 		}
 		
 		/// <summary>
-		/// Polls every 500 ms and attaches one session to each target id not seen before. Any
+		/// Polls every 500 ms and attaches one session to each target id not yet attached here or by
+		/// LaunchChrome. Any
 		/// failure while reading the targets ends the whole application.
 		/// </summary>
 		public static async Task CheckTab()
@@ -110,7 +111,7 @@ namespace AutoPlex
 						{
 							foreach (ChromeSessionInfo chromeSessionInfo in ChromeProcess.GetSessionInfo().Result)
 							{
-								if (!sessions.ContainsKey(chromeSessionInfo.Id))
+								if (sessions.TryAdd(chromeSessionInfo.Id, null))
 								{
 									IChromeSession chromeSession = new ChromeSessionFactory().Create(chromeSessionInfo.WebSocketDebuggerUrl);
 									sessions[chromeSessionInfo.Id] = chromeSession;
@@ -192,7 +193,6 @@ namespace AutoPlex
 				// Chrome is routed through the local proxy, so SetupProxy must run before this.
 				// The profile path is quoted so it still works with spaces.
 				ChromeProcess = new ChromeProcessFactory(new StubbornDirectoryCleaner(), Browser.Chrome.GetChromeInstallPath()).Create(siteUrl, DebugPort, false, "localhost:" + LocalTunnelProxy.ProxyPort.ToString(), "\"" + System.IO.Path.Combine(Environment.CurrentDirectory, "ChromeUserData") + "\"", "0,0", "1440,840");
-				DebugPort = ((LocalChromeProcess)ChromeProcess).Process.Id;
 				Console.WriteLine("sessions - " + JsonConvert.SerializeObject(ChromeProcess.GetSessionInfo().Result));
 				// If no tab matches, the null result throws on the next line, the error is logged
 				// and ActiveSession keeps its old value.
@@ -203,6 +203,11 @@ namespace AutoPlex
 				{
 					Url = siteUrl
 				}).Result;
+				// Each tab's frames are taken once: here, unless CheckTab has already attached this tab.
+				if (!sessions.TryAdd(chromeSessionInfo.Id, ActiveSession))
+				{
+					return;
+				}
 				ActiveSession.Subscribe<ResponseReceivedEvent>(delegate(ResponseReceivedEvent responseReceivedEvent)
 				{
 				});

@@ -127,11 +127,6 @@ public sealed class AppClient
     /// </summary>
     private async void SendKeepAlive(object state)
     {
-        if (pendingMessage != string.Empty)
-        {
-            pendingMessage = "";
-        }
-
         AppErrorCode status = AppErrorCode.CannotConnect;
         string realTimeMessage = "";
         try
@@ -178,10 +173,13 @@ public sealed class AppClient
         }
         else
         {
-            if (!(pendingMessage != string.Empty) || !(realTimeMessage != string.Empty))
+            // A message is raised once: only a non-empty one that differs from the last.
+            if (realTimeMessage == string.Empty || realTimeMessage == pendingMessage)
             {
                 return;
             }
+
+            pendingMessage = realTimeMessage;
 
             System.Action<object, string> realTimeMessageReceived = RealTimeMessageReceived;
             if (realTimeMessageReceived != null)

@@ -21,7 +21,7 @@ public class AppConfig
     [XmlAttribute("language")]
     public string Language { get; set; } = "";
 
-    /// <summary>Address of the licence server; empty keeps the program's own.</summary>
+    /// <summary>Address of the licence server, applied on Load; empty keeps the program's own.</summary>
     [XmlAttribute("licence_url")]
     public string LicenceUrl { get; set; } = "";
 
@@ -35,6 +35,8 @@ public class AppConfig
     {
         loadedPath = path;
         Instance = XmlFile.Load<AppConfig>(path, config => config.MainConfig.Default());
+        if (Instance.LicenceUrl != "")
+            PelraVik.AppClient.Instance.MainUrl = Instance.LicenceUrl;
     }
 
     public void Save(string path)

@@ -63,6 +63,7 @@ namespace AutoPlex.RuleControl
         public PatternControl()
         {
             InitializeComponent();
+            _InitializeFileComboBox();
         }
 
         #endregion Constructors

@@ -245,7 +245,7 @@ public partial class MainWindow : Window
                 }
             }
 
-            await LogWriter.Instance.LogAsync( text + "\\\\r\\\\n" );
+            await LogWriter.Instance.LogAsync( text + "\r\n" );
 
             LogListView.Items.Add( 
                 new {  
@@ -611,7 +611,7 @@ public partial class MainWindow : Window
         BindRuleControl( NameValueComboItem<RuleType>.GetSelectedItemTag( RuleTypeComboBox ) );
 
         LanguageComboBox.IsEnabled = false;
-        LanguageComboBox.SelectedIndex = ( int ) Localization.GetCurrentLanguage() - 1/*not lang 0*/;
+        LanguageComboBox.SelectedItem = LanguageComboBox.Items.OfType<ComboBoxItem>().FirstOrDefault( item => item.Tag?.ToString() == Localization.GetCurrentLanguage().ToString() );
         LanguageComboBox.IsEnabled = true;
     }
 

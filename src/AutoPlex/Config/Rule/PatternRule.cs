@@ -49,9 +49,10 @@ namespace AutoPlex.Config.Rule
         }
 
         /// <summary>
-        /// Parses one "pattern = target" per line, for example "PB=P\r\nBBB = T" gives two
-        /// elements. Elements is cleared first, so on failure it holds only the lines before the
-        /// bad one. errorLineIndex is zero-based.
+        /// Parses "pattern = target" or "pattern/target" elements, one per line or several joined
+        /// by ',' on a line: "PB=P\r\nBBB = T" and "PB/P,BBB/T" both give two elements. Elements
+        /// is cleared first, so on failure it holds only the elements before the bad one.
+        /// errorLineIndex is the zero-based line of the bad element.
         /// </summary>
         public bool SetElements(string patternStr, out int errorLineIndex)
         {
@@ -64,9 +65,10 @@ namespace AutoPlex.Config.Rule
             }
 
             for (int i = 0; i < patternStrArray.Length; i++)
+            foreach (string element in patternStrArray[i].Split(','))
             {
-                string patternString = patternStrArray[i].Trim();
-                // Blank lines are skipped but still count toward errorLineIndex.
+                string patternString = element.Trim();
+                // Blank lines and elements are skipped but still count toward errorLineIndex.
                 if (patternString == string.Empty || patternString == "\r")
                 {
                     continue;
@@ -74,7 +76,7 @@ namespace AutoPlex.Config.Rule
                 // Pattern is 0 to 6 letters of P or B, so "=B" gives an empty pattern. Target is
                 // P, B or T. Lowercase and seven or more letters fail. Text after the target is
                 // ignored.
-                var match = Regex.Match(patternString, @"^([PB]{0,6})\s*=\s*([PBT])");
+                var match = Regex.Match(patternString, @"^([PB]{0,6})\s*[=/]\s*([PBT])");
                 if (match.Success)
                 {
                     Elements?.Add(new PatternElement()

@@ -12,6 +12,7 @@ namespace AutoPlex.UI.ViewModel
             set
             {
                 _Wins = value;
+                OnPropertyChanged(nameof(Wins));
                 OnPropertyChanged(nameof(WinLossText));
             }
         }
@@ -24,6 +25,7 @@ namespace AutoPlex.UI.ViewModel
             set
             {
                 _Losses = value;
+                OnPropertyChanged(nameof(Losses));
                 OnPropertyChanged(nameof(WinLossText));
             }
         }
