@@ -111,7 +111,9 @@ namespace AutoPlex
 						{
 							foreach (ChromeSessionInfo chromeSessionInfo in ChromeProcess.GetSessionInfo().Result)
 							{
-								if (sessions.TryAdd(chromeSessionInfo.Id, null))
+								// Only pages and their frames carry the game's sockets; Chrome's own UI and
+								// workers are not attached, so they do not count as a popup either.
+								if ((chromeSessionInfo.Type == "page" || chromeSessionInfo.Type == "iframe") && sessions.TryAdd(chromeSessionInfo.Id, null))
 								{
 									IChromeSession chromeSession = new ChromeSessionFactory().Create(chromeSessionInfo.WebSocketDebuggerUrl);
 									sessions[chromeSessionInfo.Id] = chromeSession;

@@ -1,0 +1,113 @@
+using System.Net;
+using System.Net.Sockets;
+using System.Net.WebSockets;
+using System.Text;
+using AutoPlex;
+using MasterDevs.ChromeDevTools;
+using Xunit;
+using Evo = Support.Evo;
+
+/// <summary>
+/// Jobs 9 and 10: a whole session through the installed Chromium, as the window and App join it.
+/// A loopback site opens the game in a second tab; the game page's socket carries Evolution
+/// frames from this test's server.
+/// </summary>
+public class BrowserSessionTests
+{
+    private static int FreePort()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port;
+    }
+
+    /// <summary>Serves /site, /game and the game's socket /ws; hands the accepted socket on.</summary>
+    private static HttpListener Serve(int port, TaskCompletionSource<WebSocket> socket)
+    {
+        var listener = new HttpListener();
+        listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+        listener.Start();
+        _ = Task.Run(async () =>
+        {
+            while (listener.IsListening)
+            {
+                HttpListenerContext context = await listener.GetContextAsync();
+                if (context.Request.IsWebSocketRequest)
+                {
+                    socket.TrySetResult((await context.AcceptWebSocketAsync(null)).WebSocket);
+                    continue;
+                }
+                string page = context.Request.Url!.AbsolutePath == "/game"
+                    ? $"<html><body>game<script>setTimeout(() => new WebSocket('ws://127.0.0.1:{port}/ws'), 1500);</script></body></html>"
+                    : "<html><body>site</body></html>";
+                byte[] body = Encoding.UTF8.GetBytes(page);
+                context.Response.ContentType = "text/html";
+                await context.Response.OutputStream.WriteAsync(body);
+                context.Response.Close();
+            }
+        });
+        return listener;
+    }
+
+    private static void Send(WebSocket socket, params string[] frames)
+    {
+        foreach (string frame in frames)
+            socket.SendAsync(Encoding.UTF8.GetBytes(frame), WebSocketMessageType.Text, true, CancellationToken.None).Wait();
+    }
+
+    [Fact]
+    public void A_session_started_in_the_browser_bets_on_the_game_socket_frames_and_settles_the_profit()
+    {
+        Assert.True(Browser.Chrome.GetChromeInstallPath() != "", "Chromium is not installed");
+        Support.UseSettings(Support.NewFolder());
+        int port = FreePort();
+        var gameSocket = new TaskCompletionSource<WebSocket>();
+        using HttpListener site = Serve(port, gameSocket);
+        AppConfig.Instance.GameSite.Url = $"http://127.0.0.1:{port}/site";
+        ChromeMagnager.DebugPort = FreePort();
+        var controller = AutoBetController.Instance();
+        var urls = new List<string>();
+        controller.UrlDetected += (_, url) => urls.Add(url);
+
+        // App.OnStartup, then the Start button.
+        Tls13Proxy.Setup.SetupProxy();
+        _ = Task.Run(() => ChromeMagnager.CheckTab());
+        ChromeMagnager.siteUrl = AppConfig.Instance.GameSite.Url;
+        ChromeMagnager.ClearTab();
+        ChromeMagnager.KillProcess();
+        Assert.False(ChromeMagnager.CrhomeExcute());
+        Task<bool> started = controller.StartAsync();
+        try
+        {
+            Assert.False(started.Wait(1500));
+            // The user's click on the site opens the game in a second tab.
+            using var http = new HttpClient();
+            http.PutAsync($"http://127.0.0.1:{ChromeMagnager.DebugPort}/json/new?http://127.0.0.1:{port}/game", null).Result.EnsureSuccessStatusCode();
+            Assert.True(started.Wait(15000) && started.Result, "the session did not connect");
+            Assert.Equal(new[] { AppConfig.Instance.GameSite.Url }, urls);
+            AppConfig.Instance.MainConfig.BettingEnable = true;
+            controller.SetBettingEnabled(true);
+
+            Assert.True(gameSocket.Task.Wait(15000), "the game page opened no socket");
+            Thread.Sleep(500);
+            int sent = Support.BetCount();
+            Send(gameSocket.Task.Result, Evo.Tables(), Evo.Balance(1000000), Evo.Shoe("BP"), Evo.BetsOpen("g1"));
+            Support.WaitFor(() => Support.LastBetSince(sent) != "", "the bet", 15000);
+            Assert.Equal("bet tbl1 g1 Banker 10000", Support.LastBetSince(sent));
+            Assert.Equal(1, Support.BetCount() - sent);
+            Support.WaitFor(() => controller.GetProgression().CurrentBet.Status == DisplayMode.Bet, "the bet's confirmation");
+            Send(gameSocket.Task.Result, Evo.Accepted("g1", 10000), Evo.Resolved("g1", "Banker"));
+            Support.WaitFor(() => controller.GetProfit() == 9500, "the settled profit");
+        }
+        finally
+        {
+            var chrome = (LocalChromeProcess)ChromeMagnager.ChromeProcess;
+            ChromeMagnager.ChromeProcess = null;
+            ChromeMagnager.ActiveSession = null;
+            chrome?.Dispose();
+            Support.Stop(controller);
+        }
+    }
+}
