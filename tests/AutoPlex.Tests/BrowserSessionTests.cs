@@ -1,5 +1,4 @@
 using System.Net;
-using System.Net.Sockets;
 using System.Net.WebSockets;
 using System.Text;
 using AutoPlex;
@@ -14,42 +13,21 @@ using Evo = Support.Evo;
 /// </summary>
 public class BrowserSessionTests
 {
-    private static int FreePort()
-    {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        return port;
-    }
-
     /// <summary>Serves /site, /game and the game's socket /ws; hands the accepted socket on.</summary>
-    private static HttpListener Serve(int port, TaskCompletionSource<WebSocket> socket)
+    private static HttpListener Serve(int port, TaskCompletionSource<WebSocket> socket) => Support.Listen(port, async context =>
     {
-        var listener = new HttpListener();
-        listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-        listener.Start();
-        _ = Task.Run(async () =>
+        if (context.Request.IsWebSocketRequest)
         {
-            while (listener.IsListening)
-            {
-                HttpListenerContext context = await listener.GetContextAsync();
-                if (context.Request.IsWebSocketRequest)
-                {
-                    socket.TrySetResult((await context.AcceptWebSocketAsync(null)).WebSocket);
-                    continue;
-                }
-                string page = context.Request.Url!.AbsolutePath == "/game"
-                    ? $"<html><body>game<script>setTimeout(() => new WebSocket('ws://127.0.0.1:{port}/ws'), 1500);</script></body></html>"
-                    : "<html><body>site</body></html>";
-                byte[] body = Encoding.UTF8.GetBytes(page);
-                context.Response.ContentType = "text/html";
-                await context.Response.OutputStream.WriteAsync(body);
-                context.Response.Close();
-            }
-        });
-        return listener;
-    }
+            socket.TrySetResult((await context.AcceptWebSocketAsync(null)).WebSocket);
+            return;
+        }
+        string page = context.Request.Url!.AbsolutePath == "/game"
+            ? $"<html><body>game<script>setTimeout(() => new WebSocket('ws://127.0.0.1:{port}/ws'), 1500);</script></body></html>"
+            : "<html><body>site</body></html>";
+        context.Response.ContentType = "text/html";
+        await context.Response.OutputStream.WriteAsync(Encoding.UTF8.GetBytes(page));
+        context.Response.Close();
+    });
 
     private static void Send(WebSocket socket, params string[] frames)
     {
@@ -62,11 +40,11 @@ public class BrowserSessionTests
     {
         Assert.True(Browser.Chrome.GetChromeInstallPath() != "", "Chromium is not installed");
         Support.UseSettings(Support.NewFolder());
-        int port = FreePort();
+        int port = Support.FreePort();
         var gameSocket = new TaskCompletionSource<WebSocket>();
         using HttpListener site = Serve(port, gameSocket);
         AppConfig.Instance.GameSite.Url = $"http://127.0.0.1:{port}/site";
-        ChromeMagnager.DebugPort = FreePort();
+        ChromeMagnager.DebugPort = Support.FreePort();
         var controller = AutoBetController.Instance();
         var urls = new List<string>();
         controller.UrlDetected += (_, url) => urls.Add(url);

@@ -1,5 +1,4 @@
 using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -12,19 +11,10 @@ using Xunit;
 /// <summary>Jobs 1 to 5, 8, 20 and 21: start, licence, settings, language and the log file.</summary>
 public class SettingsTests
 {
-    private static int FreePort()
-    {
-        var listener = new TcpListener(IPAddress.Loopback, 0);
-        listener.Start();
-        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        return port;
-    }
-
     [Fact]
     public void Start_loads_the_settings_and_points_login_at_the_licence_setting_which_refuses()
     {
-        int port = FreePort();
+        int port = Support.FreePort();
         using HttpListener licence = LicenceServer.Start(port);
         AppConfig.Load(F.smethod_7());
         AppConfig.Instance.LicenceUrl = $"http://127.0.0.1:{port}/";
@@ -47,29 +37,17 @@ public class SettingsTests
     }
 
     /// <summary>A loopback licence server of the test that accepts the keep-alive with a message.</summary>
-    private static HttpListener AcceptingServer(int port)
+    private static HttpListener AcceptingServer(int port) => Support.Listen(port, async context =>
     {
-        var listener = new HttpListener();
-        listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-        listener.Start();
-        _ = Task.Run(async () =>
-        {
-            while (listener.IsListening)
-            {
-                HttpListenerContext context = await listener.GetContextAsync();
-                byte[] body = Encoding.UTF8.GetBytes("""{"result":1,"message":"<b>notice</b>","remained":3600}""");
-                await context.Response.OutputStream.WriteAsync(body);
-                context.Response.Close();
-            }
-        });
-        return listener;
-    }
+        await context.Response.OutputStream.WriteAsync(Encoding.UTF8.GetBytes("""{"result":1,"message":"<b>notice</b>","remained":3600}"""));
+        context.Response.Close();
+    });
 
     [Fact]
     public void Keep_alive_shows_a_server_message_and_the_remaining_time_and_a_refusal_reports_the_error()
     {
-        int port = FreePort();
-        int refusing = FreePort();
+        int port = Support.FreePort();
+        int refusing = Support.FreePort();
         using HttpListener server = AcceptingServer(port);
         using HttpListener licence = LicenceServer.Start(refusing);
         var message = new TaskCompletionSource<string>();

@@ -1,4 +1,6 @@
 using System.Collections.Concurrent;
+using System.Net;
+using System.Net.Sockets;
 using System.Reflection;
 using AutoPlex;
 using MasterDevs.ChromeDevTools;
@@ -11,6 +13,29 @@ using Xunit;
 internal static class Support
 {
     public const string Table = "tbl1";
+
+    public static int FreePort()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return port;
+    }
+
+    /// <summary>A loopback HTTP server of the test that hands each request to handle.</summary>
+    public static HttpListener Listen(int port, Func<HttpListenerContext, Task> handle)
+    {
+        var listener = new HttpListener();
+        listener.Prefixes.Add($"http://127.0.0.1:{port}/");
+        listener.Start();
+        _ = Task.Run(async () =>
+        {
+            while (listener.IsListening)
+                await handle(await listener.GetContextAsync());
+        });
+        return listener;
+    }
 
     public static string NewFolder() => Directory.CreateTempSubdirectory("autoplex-").FullName;
 
