@@ -23,9 +23,15 @@ namespace MaterialDesignThemes.Wpf
 
     public enum PackIconKind { Pencil, ChevronRight, ChevronLeft, ChevronDown, ChevronUp }
 
-    /// <summary>Blank placeholder for the icon font.</summary>
+    /// <summary>Blank placeholder for the icon font, 16 x 16 as the icon is by default.</summary>
     public class PackIcon : Control
     {
+        static PackIcon()
+        {
+            WidthProperty.OverrideMetadata(typeof(PackIcon), new FrameworkPropertyMetadata(16.0));
+            HeightProperty.OverrideMetadata(typeof(PackIcon), new FrameworkPropertyMetadata(16.0));
+        }
+
         public static readonly DependencyProperty KindProperty = DependencyProperty.Register(
             nameof(Kind), typeof(PackIconKind), typeof(PackIcon));
 
