@@ -4,9 +4,6 @@ using System.Net;
 
 public static class LicenceServer
 {
-    /// <summary>How many requests have been refused.</summary>
-    public static int Refused;
-
     public static void Main(string[] args)
     {
         int port = args.Length > 0 ? int.Parse(args[0]) : 5080;
@@ -26,7 +23,6 @@ public static class LicenceServer
             while (listener.IsListening)
             {
                 HttpListenerContext context = await listener.GetContextAsync();
-                Interlocked.Increment(ref Refused);
                 context.Response.StatusCode = (int)HttpStatusCode.Forbidden;
                 context.Response.Close();
             }

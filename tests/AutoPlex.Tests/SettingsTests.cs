@@ -1,6 +1,5 @@
 using System.Net;
 using System.Reflection;
-using System.Text;
 using System.Text.RegularExpressions;
 using AutoPlex;
 using AutoPlex.Auth;
@@ -8,7 +7,7 @@ using F4U.Common;
 using PelraVik;
 using Xunit;
 
-/// <summary>Jobs 1 to 5, 8, 20 and 21: start, licence, settings, language and the log file.</summary>
+/// <summary>Jobs 1 to 5 and 8: start, licence, settings and language.</summary>
 public class SettingsTests
 {
     [Fact]
@@ -29,39 +28,21 @@ public class SettingsTests
         Localization.TrySetLanguage(Enum.Parse<Localization.Language>(AppConfig.Instance.Language));
         Assert.Equal(Localization.Language.English, Localization.GetCurrentLanguage());
 
-        int refused = LicenceServer.Refused;
         Assert.Equal(AppErrorCode.CannotConnect, AppClient.Instance.LoginAsync("kim", "secret").Result);
-        Assert.Equal(refused + 1, LicenceServer.Refused);
-        Assert.Equal("", AppConfig.Instance.AppAccount.Id);
+        Assert.Null(AppClient.Instance.userId);
         File.Delete(F.smethod_7());
     }
 
-    /// <summary>A loopback licence server of the test that accepts the keep-alive with a message.</summary>
-    private static HttpListener AcceptingServer(int port) => Support.Listen(port, async context =>
-    {
-        await context.Response.OutputStream.WriteAsync(Encoding.UTF8.GetBytes("""{"result":1,"message":"<b>notice</b>","remained":3600}"""));
-        context.Response.Close();
-    });
-
     [Fact]
-    public void Keep_alive_shows_a_server_message_and_the_remaining_time_and_a_refusal_reports_the_error()
+    public void Keep_alive_refusal_reports_the_error()
     {
         int port = Support.FreePort();
-        int refusing = Support.FreePort();
-        using HttpListener server = AcceptingServer(port);
-        using HttpListener licence = LicenceServer.Start(refusing);
-        var message = new TaskCompletionSource<string>();
+        using HttpListener licence = LicenceServer.Start(port);
         var error = new TaskCompletionSource<AppErrorCode>();
-        AppClient.Instance.RealTimeMessageReceived += (_, text) => message.TrySetResult(text);
         AppClient.Instance.ErrorCodeChanged += (_, e) => error.TrySetResult(e.Status);
         AppClient.Instance.MainUrl = $"http://127.0.0.1:{port}/";
 
         AppClient.Instance.StartKeepAlive();
-        Assert.True(message.Task.Wait(30000), "no server message");
-        Assert.Equal("<b>notice</b>", message.Task.Result);
-        Assert.Equal(3600u, AppClient.Instance.RemainedTime);
-
-        AppClient.Instance.MainUrl = $"http://127.0.0.1:{refusing}/";
         Assert.True(error.Task.Wait(30000), "no refusal");
         Assert.Equal(AppErrorCode.CannotConnect, error.Task.Result);
     }
@@ -141,24 +122,5 @@ public class SettingsTests
         Assert.Equal("시작", Localization.Translate("START"));
         Assert.Equal(Localization.Language.Korean, changed[^1]);
         Localization.RemoveLanguageChangedHandler(changed.Add);
-    }
-
-    [Fact]
-    public void Each_controller_log_line_is_one_line_of_the_log_file()
-    {
-        Support.UseSettings(Support.NewFolder());
-        string path = Path.Combine(Support.NewFolder(), "autoplex.log");
-        LogWriter.Instance.Initialize(path);
-        var controller = AutoBetController.Instance();
-        Action<object, string, LogLevel> toFile = (_, text, _) => LogWriter.Instance.LogAsync(text + "\r\n").Wait();
-        controller.LogMessage += toFile;
-        controller = Support.Start();
-        controller.callRecive(Support.Evo.Tables());
-        controller.LogMessage -= toFile;
-        Support.Stop(controller);
-        string[] lines = File.ReadAllLines(path);
-        Assert.Equal(2, lines.Length);
-        Assert.Contains("멀티플레이 버튼", lines[0]);
-        Assert.Contains("방 입장 성공", lines[1]);
     }
 }

@@ -115,7 +115,7 @@ internal static class Support
 
     public static int BetCount() => Tls13Proxy.Api.EvoApi.Requests.Count(r => r.StartsWith("bet "));
 
-    /// <summary>Evolution's frames, as gaps/game.md §2 gives them.</summary>
+    /// <summary>Evolution's frames.</summary>
     public static class Evo
     {
         public static string Tables(string id = Table) =>
