@@ -10,7 +10,7 @@ using System.Text.Json;
 
 namespace F4U.Common
 {
-    public enum RequestType { GET, POST }
+    public enum RequestType { POST }
 
     public class HttpResponseEx
     {
@@ -48,9 +48,8 @@ namespace F4U.Common
             {
                 var builder = new UriBuilder(MainUrl);
                 builder.Path = builder.Path.TrimEnd('/') + "/" + path.TrimStart('/');
-                using var request = new HttpRequestMessage(type == RequestType.POST ? HttpMethod.Post : HttpMethod.Get, builder.Uri);
-                if (type == RequestType.POST)
-                    request.Content = new FormUrlEncodedContent(form ?? new Dictionary<string, string>());
+                using var request = new HttpRequestMessage(HttpMethod.Post, builder.Uri);
+                request.Content = new FormUrlEncodedContent(form ?? new Dictionary<string, string>());
                 using var response = await client.SendAsync(request);
                 return new HttpResponseEx(response.StatusCode, await response.Content.ReadAsStringAsync());
             }

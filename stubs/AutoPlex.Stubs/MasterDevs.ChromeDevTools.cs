@@ -37,24 +37,7 @@ namespace MasterDevs.ChromeDevTools
         }
     }
 
-    public interface IDirectoryCleaner
-    {
-        void Delete(string path);
-    }
-
-    /// <summary>Deletes a folder, retrying while the browser still holds files in it.</summary>
-    public class StubbornDirectoryCleaner : IDirectoryCleaner
-    {
-        public void Delete(string path)
-        {
-            for (int i = 0; i < 10 && Directory.Exists(path); i++)
-            {
-                try { Directory.Delete(path, true); }
-                catch (IOException) { Thread.Sleep(200); }
-                catch (UnauthorizedAccessException) { Thread.Sleep(200); }
-            }
-        }
-    }
+    public class StubbornDirectoryCleaner { }
 
     public class ChromeSessionInfo
     {
@@ -97,12 +80,10 @@ namespace MasterDevs.ChromeDevTools
 
     public class ChromeProcessFactory
     {
-        private readonly IDirectoryCleaner cleaner;
         private readonly string chromePath;
 
-        public ChromeProcessFactory(IDirectoryCleaner cleaner, string chromePath)
+        public ChromeProcessFactory(StubbornDirectoryCleaner cleaner, string chromePath)
         {
-            this.cleaner = cleaner;
             this.chromePath = chromePath;
         }
 
@@ -273,20 +254,15 @@ namespace MasterDevs.ChromeDevTools.Protocol.Chrome.Network
 {
     public class EnableCommand { }
 
-    public class ResponseReceivedEvent
-    {
-        public string RequestId { get; set; } = "";
-    }
+    public class ResponseReceivedEvent { }
 
     public class WebSocketFrameReceivedEvent
     {
-        public string RequestId { get; set; } = "";
         public WebSocketFrame Response { get; set; } = new WebSocketFrame();
     }
 
     public class WebSocketFrame
     {
-        public double Opcode { get; set; }
         public string PayloadData { get; set; } = "";
     }
 }
