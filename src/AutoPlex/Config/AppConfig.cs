@@ -70,19 +70,13 @@ public class GameSite
 /// <summary>XML load and save shared by AppConfig and AppSetting.</summary>
 internal static class XmlFile
 {
-    /// <summary>A missing or unreadable file gives a new T with defaults applied.</summary>
+    /// <summary>A missing file gives a new T with defaults applied.</summary>
     public static T Load<T>(string path, Action<T> defaults) where T : new()
     {
         if (File.Exists(path))
         {
-            try
-            {
-                using var stream = File.OpenRead(path);
-                return (T)new XmlSerializer(typeof(T)).Deserialize(stream)!;
-            }
-            catch (InvalidOperationException)
-            {
-            }
+            using var stream = File.OpenRead(path);
+            return (T)new XmlSerializer(typeof(T)).Deserialize(stream)!;
         }
         T value = new T();
         defaults(value);
