@@ -952,7 +952,9 @@ internal partial class AutoBetController
     /// </summary>
     internal void HandleBetAccepted(object sender, string tableId, string gameId, uint response, ulong[] amounts, ulong total)
     {
-      if (this.controller.IsMultiplayMode() ? this.controller.currentTableId != tableId : tableId != this.owner.currentTableId)
+      if (this.controller.IsMultiplayMode() && !(this.controller.currentTableId == tableId))
+        return;
+      if (!this.controller.IsMultiplayMode() && tableId != this.owner.currentTableId)
         return;
       BetRecord bet = this.controller.progression.CurrentBet;
       if (!bet.IsMirrored || bet.Status != DisplayMode.Wait && bet.Status != DisplayMode.Bet)

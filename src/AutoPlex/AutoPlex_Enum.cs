@@ -24,10 +24,7 @@ namespace AutoPlex
         DoublePatternProbability,
         SheetProbability,
     }
-}
 
-namespace AutoPlex
-{
     /// <summary>
     /// What happened at the table, for the rule controls. Names that mean the same event are
     /// aliases: the controller raises ENTER, EXIT, BETTING, RESULT and ROAD, the window

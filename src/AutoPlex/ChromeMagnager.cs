@@ -96,8 +96,7 @@ namespace AutoPlex
 		
 		/// <summary>
 		/// Polls every 500 ms and attaches one session to each target id not yet attached here or by
-		/// LaunchChrome. Any
-		/// failure while reading the targets ends the whole application.
+		/// LaunchChrome. Any failure while reading the targets ends the whole application.
 		/// </summary>
 		public static async Task CheckTab()
 		{

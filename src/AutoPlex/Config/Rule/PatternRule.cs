@@ -65,30 +65,32 @@ namespace AutoPlex.Config.Rule
             }
 
             for (int i = 0; i < patternStrArray.Length; i++)
-            foreach (string element in patternStrArray[i].Split(','))
             {
-                string patternString = element.Trim();
-                // Blank lines and elements are skipped but still count toward errorLineIndex.
-                if (patternString == string.Empty || patternString == "\r")
+                foreach (string element in patternStrArray[i].Split(','))
                 {
-                    continue;
-                }
-                // Pattern is 0 to 6 letters of P or B, so "=B" gives an empty pattern. Target is
-                // P, B or T. Lowercase and seven or more letters fail. Text after the target is
-                // ignored.
-                var match = Regex.Match(patternString, @"^([PB]{0,6})\s*[=/]\s*([PBT])");
-                if (match.Success)
-                {
-                    Elements?.Add(new PatternElement()
+                    string patternString = element.Trim();
+                    // Blank lines and elements are skipped but still count toward errorLineIndex.
+                    if (patternString == string.Empty || patternString == "\r")
                     {
-                        Pattern = match.Groups[1].Captures[0].Value.ToUpper(),
-                        Target = match.Groups[2].Captures[0].Value.ToUpper()[0]
-                    });
-                }
-                else
-                {
-                    errorLineIndex = i;
-                    return false;
+                        continue;
+                    }
+                    // Pattern is 0 to 6 letters of P or B, so "=B" gives an empty pattern. Target is
+                    // P, B or T. Lowercase and seven or more letters fail. Text after the target is
+                    // ignored.
+                    var match = Regex.Match(patternString, @"^([PB]{0,6})\s*[=/]\s*([PBT])");
+                    if (match.Success)
+                    {
+                        Elements?.Add(new PatternElement()
+                        {
+                            Pattern = match.Groups[1].Captures[0].Value.ToUpper(),
+                            Target = match.Groups[2].Captures[0].Value.ToUpper()[0]
+                        });
+                    }
+                    else
+                    {
+                        errorLineIndex = i;
+                        return false;
+                    }
                 }
             }
 
