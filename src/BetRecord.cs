@@ -99,6 +99,10 @@ public class BetRecord
         {
             Status = status;
         }
+        else
+        {
+            return;
+        }
 
         if (status != DisplayMode.BetSuccess || stake == 0)
         {

@@ -162,7 +162,9 @@ internal partial class ProbabilityStrategy : Strategy
 
     private void UpdateProbabilities(string text)
     {
-        ComputeProbabilities(text.Replace("T", ""), patternCounts, out double[] doubleArray);
+        double[] doubleArray;
+        lock (syncLock)
+            ComputeProbabilities(text.Replace("T", ""), patternCounts, out doubleArray);
         for (int i = 0; i < 2; i++)
             probabilities[i] = doubleArray[i];
     }

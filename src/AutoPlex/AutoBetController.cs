@@ -877,7 +877,14 @@ internal partial class AutoBetController
         return;
       if (!this.controller.IsMultiplayMode() && tableId != this.owner.currentTableId)
         return;
-      await Task.Delay((int) remainedTime - 8000).ContinueWith((Func<Task, Task>) (async task => await this.controller.ExecuteBetAsync(tableId, gameId)));
+      try
+      {
+        await Task.Delay((int) remainedTime - 8000).ContinueWith((Func<Task, Task>) (async task => await this.controller.ExecuteBetAsync(tableId, gameId))).Unwrap();
+      }
+      catch (Exception ex)
+      {
+        this.controller.Log($"  배팅 실패 ({ex.Message})", LogLevel.Lose);
+      }
     }
 
     internal void HandleBalanceChanged(object sender, ulong balance)
@@ -915,7 +922,14 @@ internal partial class AutoBetController
           if (remainedTime >= (uint) _delay && this.controller.IsBettingEnabled() && !this.controller.tableChangePending && (!this.controller.IsMultiplayMode() || this.controller.currentTableId == tableId))
           {
             this.controller.TableEvent?.Invoke((object) this.controller, AutoPlex.TableEvent.BETTING);
-            await Task.Delay(_delay2).ContinueWith((Func<Task, Task>) (async task => await this.controller.ExecuteBetAsync(tableId, gameId)));
+            try
+            {
+              await Task.Delay(_delay2).ContinueWith((Func<Task, Task>) (async task => await this.controller.ExecuteBetAsync(tableId, gameId))).Unwrap();
+            }
+            catch (Exception ex)
+            {
+              this.controller.Log($"  배팅 실패 ({ex.Message})", LogLevel.Lose);
+            }
             break;
           }
           break;

@@ -44,6 +44,8 @@ public class ControllerTests
         {
             Assert.Equal("bet tbl1 g1 Banker 10000", BetOn(controller, "g1", "BP"));
             BetRecord bet = controller.GetProgression().CurrentBet;
+            Feed(controller, Evo.Accepted("g0", 5000));
+            Assert.Equal(10000UL, bet.Stake);
             Assert.Equal(DisplayMode.Bet, bet.Status);
             Feed(controller, Evo.Accepted("g1", 10000));
             Assert.Equal(DisplayMode.BetSuccess, bet.Status);

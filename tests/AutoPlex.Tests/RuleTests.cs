@@ -22,6 +22,8 @@ public class RuleTests
         Assert.Equal(2, steps.GetStepElement(0).Elements.Count);
         Assert.False(steps.SetElements("PB-P,X", out int index));
         Assert.Equal(5, index);
+        Assert.False(steps.SetElements("PB,P-B", out index));
+        Assert.Equal(0, index);
 
         var impulse = new ImpulseRule();
         Assert.True(impulse.SetPattern("BP3R", out _));

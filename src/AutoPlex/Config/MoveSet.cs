@@ -44,6 +44,8 @@ namespace AutoPlex.Config
         public void Default()
         {
             WinLossMove = false;
+            ContWinMove = false;
+            ContLossMove = false;
             MoveWins = 0;
             MoveLosses = 0;
             RoundLimit = false;

@@ -92,16 +92,23 @@ namespace AutoPlex.Config.Rule
             }
 
             // Collects conditions until a character that is neither a condition nor a separator.
-            // Returns null if no condition was read.
+            // Returns null if no condition was read, or at the start of an unfinished one.
             static (int index, StepElement) GetStepPattern(string patternStr3, int index)
             {
                 StepElement element = null;
                 while (index < patternStr3.Length)
                 {
+                    int start = index;
                     (int nextIndex, PatternElement condition) = GetPattern(patternStr3, index);
                     index = nextIndex;
                     if (condition == null)
                     {
+                        // Letters or a separator with no target, before a break or the end: the
+                        // unfinished condition fails at its start.
+                        if (index > start && (index >= patternStr3.Length || ",; \r\n".Contains(patternStr3[index])))
+                        {
+                            return (start, null);
+                        }
                         if (index >= patternStr3.Length)
                         {
                             return (index, element);
