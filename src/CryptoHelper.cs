@@ -18,11 +18,15 @@ internal class CryptoHelper
             rSA.ImportFromPem(publicKeyPem.ToCharArray());
             List<byte> list = new List<byte>();
             // PKCS#1 v1.5 padding uses 11 bytes of each block, so a 2048-bit key leaves 245 per
-            // chunk.
+            // chunk: at most 245 characters, fewer where their UTF-8 needs more bytes.
             int num = rSA.KeySize / 8 - 11;
-            for (int i = 0; i < text.Length; i += num)
+            int length;
+            for (int i = 0; i < text.Length; i += length)
             {
-                byte[] bytes = rSA.Encrypt(Encoding.UTF8.GetBytes(text.Substring(i, Math.Min(i + num, text.Length) - i)), RSAEncryptionPadding.Pkcs1);
+                length = Math.Min(num, text.Length - i);
+                while (Encoding.UTF8.GetByteCount(text.AsSpan(i, length)) > num)
+                    length--;
+                byte[] bytes = rSA.Encrypt(Encoding.UTF8.GetBytes(text.Substring(i, length)), RSAEncryptionPadding.Pkcs1);
                 list.AddRange(bytes);
             }
             // Every encrypted chunk is KeySize/8 bytes (256 for 2048-bit), so the output splits

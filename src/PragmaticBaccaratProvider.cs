@@ -54,7 +54,7 @@ internal class PragmaticBaccaratProvider : GameAutomation
 
         if ((await page.Locator("iframe").CountAsync()) > 0)
         {
-            metaString = await page.Locator("title").TextContentAsync();
+            metaString = await page.FrameLocator("iframe").Locator("title").TextContentAsync();
             if (metaString != null && metaString.Contains("Pragmatic Play"))
             {
                 return PageKind.MultiVideo; // 멀티비디오게임
@@ -774,7 +774,7 @@ internal class PragmaticBaccaratProvider : GameAutomation
             var array2 = list[i];
             for (var j = 0; j < 6; j++)
             {
-                if (array2[j].Length != 3 || !strArray.Contains(array2[j][0]))
+                if (array2[j]?.Length != 3 || !strArray.Contains(array2[j][0]))
                 {
                     break;
                 }
@@ -791,7 +791,7 @@ internal class PragmaticBaccaratProvider : GameAutomation
                 for (var k = i + 1; k < list.Count; k++)
                 {
                     var array3 = list[k];
-                    if (!strArray.Contains(array3[j - 1][0]) || array2[0][0] != array3[j - 1][0])
+                    if (array3[j - 1]?.Length != 3 || !strArray.Contains(array3[j - 1][0]) || array2[0][0] != array3[j - 1][0])
                     {
                         break;
                     }

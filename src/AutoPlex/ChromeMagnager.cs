@@ -23,7 +23,8 @@ namespace AutoPlex
 		public static  IChromeSession SecondarySession;
 		public static  string siteUrl = "";
 		/// <summary>
-		/// Keyed by DevTools target id. Only ClearTab removes entries, so closed tabs stay counted.
+		/// Keyed by DevTools target id. ClearTab removes every entry, and CheckTab those whose target
+		/// is gone.
 		/// </summary>
 		private static  ConcurrentDictionary<string, IChromeSession> sessions = new ConcurrentDictionary<string, IChromeSession>();
 		public static  int DebugPort = 9667;
@@ -49,6 +50,9 @@ namespace AutoPlex
 				ProcessData processData = GetPortMappings().Find((ProcessData x) => x.GetPort() == 9667);
 				if (processData != null)
 				{
+					// CheckTab ends the program when the targets cannot be read, so it stops reading
+					// them before the browser is ended on purpose.
+					ChromeProcess = null;
 					KillProcessById(processData.GetProcessId());
 				}
 				ProcessData processData2 = GetPortMappings().Find((ProcessData x) => x.GetPort() == 8080);
@@ -95,8 +99,9 @@ namespace AutoPlex
 		}
 		
 		/// <summary>
-		/// Polls every 500 ms and attaches one session to each target id not yet attached here or by
-		/// LaunchChrome. Any failure while reading the targets ends the whole application.
+		/// Polls every 500 ms, forgets targets that are gone and attaches one session to each target
+		/// id not yet attached here or by LaunchChrome. Any failure while reading the targets ends
+		/// the whole application.
 		/// </summary>
 		public static async Task CheckTab()
 		{
@@ -108,7 +113,13 @@ namespace AutoPlex
 					{
 						try
 						{
-							foreach (ChromeSessionInfo chromeSessionInfo in ChromeProcess.GetSessionInfo().Result)
+							ChromeSessionInfo[] targets = ChromeProcess.GetSessionInfo().Result;
+							// A closed tab no longer counts as open.
+							foreach (string id in sessions.Keys.Except(targets.Select(target => target.Id)))
+							{
+								sessions.TryRemove(id, out _);
+							}
+							foreach (ChromeSessionInfo chromeSessionInfo in targets)
 							{
 								// Only pages and their frames carry the game's sockets; Chrome's own UI and
 								// workers are not attached, so they do not count as a popup either.
@@ -274,7 +285,7 @@ namespace AutoPlex
 					foreach (string text in array)
 					{
 						string[] array2 = Regex.Split(text, "\\s+");
-						if (array2.Length > 5 && (array2[1].Equals("UDP") || array2[1].Equals("TCP")))
+						if (array2.Length > 4 && (array2[1].Equals("UDP") || array2[1].Equals("TCP")))
 						{
 							string s = Regex.Replace(array2[2], "\\[(.*?)\\]", "0.0.0.0").Split(':')[1];
 							try

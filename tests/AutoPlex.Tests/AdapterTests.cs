@@ -84,6 +84,8 @@ public class AdapterTests
             ("""{"tableId":"op1","tableType":"BACCARAT","tableSubtype":"speedbaccarat","tableName":"Speed 1","tableOpen":true,"tableLimits":{"minBet":1000,"maxBet":5000000},"gameResult":[{"winner":"PLAYER_WIN"},{"winner":"BANKER_WIN"},{"winner":"TIE"}],"statistics":"[]"}""",
                 "PlayerRegistered(pt1,,Speed 1,Baccarat,1000,5000000) PlayerInfoChanged(pt1,PBT,False) PlayerStatusChanged(pt1,ROOM_NORMAL,)"),
             ("""{"tableId":"op1","gameResult":[{"winner":"PLAYER_WIN"}]}""", "PlayerInfoChanged(pt1,P,True)"),
+            ("""{"tableId":"op1","tableType":"BACCARAT","tableSubtype":"speedbaccarat","tableName":"Speed 1","tableOpen":true,"tableLimits":{"minBet":1000,"maxBet":5000000},"gameResult":[],"statistics":"[[\"B00\",\"B00\",\"P00\",\"\",\"\",\"\"],[\"B01\",\"\",\"\",\"\",\"\",\"\"]]"}""",
+                "PlayerRegistered(pt1,,Speed 1,Baccarat,1000,5000000) PlayerInfoChanged(pt1,BBBT,False) PlayerStatusChanged(pt1,ROOM_NORMAL,)"),
             ("""<game id="G100" table="pt1">1001</game>""", "SeatUpdated(pt1,G100,1001)"),
             ("""<timer id="G100" table="pt1">15</timer>""", "StatusChanged(pt1,Betting,G100,,15000)"),
             ("""<betsclosed table="pt1"/>""", "StatusChanged(pt1,BettingClosed,,,0)"),

@@ -89,3 +89,30 @@ public class BrowserSessionTests
         }
     }
 }
+
+/// <summary>The page methods on pages of the installed Chromium.</summary>
+public class PageTests
+{
+    private static async Task<Microsoft.Playwright.IPage> Page(Microsoft.Playwright.IBrowser browser, string html)
+    {
+        var page = await browser.NewPageAsync();
+        await page.SetContentAsync(html);
+        return page;
+    }
+
+    [Fact]
+    public async Task The_lobby_is_entered_on_its_own_page_and_a_framed_game_is_told_by_its_frame_title()
+    {
+        using var playwright = await Microsoft.Playwright.Playwright.CreateAsync();
+        await using var browser = await playwright.Chromium.LaunchAsync(new() { ExecutablePath = Browser.Chrome.GetChromeInstallPath(), Args = new[] { "--no-sandbox" } });
+        const string category = "<button id='category-navigator-baccarat'>B</button>";
+
+        var lobby = new EvolutionGameAdapter();
+        var page = await Page(browser, category);
+        lobby.HookWebSocket(page, PageKind.Lobby);
+        Assert.True(await lobby.TryEnterGame(page));
+
+        page = await Page(browser, "<title>Site</title><iframe srcdoc='<title>Pragmatic Play</title>'></iframe>");
+        Assert.Equal(PageKind.MultiVideo, await PragmaticBaccaratProvider.DetectPageKindAsync(page));
+    }
+}
