@@ -109,7 +109,12 @@ namespace AutoPlex.RuleControl
                     await outputFile.WriteLineAsync($"{item.Pattern}/{item.Target}");
                 }
             }
-            catch { }
+            catch (Exception ex)
+            {
+                // The list is rebuilt from disk, so a name whose file was not written is dropped.
+                _InitializeFileComboBox();
+                MessageBox.Show(ex.Message, Localization.Translate("Save"));
+            }
 
         }
 

@@ -120,6 +120,7 @@ namespace AutoPlex.RuleControl
                     StatusLabel.Visibility = Visibility.Collapsed;
                     PlayerPercentLabel.Visibility = Visibility.Collapsed;
                     BankerPercentLabel.Visibility = Visibility.Collapsed;
+                    _DispatcherTimer.IsEnabled = false;
                     break;
 
                 case TableEvent.NODATA:
@@ -127,6 +128,7 @@ namespace AutoPlex.RuleControl
                     StatusLabel.Visibility = Visibility.Visible;
                     PlayerPercentLabel.Visibility = Visibility.Collapsed;
                     BankerPercentLabel.Visibility = Visibility.Collapsed;
+                    _DispatcherTimer.IsEnabled = false;
                     break;
 
                 case TableEvent.UPDATED:
@@ -151,10 +153,10 @@ namespace AutoPlex.RuleControl
                     PlayerPercentLabel.Visibility = Visibility.Collapsed;
                     BankerPercentLabel.Visibility = Visibility.Collapsed;
 
-                    // Only the value 87 shows the hint and starts the flash. _timerCount is not
-                    // reset here, so the flash continues from the current count.
+                    // Only the value 87 shows the hint and starts the flash, from tick 0.
                     if ((int)args[0] == 87)
                     {
+                        _timerCount = 0;
                         StatusLabel.Text = string.Format(Localization.Translate("Min Reached & Bet Text"), args[1]);
                         StatusLabel.Visibility = Visibility.Visible;
                         _showMinDataFlag = true;

@@ -112,6 +112,7 @@ namespace AutoPlex.UI
                 if (remainingFires <= 0)
                 {
                     spawnTimer.IsEnabled = false;
+                    animationTimer.IsEnabled = true;
                     return;
                 }
                 if (animationTimer.IsEnabled)

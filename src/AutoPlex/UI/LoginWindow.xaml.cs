@@ -155,6 +155,7 @@ namespace AutoPlex.UI
                         mainMessage = "LOGIN_EXPIRE_ID";
                         break;
                     default:
+                        mainMessage = "MSG_SERVER_DISCONNECTED";
                         break;
                 }
 

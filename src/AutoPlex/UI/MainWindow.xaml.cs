@@ -239,7 +239,7 @@ public partial class MainWindow : Window
             {
                 int removeCount = LogListView.Items.Count - 2000 + 1;
 
-                for ( int i = 0; i <= removeCount; i++ )
+                for ( int i = 0; i < removeCount; i++ )
                 {
                     LogListView.Items.RemoveAt( 0 );
                 }
@@ -271,14 +271,7 @@ public partial class MainWindow : Window
 
         AutoBetController.Instance().SessionReset += _ =>
         {
-            if ( !Dispatcher.CheckAccess() )
-            {
-                Dispatcher.Invoke( () =>
-                {
-                    UpdateMoneyBettingResult();
-                } );
-            }
-            else
+            Action action = () =>
             {
                 UrlComboBox.IsEnabled = false;
                 StartButton.IsEnabled = false;
@@ -286,16 +279,6 @@ public partial class MainWindow : Window
                 BettingItemCollection.Clear();
                 UpdateMoneyBettingResult();
                 UpdateMoneyRuleResult();
-            }
-        };
-
-        AutoBetController.Instance().AutoStopRequested += ( _, isWindowClosing ) =>
-        {
-            Action action = () =>
-            {
-                UrlComboBox.IsEnabled = true;
-                StartButton.IsEnabled = true;
-                StopButton.IsEnabled = false;
             };
 
             if ( !Dispatcher.CheckAccess() )
@@ -308,8 +291,29 @@ public partial class MainWindow : Window
             else
             {
                 action();
+            }
+        };
 
+        AutoBetController.Instance().AutoStopRequested += ( _, isWindowClosing ) =>
+        {
+            Action action = () =>
+            {
+                UrlComboBox.IsEnabled = true;
+                StartButton.IsEnabled = true;
+                StopButton.IsEnabled = false;
                 dispatcherTimer?.Stop();
+            };
+
+            if ( !Dispatcher.CheckAccess() )
+            {
+                Dispatcher.Invoke( () =>
+                {
+                    action();
+                } );
+            }
+            else
+            {
+                action();
             }
         };
 
@@ -825,7 +829,8 @@ public partial class MainWindow : Window
         mainConfig.IsReal = RealBetSwitch.IsChecked == true;
         mainConfig.StopEarnMoney = takingProfibit;
         mainConfig.StopLossMoney = cuttingLoss;
-        mainConfig.Percent = uint.Parse( Regex.Match( ( string ) BetPercentComboBox.SelectedValue, "(\\d+)%" ).Groups[ 1 ].Value );
+        if ( BetPercentComboBox.SelectedValue != null )
+            mainConfig.Percent = uint.Parse( Regex.Match( ( string ) BetPercentComboBox.SelectedValue, "(\\d+)%" ).Groups[ 1 ].Value );
         return true;
     }
 
@@ -966,6 +971,8 @@ public partial class MainWindow : Window
     private void ChangeMoneyFile( string fileName )
     {
         CurrentMoneySetCollection.Clear();
+        // The rows are new, so the current step is marked on them again.
+        currentMoneyRow = -1;
 
         if ( fileName == null ) return;
         MoneySet? manageMoney = MoneySet.Load( fileName );
@@ -990,6 +997,7 @@ public partial class MainWindow : Window
 
             CurrentMoneySetCollection.Add( item );
         }
+        UpdateMoneyBettingResult();
     }
 
     private async void StartButton_Click( object sender, RoutedEventArgs e )

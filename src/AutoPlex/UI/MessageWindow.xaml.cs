@@ -26,12 +26,13 @@ public partial class MessageWindow : Window
 
         if (WebviewControl.CoreWebView2 is not null)
         {
-            this.bInit = true;
             WebviewControl.Source = new Uri($"{Path.GetFullPath(AppConfig.Webview2Path)}");
-            // The page's ShowMessage script exists only once navigation has finished, so the first
-            // message is delivered from here. Later calls go straight through the bInit path.
+            // The page's ShowMessage script exists only once navigation has finished, so the
+            // messages that come before are delivered from here. Later calls go straight through
+            // the bInit path.
             WebviewControl.NavigationCompleted += async (sender, e) =>
             {
+                this.bInit = true;
                 await this.ShowMessage(html);
             };
         }
@@ -44,10 +45,9 @@ public partial class MessageWindow : Window
             return;
         }
 
-        // The HTML is placed inside a single-quoted script string, so its quotes are escaped to
-        // keep the literal intact.
-        html = html.Replace("'", "\\'");
-        await WebviewControl.ExecuteScriptAsync($"ShowMessage('{html}')");
+        // The HTML goes into the script as a JSON string, which escapes its quotes, backslashes
+        // and line breaks.
+        await WebviewControl.ExecuteScriptAsync($"ShowMessage({System.Text.Json.JsonSerializer.Serialize(html)})");
     }
 
     public async Task ShowMessage(string html, Window? parent)

@@ -44,7 +44,7 @@ public partial class MoneyGenerator : Window
         {
             var textBox = (System.Windows.Controls.TextBox)this.MoneyNoUpDown.Template.FindName("PART_TextBox", this.MoneyNoUpDown);
             textBox.SelectionStart = 0;
-            textBox.SelectionLength = this.StartMoneyComboBox.Text.Length;
+            textBox.SelectionLength = textBox.Text.Length;
             textBox.Focus();
             return;
         }
@@ -57,7 +57,10 @@ public partial class MoneyGenerator : Window
             var m = Regex.Match(StartMoneyComboBox.Text, @"([\d|,]+)");
             if (m.Success)
             {
-                ulong.TryParse(m.Groups[1].Value, NumberStyles.AllowThousands, CultureInfo.CurrentCulture, out startMoney);
+                if (!ulong.TryParse(m.Groups[1].Value, NumberStyles.AllowThousands, CultureInfo.CurrentCulture, out startMoney))
+                {
+                    startMoney = ulong.MaxValue;
+                }
             }
         }
         if (startMoney == ulong.MaxValue)
@@ -100,8 +103,13 @@ public partial class MoneyGenerator : Window
         {
             // This rounds to the nearest multiple of the unit, with halves going up. Example: 1000
             // × 1.234 = 1234, plus 50 gives 1284, minus 84 gives 1200 for unit 100. The decimal
-            // cast drops any fraction first.
-            ulong nextStep = (ulong)((decimal)lastMoney * this.MoneyRateUpDown.Value) + moneyUnit / 2;
+            // cast drops any fraction. An amount past what a ulong holds ends the column there.
+            decimal nextAmount = (decimal)lastMoney * this.MoneyRateUpDown.Value + moneyUnit / 2;
+            if (nextAmount > ulong.MaxValue)
+            {
+                break;
+            }
+            ulong nextStep = (ulong)nextAmount;
             lastMoney = nextStep - (nextStep % moneyUnit);
             moneyArray[i + 1] = lastMoney;
         }

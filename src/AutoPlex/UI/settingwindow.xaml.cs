@@ -22,13 +22,16 @@ namespace AutoPlex.UI
             SizeToContent = SizeToContent.WidthAndHeight;
         }
 
+        /// <summary>True once a save in this dialog has succeeded.</summary>
+        private bool saved;
+
         /// <summary>
         /// 모달 설정창을 열고 닫힌 뒤 true/false 반환.
         /// </summary>
         public static bool OpenDialog(Window parent)
         {
             var dlg = new SettingWindow { Owner = parent };
-            return dlg.ShowDialog() == true;
+            return dlg.ShowDialog() == true || dlg.saved;
         }
 
         private void TranslateUi()
@@ -271,7 +274,7 @@ namespace AutoPlex.UI
         /// </summary>
         private void SaveButton_Click(object sender, RoutedEventArgs e)
         {
-            SaveChange();
+            saved |= SaveChange();
         }
 
         /// <summary>

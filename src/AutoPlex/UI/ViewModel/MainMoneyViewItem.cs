@@ -50,7 +50,7 @@ namespace AutoPlex.UI.ViewModel
                     return "";
                 }
 
-                return $"{Wins}승{Losses}";
+                return $"{Wins}승{Losses}패";
             }
         }
 
