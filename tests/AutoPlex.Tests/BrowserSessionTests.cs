@@ -105,10 +105,9 @@ public class PageTests
     {
         using var playwright = await Microsoft.Playwright.Playwright.CreateAsync();
         await using var browser = await playwright.Chromium.LaunchAsync(new() { ExecutablePath = Browser.Chrome.GetChromeInstallPath(), Args = new[] { "--no-sandbox" } });
-        const string category = "<button id='category-navigator-baccarat'>B</button>";
 
         var lobby = new EvolutionGameAdapter();
-        var page = await Page(browser, category);
+        var page = await Page(browser, "<button id='category-navigator-baccarat'>B</button>");
         lobby.HookWebSocket(page, PageKind.Lobby);
         Assert.True(await lobby.TryEnterGame(page));
 
