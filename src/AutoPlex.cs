@@ -61,14 +61,11 @@ public abstract class GameAutomation
     /// <summary>
     /// 강종들마다 칩채우기.
     /// </summary>
-    [System.Runtime.CompilerServices.SpecialName]
     protected abstract List<uint> ChipDenominations();
     /// <summary>
     /// 우리사이트에서 사용하는 강종들마다 칩리스트.
     /// </summary>
-    [System.Runtime.CompilerServices.SpecialName]
     protected abstract List<uint> BetSizes();
-    [System.Runtime.CompilerServices.SpecialName]
     private void SetState(PageKind kind)
     {
         this.pageKind = kind;
@@ -154,7 +151,6 @@ public abstract class GameAutomation
         return betmoney;
     }
 
-    [System.Runtime.CompilerServices.SpecialName]
     protected PageKind State()
     {
         return this.pageKind;
@@ -560,13 +556,11 @@ public class PlayerEntry
     public string StatusMessage = "";
     private ulong pendingChangedAt;
 
-    [System.Runtime.CompilerServices.SpecialName]
     public string GetPendingText()
     {
         return this.pendingText;
     }
 
-    [System.Runtime.CompilerServices.SpecialName]
     public void SetPendingText(string text)
     {
         // Every change to the text restarts the elapsed timer, including appends.
@@ -574,7 +568,6 @@ public class PlayerEntry
         this.pendingChangedAt = (ulong)Environment.TickCount64;
     }
 
-    [System.Runtime.CompilerServices.SpecialName]
     public ulong GetElapsedMs()
     {
         // ulong.MaxValue means the text has never been set.
@@ -848,7 +841,6 @@ public partial class TableState
     /// <summary>
     /// 베팅 마감 시간.
     /// </summary>
-    [System.Runtime.CompilerServices.SpecialName]
     public uint GetRemainingTime()
     {
         if (this.Status == ColorScheme.Betting)
@@ -866,7 +858,6 @@ public partial class TableState
     /// The deadline is stored only while Status is Betting. Callers must assign Status before
     /// calling this, as ApplyRoundData and ApplyStatusChange do.
     /// </summary>
-    [System.Runtime.CompilerServices.SpecialName]
     private void SetBettingDeadline(uint deadline)
     {
         if (this.Status == ColorScheme.Betting)
@@ -876,13 +867,11 @@ public partial class TableState
         }
     }
 
-    [System.Runtime.CompilerServices.SpecialName]
     public string GetCleanedName()
     {
         return this.RawCode.Replace("T", "");
     }
 
-    [System.Runtime.CompilerServices.SpecialName]
     public List<string> SplitBetCodes()
     {
         List<string> stringList = new List<string>();

@@ -1,4 +1,3 @@
-using System.Runtime.CompilerServices;
 
 /// <summary>
 /// Picks a side from the run lengths of the history, steered by one cell of the rule's Pattern

@@ -1,5 +1,4 @@
 using AutoPlex.Config.Rule;
-using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 
 internal partial class ProbabilityStrategy : Strategy

@@ -1,5 +1,4 @@
 using AutoPlex.Config.Rule;
-using System.Runtime.CompilerServices;
 
 internal partial class SheetStrategy : Strategy
 {

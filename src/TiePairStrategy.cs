@@ -1,5 +1,4 @@
 using AutoPlex.Config.Rule;
-using System.Runtime.CompilerServices;
 
 internal class TiePairStrategy : Strategy
 {

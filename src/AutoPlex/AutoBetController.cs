@@ -9,7 +9,6 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Media;
-using System.Runtime.CompilerServices;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Threading.Tasks;
@@ -75,7 +74,6 @@ internal partial class AutoBetController
   /// The hook runs before the field is written. Turning betting on reloads the strategy and money
   /// table.
   /// </summary>
-  [SpecialName]
   public void SetBettingEnabled(bool enabled)
   {
     if (this.bettingEnabled != enabled)
@@ -104,7 +102,6 @@ internal partial class AutoBetController
     return str;
   }
 
-  [SpecialName]
   public void SetAutoTableChange(bool enabled)
   {
     if (this.autoTableChange != enabled)
@@ -137,7 +134,6 @@ internal partial class AutoBetController
     this.tableChangePending = true;
   }
 
-  [SpecialName]
   public void SetMultiplayMode(bool enabled)
   {
       // Only a real change runs the swap.
@@ -157,7 +153,6 @@ internal partial class AutoBetController
     this.currentTableId = "";
   }
 
-  [SpecialName]
   public bool IsMultiplayMode()
   {
     return this.multiplayMode;
@@ -746,7 +741,6 @@ internal partial class AutoBetController
 
   public MoneySet CurrentMoneyTable => this.moneyTable;
 
-  [SpecialName]
   public Progression GetProgression() => this.progression;
 
   public TimeSpan GetSessionDuration()
@@ -759,24 +753,20 @@ internal partial class AutoBetController
     return this.lastBetTime == DateTime.MinValue ? TimeSpan.Zero : DateTime.Now - this.lastBetTime;
   }
 
-  [SpecialName]
   private void SetVirtualTotal(ulong value)
   {
     this.virtualTotal = value;
     this.VirtualTotalChanged?.Invoke((object) this, this.virtualTotal);
   }
 
-  [SpecialName]
   public long GetProfit() => this.profit;
 
-  [SpecialName]
   public long GetConfirmedProfit() => this.confirmedProfit;
 
   /// <summary>
   /// ProfitChanged always fires. confirmedProfit is only offered a new high. For example, with
   /// confirmed at 5000, a profit of 7000 is offered while 3000 leaves it unchanged.
   /// </summary>
-  [SpecialName]
   private void SetProfit(long value)
   {
     this.profit = value;
@@ -793,7 +783,6 @@ internal partial class AutoBetController
   /// handler the value stays. When not running it always applies, which lets ResetStatistics zero
   /// it.
   /// </summary>
-  [SpecialName]
   private void SetConfirmedProfit(long value)
   {
     bool changable = false;
