@@ -32,7 +32,7 @@ internal partial class AutoBetController
   /// <summary>
   /// Values are ordered None &lt; Lobby &lt; Table, and OnMultiplayModeChanged tests &gt;= Lobby.
   /// </summary>
-  private AutoBetController.SessionMode sessionMode;
+  private SessionMode sessionMode;
 
   private EvolutionGameAdapter c3 { get; set; }
 
@@ -49,7 +49,7 @@ internal partial class AutoBetController
   /// <summary>
   /// Handlers set changable to true to let confirmedProfit take newVal.
   /// </summary>
-  public event AutoBetController.ProfitChangeValidator ProfitChangeRequested;
+  public event ProfitChangeValidator ProfitChangeRequested;
 
   public event Action<object, ulong> VirtualTotalChanged;
 
@@ -117,7 +117,7 @@ internal partial class AutoBetController
   /// </summary>
   private void OnMultiplayModeChanged(bool enabled)
   {
-    if (this.isStarted && this.sessionMode >= AutoBetController.SessionMode.Lobby)
+    if (this.isStarted && this.sessionMode >= SessionMode.Lobby)
     {
       if (enabled)
       {
@@ -147,7 +147,7 @@ internal partial class AutoBetController
   private void OnAutoTableChangeChanged(bool enabled)
   {
     // While seated at a table, toggling leaves the pending flag alone.
-    if (this.sessionMode == AutoBetController.SessionMode.Table)
+    if (this.sessionMode == SessionMode.Table)
       return;
     this.tableChangePending = enabled;
     this.currentTableId = "";
@@ -175,7 +175,7 @@ internal partial class AutoBetController
 
   private void Reset()
   {
-    this.gameClient = (GameAutomation) null;
+    this.gameClient = null;
     this.balance = 0UL;
     this.resultHistory.Reset();
     this.tableHistories.Reset();
@@ -196,8 +196,8 @@ internal partial class AutoBetController
     this.SetAutoTableChange(mainConfig != null && mainConfig.AutoTableChange);
     this.SetMultiplayMode(mainConfig != null && mainConfig.IsMultiplayMode);
     this.lastBetTime = DateTime.MinValue;
-    this.sessionMode = AutoBetController.SessionMode.None;
-    this.SessionReset?.Invoke((object) this);
+    this.sessionMode = SessionMode.None;
+    this.SessionReset?.Invoke(this);
   }
 
   /// <summary>
@@ -208,13 +208,13 @@ internal partial class AutoBetController
   {
     Task<bool> evolTask = EvolutionGameAdapter.IsGameFrameReadyAsync(popup);
     Task<bool> pragTask = PragmaticBaccaratProvider.IsLobbyTitleAsync(popup);
-    Task<bool> task = await Task.WhenAny<bool>(evolTask, pragTask);
-    return task.Result ? true : (task == evolTask ? await pragTask : await evolTask);
+    Task<bool> firstDone = await Task.WhenAny(evolTask, pragTask);
+    return firstDone.Result || (firstDone == evolTask ? await pragTask : await evolTask);
   }
 
   private void Log(string message, LogLevel level = LogLevel.Normal)
   {
-    this.LogMessage?.Invoke((object) this, message, level);
+    this.LogMessage?.Invoke(this, message, level);
   }
 
   public bool IsAutoTableChange()
@@ -258,7 +258,7 @@ internal partial class AutoBetController
       bool flag = true;
       for (int index = 0; index < bettingSet.WireWalkCount; ++index)
       {
-        if (index > 0 && (int) str[str.Length - index] != (int) str[str.Length - index - 1])
+        if (index > 0 && str[str.Length - index] != str[str.Length - index - 1])
         {
           flag = false;
           break;
@@ -267,18 +267,17 @@ internal partial class AutoBetController
       if (flag)
       {
         reason = $"{bettingSet.WireWalkCount}회 줄타기";
-        return (int) str[str.Length - 1];
+        return str[str.Length - 1];
       }
     }
-    // Plop matches when the last PlopCount characters alternate. It returns the other code of the
-    // 80/66 pair from the last character, so a last character of 80 gives 66 and anything else
-    // gives 80.
+    // Plop matches when the last PlopCount characters alternate. It returns the other side of the
+    // P/B pair from the last character, so a last P gives B and anything else gives P.
     if (bettingSet.PlopBetEnable && bettingSet.PlopCount > 0 && str.Length >= bettingSet.PlopCount)
     {
       bool flag = true;
       for (int index = 0; index < bettingSet.PlopCount; ++index)
       {
-        if (index > 0 && (int) str[str.Length - index] == (int) str[str.Length - index - 1])
+        if (index > 0 && str[str.Length - index] == str[str.Length - index - 1])
         {
           flag = false;
           break;
@@ -287,7 +286,7 @@ internal partial class AutoBetController
       if (flag)
       {
         reason = $"{bettingSet.PlopCount}회 퐁당";
-        return (int) str[str.Length - 1] == 80 ? 66 : 80;
+        return str[str.Length - 1] == 'P' ? 'B' : 'P';
       }
     }
     return 0;
@@ -363,7 +362,7 @@ internal partial class AutoBetController
         if (instance != null && instance.BettingSet.IsPreventDCBetting && this.balance > 10000UL)
         {
           sinceLastBet = this.GetTimeSinceLastBet();
-          int keepAliveTarget = sinceLastBet.TotalSeconds % 2.0 == 0.0 ? 80 : 66;
+          int keepAliveTarget = sinceLastBet.TotalSeconds % 2.0 == 0.0 ? 'P' : 'B';
           this.Log($">>>> 팅김방지 배팅 - {(char) keepAliveTarget}: 10,000원", LogLevel.Bet);
           await this.PlaceBetAsync(tableId, keepAliveTarget, 10000U, true, gameId);
           // In multiplay mode the keep-alive bet takes this round's turn.
@@ -381,13 +380,13 @@ internal partial class AutoBetController
       if (mainConfig != null && mainConfig.ReverseBetting)
       {
         pattern += "[역]";
-        target = target == 66 ? 80 : 66;
+        target = target == 'B' ? 'P' : 'B';
       }
       if (AppSetting.Instance?.BettingSet?.IsReversedByNR(this.progression.Hands) == true)
       {
         // Hands is 0-based, so it is logged 1-based.
         pattern += $"[정역({this.progression.Hands + 1})]";
-        target = target == 66 ? 80 : 66;
+        target = target == 'B' ? 'P' : 'B';
       }
     }
     ulong betAmount = this.CalculateBetAmount(this.progression.GetLevel(), this.progression.GetUnit(), isReal);
@@ -396,15 +395,15 @@ internal partial class AutoBetController
     // BeginBet fills CurrentBet before sending, and the send reads target and stake back from it.
     // BetPlaced fires once for the pending bet and again after ConfirmBet.
     this.progression.BeginBet(gameId, target, betAmount, isReal, pattern);
-    this.BetPlaced?.Invoke((object) this, tableId, gameId);
+    this.BetPlaced?.Invoke(this, tableId, gameId);
     // The stake is narrowed to uint for the client call.
     uint returnAmount = await this.PlaceBetAsync(tableId, bet.Target, (uint) bet.Stake, bet.IsMirrored, gameId);
-    string str1 = this.ResolveTableName(tableId) ?? "";
-    string str2 = bet.IsMirrored ? "실제" : "가상";
-    this.Log($">>>> {str1} {GameAutomation.DescribeBetCode(bet.Target)} - {returnAmount:n0}/{bet.Stake:n0}원 ({this.progression.GetLevel() + 1}단계 {this.progression.GetUnit() + 1}차) 배팅 {str2} ( {bet.Tag} )", LogLevel.Bet);
+    string tableName = this.ResolveTableName(tableId) ?? "";
+    string mode = bet.IsMirrored ? "실제" : "가상";
+    this.Log($">>>> {tableName} {GameAutomation.DescribeBetCode(bet.Target)} - {returnAmount:n0}/{bet.Stake:n0}원 ({this.progression.GetLevel() + 1}단계 {this.progression.GetUnit() + 1}차) 배팅 {mode} ( {bet.Tag} )", LogLevel.Bet);
     // The amount returned by PlaceBetAsync is recorded, which is 0 when a real send had no client.
     this.progression.ConfirmBet(gameId, returnAmount);
-    this.BetPlaced?.Invoke((object) this, tableId, gameId);
+    this.BetPlaced?.Invoke(this, tableId, gameId);
   }
 
   /// <summary>
@@ -443,87 +442,81 @@ internal partial class AutoBetController
   private void ApplyBetResult(string tableId, string gameId, string gameNo, uint gameResult)
   {
     MainConfig mainConfig = AppConfig.Instance?.MainConfig;
-    int result = this.progression.ApplyResult(this.GetHistory().NameLength, this.GetHistory().DisplayLength, gameId, gameResult, (MoneyType) (mainConfig != null ? (int) mainConfig.MoneyType : 0), this.moneyTable, this.IsMultiplayMode());
+    int result = this.progression.ApplyResult(this.GetHistory().NameLength, this.GetHistory().DisplayLength, gameId, gameResult, mainConfig?.MoneyType ?? MoneyType.None, this.moneyTable, this.IsMultiplayMode());
     if (result != 0)
     {
-      this.BetPlaced?.Invoke((object) this, tableId, gameId);
+      this.BetPlaced?.Invoke(this, tableId, gameId);
       BetRecord bet = this.GetProgression().CurrentBet;
       long delta = (long) (bet.Payout - bet.GetPotentialPayout());
       this.SetProfit(this.GetProfit() + delta);
-      string str1;
+      string outcome;
       switch (result)
       {
-        case 76:
-          str1 = "미당";
+        case 'L':
+          outcome = "미당";
           break;
-        case 87:
-          str1 = "당첨";
+        case 'W':
+          outcome = "당첨";
           break;
         default:
-          str1 = "타이";
+          outcome = "타이";
           break;
       }
-      string str2 = str1;
-      string str3 = $"<<<< {str2} => 적중금액: {bet.Payout:n0}, 손익금액: {delta:n0}, 총 손익: {this.GetProfit():n0}";
+      string message = $"<<<< {outcome} => 적중금액: {bet.Payout:n0}, 손익금액: {delta:n0}, 총 손익: {this.GetProfit():n0}";
       LogLevel level;
       switch (result)
       {
-        case 84:
+        case 'T':
           level = LogLevel.Normal;
           break;
-        case 87:
+        case 'W':
           level = LogLevel.Win;
           break;
         default:
           level = LogLevel.Lose;
           break;
       }
-      this.Log(str3, level);
+      this.Log(message, level);
       // A zero limit disables that stop. Profit-take is checked first and returns, so stop-loss
       // only applies to a negative profit.
-      ulong stopEarn = (ulong) (mainConfig != null ? (long) mainConfig.StopEarnMoney : 0L);
+      ulong stopEarn = mainConfig?.StopEarnMoney ?? 0UL;
       if (this.GetProfit() >= 0L && stopEarn != 0UL && this.GetProfit() >= (long) stopEarn)
       {
         this.GetProgression().Reset(false);
-        this.BettingStopped?.Invoke((object) this, true);
+        this.BettingStopped?.Invoke(this, true);
         this.Log($"********* 익절 {this.GetProfit():n0} / {stopEarn:n0} - 배팅 정지", LogLevel.Notice);
         return;
       }
-      ulong stopLoss = (ulong) (mainConfig != null ? (long) mainConfig.StopLossMoney : 0L);
-      System.Action<object, bool> stoppedHandler;
+      ulong stopLoss = mainConfig?.StopLossMoney ?? 0UL;
       if (this.GetProfit() < 0L && stopLoss != 0UL && Math.Abs(this.GetProfit()) >= (long) stopLoss)
       {
         this.GetProgression().Reset(false);
-        stoppedHandler = this.BettingStopped;
-        if (stoppedHandler != null)
-          stoppedHandler((object) this, false);
+        this.BettingStopped?.Invoke(this, false);
         this.Log($"********* 손절 {Math.Abs(this.GetProfit()):n0} / {stopLoss:n0} - 배팅 정지", LogLevel.Notice);
       }
       else
       {
-        // A result of 84 (logged 타이) skips the step stop, NR advance, table moves and the alarm.
-        if (result == 84)
+        // A tie skips the step stop, NR advance, table moves and the alarm.
+        if (result == 'T')
           return;
         BettingSet bettingSet = AppSetting.Instance?.BettingSet;
         if (bettingSet != null)
         {
-          // Stops on a 76 result that leaves the level at 0.
-          if (bettingSet.MaxStepStop && result == 76 && this.progression.GetLevel() == 0)
+          // Stops on a loss that leaves the level at 0.
+          if (bettingSet.MaxStepStop && result == 'L' && this.progression.GetLevel() == 0)
           {
             this.GetProgression().Reset(false);
-            stoppedHandler = this.BettingStopped;
-            if (stoppedHandler != null)
-              stoppedHandler((object) this, false);
+            this.BettingStopped?.Invoke(this, false);
             this.Log("********* 최고단계 미당 - 배팅 정지", LogLevel.Notice);
             return;
           }
           if (bettingSet.NrPattern.Length > 0)
             this.progression.Hands = (this.progression.Hands + 1) % bettingSet.NrPattern.Length;
         }
-        // In multiplay mode, any settled non-84 result asks for another table.
+        // In multiplay mode, any settled result but a tie asks for another table.
         if (this.IsMultiplayMode())
           this.tableChangePending = true;
-        else if (this.sessionMode == AutoBetController.SessionMode.Table && this.IsAutoTableChange())
+        else if (this.sessionMode == SessionMode.Table && this.IsAutoTableChange())
         {
           MoveSet moveSet = AppSetting.Instance?.MoveSet;
           if (moveSet != null && moveSet.WinLossMove)
@@ -568,16 +561,16 @@ internal partial class AutoBetController
         // apart, on a task that is not awaited.
         if (otherSet == null || !otherSet.StepAlarmEnable || this.GetProgression().GetLevel() + 1 < otherSet.AlarmStep)
           return;
-        Task.Run((Func<Task>) (async () =>
+        Task.Run(async () =>
         {
-          int num = 0;
-          while (num < 10)
+          int beeps = 0;
+          while (beeps < 10)
           {
             SystemSounds.Asterisk.Play();
             await Task.Delay(1000);
-            ++num;
+            ++beeps;
           }
-        }));
+        });
       }
     }
     else
@@ -614,14 +607,13 @@ internal partial class AutoBetController
   /// </summary>
   private async Task<bool> ConnectGameAsync()
   {
-    AutoBetController.EventRelay relay = new AutoBetController.EventRelay();
-    relay.owner = this;
+    EventRelay relay = new EventRelay();
     relay.controller = this;
-    this.gameClient = (GameAutomation) new EvolutionGameAdapter();
+    this.gameClient = new EvolutionGameAdapter();
     this.c3 = (EvolutionGameAdapter) this.gameClient;
     if (this.gameClient == null)
       return false;
-    this.sessionMode = AutoBetController.SessionMode.None;
+    this.sessionMode = SessionMode.None;
     if (this.lastBetTime == DateTime.MinValue)
       this.lastBetTime = DateTime.Now;
     this.Log("에볼루션에 접속후 멀티플레이 버튼을 클릭해 주세요.");
@@ -665,40 +657,30 @@ internal partial class AutoBetController
     MoveSet ms = AppSetting.Instance?.MoveSet;
     if (ms == null)
       return false;
-    IEnumerable<PlayerEntry> source1 = this.roomRegistry.players.Select<KeyValuePair<string, PlayerEntry>, PlayerEntry>((Func<KeyValuePair<string, PlayerEntry>, PlayerEntry>) (pr => pr.Value)).Where<PlayerEntry>((Func<PlayerEntry, bool>) (ts => ts != null && ts.Order == SortOrder.TABLE && ts != null && ts.Status == RoomStatus.ROOM_NORMAL)).Where<PlayerEntry>((Func<PlayerEntry, bool>) (ts => (ts != null ? ts.PlayerId : (string) null) != this.currentTableId));
+    IEnumerable<PlayerEntry> candidates = this.roomRegistry.players.Select(pr => pr.Value).Where(ts => ts != null && ts.Order == SortOrder.TABLE && ts.Status == RoomStatus.ROOM_NORMAL).Where(ts => ts?.PlayerId != this.currentTableId);
     if (ms.RoundLimit)
     {
       if (ms.StartRound != 0 || ms.EndRound != 0)
       {
         if (ms.StartRound != 0)
-          source1 = source1.Where<PlayerEntry>((Func<PlayerEntry, bool>) (ts =>
-          {
-            int? length = ts?.GetPendingText().Length;
-            int startRound = ms.StartRound;
-            return length.GetValueOrDefault() >= startRound & length.HasValue;
-          }));
+          candidates = candidates.Where(ts => ts?.GetPendingText().Length >= ms.StartRound);
         if (ms.EndRound != 0)
-          source1 = source1.Where<PlayerEntry>((Func<PlayerEntry, bool>) (ts =>
-          {
-            int? length = ts?.GetPendingText().Length;
-            int num = ms.EndRound + 1;
-            return length.GetValueOrDefault() < num & length.HasValue;
-          }));
+          candidates = candidates.Where(ts => ts?.GetPendingText().Length < ms.EndRound + 1);
       }
     }
-    IEnumerable<PlayerEntry> source2 = source1.Where<PlayerEntry>((Func<PlayerEntry, bool>) (ts =>
+    IEnumerable<PlayerEntry> allowed = candidates.Where(ts =>
     {
       Strategy strategy = this.progression.Strategy;
       return strategy != null && strategy.IsBetAllowed(ts);
-    }));
-    int count = source2.Count<PlayerEntry>();
+    });
+    int count = allowed.Count();
     if (count <= 0)
       return false;
-    PlayerEntry tableInfo = source2.ElementAt<PlayerEntry>(new Random().Next(0, count));
-    if (tableInfo == null)
+    PlayerEntry table = allowed.ElementAt(new Random().Next(0, count));
+    if (table == null)
       return false;
-    this.Log(tableInfo.Name + " 방 입장 중... " + tableInfo.PlayerId);
-    return await this.gameClient.TrySelectTable(popup, tableInfo.PlayerId, tableInfo.Nickname, SortOrder.TABLE);
+    this.Log(table.Name + " 방 입장 중... " + table.PlayerId);
+    return await this.gameClient.TrySelectTable(popup, table.PlayerId, table.Nickname, SortOrder.TABLE);
   }
 
   /// <summary>
@@ -729,14 +711,14 @@ internal partial class AutoBetController
       await Task.Delay(500);
     bool connected = !this.restartRequested;
     if (connected)
-      this.UrlDetected?.Invoke((object) this, AppConfig.Instance.GameSite.Url);
+      this.UrlDetected?.Invoke(this, AppConfig.Instance.GameSite.Url);
     _ = this.Runt();
     return connected;
   }
 
   public void AutoStopped(bool autoStopped)
   {
-    this.AutoStopRequested?.Invoke((object) this, autoStopped);
+    this.AutoStopRequested?.Invoke(this, autoStopped);
   }
 
   public MoneySet CurrentMoneyTable => this.moneyTable;
@@ -756,7 +738,7 @@ internal partial class AutoBetController
   private void SetVirtualTotal(ulong value)
   {
     this.virtualTotal = value;
-    this.VirtualTotalChanged?.Invoke((object) this, this.virtualTotal);
+    this.VirtualTotalChanged?.Invoke(this, this.virtualTotal);
   }
 
   public long GetProfit() => this.profit;
@@ -770,9 +752,7 @@ internal partial class AutoBetController
   private void SetProfit(long value)
   {
     this.profit = value;
-    Action<object, long> handler = this.ProfitChanged;
-    if (handler != null)
-      handler((object) this, this.profit);
+    this.ProfitChanged?.Invoke(this, this.profit);
     if (this.profit <= this.GetConfirmedProfit())
       return;
     this.SetConfirmedProfit(this.profit);
@@ -788,9 +768,7 @@ internal partial class AutoBetController
     bool changable = false;
     if (this.Running)
     {
-      AutoBetController.ProfitChangeValidator @event = this.ProfitChangeRequested;
-      if (@event != null)
-        @event((object) this, this.confirmedProfit, value, ref changable);
+      this.ProfitChangeRequested?.Invoke(this, this.confirmedProfit, value, ref changable);
     }
     else
       changable = true;
@@ -811,7 +789,6 @@ internal partial class AutoBetController
   private sealed partial class EventRelay
   {
     public AutoBetController controller;
-    public AutoBetController owner;
 
     /// <summary>
     /// The first chips refresh in multiplay mode moves None to Lobby and requests a table.
@@ -819,21 +796,21 @@ internal partial class AutoBetController
     internal void HandleSessionReset(object e)
     {
       this.controller.roomRegistry.Reset();
-      if (!this.controller.IsMultiplayMode() || this.controller.sessionMode != AutoBetController.SessionMode.None)
+      if (!this.controller.IsMultiplayMode() || this.controller.sessionMode != SessionMode.None)
         return;
-      this.controller.sessionMode = AutoBetController.SessionMode.Lobby;
+      this.controller.sessionMode = SessionMode.Lobby;
       this.controller.tableChangePending = true;
     }
 
     internal void HandleTableEntered(object sender, string tableId)
     {
-      this.controller.sessionMode = AutoBetController.SessionMode.Table;
+      this.controller.sessionMode = SessionMode.Table;
       this.controller.progression.OnTableChanged(tableId);
       this.controller.currentTableId = tableId;
       if (!this.controller.IsMultiplayMode())
         this.controller.resultHistory.TableName = this.controller.c3.tableNames.ContainsKey(tableId) ? this.controller.c3.tableNames[tableId] : tableId;
       this.controller.roomRegistry.Reset();
-      this.controller.TableEvent?.Invoke((object) this.controller, AutoPlex.TableEvent.ENTER);
+      this.controller.TableEvent?.Invoke(this.controller, AutoPlex.TableEvent.ENTER);
       this.controller.Log(this.controller.resultHistory.TableName + " >> 방 입장 성공 (" + tableId + ")");
       this.controller.tableChangePending = false;
     }
@@ -847,11 +824,11 @@ internal partial class AutoBetController
         return;
       if (this.controller.IsAutoTableChange() && !this.controller.tableChangePending)
         this.controller.tableChangePending = true;
-      this.controller.sessionMode = AutoBetController.SessionMode.Lobby;
-      if (!(this.controller.currentTableId != string.Empty))
+      this.controller.sessionMode = SessionMode.Lobby;
+      if (this.controller.currentTableId == string.Empty)
         return;
       this.controller.progression.ResetSession();
-      this.controller.TableEvent?.Invoke((object) this.controller, AutoPlex.TableEvent.EXIT);
+      this.controller.TableEvent?.Invoke(this.controller, AutoPlex.TableEvent.EXIT);
       this.controller.Log(this.controller.resultHistory.TableName + " >> 방 퇴장 " + (force ? "강제" : "자동"));
     }
 
@@ -864,11 +841,11 @@ internal partial class AutoBetController
     {
       if (this.controller.IsMultiplayMode() || !active || status != ColorScheme.BS_POSSIBLE || remainedTime < 10000U)
         return;
-      if (!this.controller.IsMultiplayMode() && tableId != this.owner.currentTableId)
+      if (!this.controller.IsMultiplayMode() && tableId != this.controller.currentTableId)
         return;
       try
       {
-        await Task.Delay((int) remainedTime - 8000).ContinueWith((Func<Task, Task>) (async task => await this.controller.ExecuteBetAsync(tableId, gameId))).Unwrap();
+        await Task.Delay((int) remainedTime - 8000).ContinueWith(async task => await this.controller.ExecuteBetAsync(tableId, gameId)).Unwrap();
       }
       catch (Exception ex)
       {
@@ -880,24 +857,19 @@ internal partial class AutoBetController
     {
       this.controller.balance = balance;
       MainConfig mainConfig = AppConfig.Instance?.MainConfig;
-      bool? isVirtual;
-      if (mainConfig == null)
-        isVirtual = new bool?();
-      else
-        isVirtual = new bool?(!mainConfig.IsReal);
-      if (isVirtual.GetValueOrDefault())
+      if (mainConfig != null && !mainConfig.IsReal)
         return;
       this.controller.BalanceChanged?.Invoke(sender, balance);
     }
 
     internal async void HandleGameStatus(object sender, string tableId, ColorScheme status, string gameId, string gameNo, uint remainedTime)
     {
-      if (!this.controller.IsMultiplayMode() && tableId != this.owner.currentTableId)
+      if (!this.controller.IsMultiplayMode() && tableId != this.controller.currentTableId)
         return;
       BetRecord bet = this.controller.progression.CurrentBet;
       // Both modes use 10 s as the minimum time left and 1 s as the wait before betting.
-      int _delay = this.controller.IsMultiplayMode() ? 10000 : 10000;
-      int _delay2 = this.controller.IsMultiplayMode() ? 1000 : 1000;
+      const int minimumTimeLeft = 10000;
+      const int betDelay = 1000;
       switch (status)
       {
         case ColorScheme.BS_POSSIBLE:
@@ -908,12 +880,12 @@ internal partial class AutoBetController
             this.controller.currentTableId = tableId;
             this.controller.tableChangePending = false;
           }
-          if (remainedTime >= (uint) _delay && this.controller.IsBettingEnabled() && !this.controller.tableChangePending && (!this.controller.IsMultiplayMode() || this.controller.currentTableId == tableId))
+          if (remainedTime >= minimumTimeLeft && this.controller.IsBettingEnabled() && !this.controller.tableChangePending && (!this.controller.IsMultiplayMode() || this.controller.currentTableId == tableId))
           {
-            this.controller.TableEvent?.Invoke((object) this.controller, AutoPlex.TableEvent.BETTING);
+            this.controller.TableEvent?.Invoke(this.controller, AutoPlex.TableEvent.BETTING);
             try
             {
-              await Task.Delay(_delay2).ContinueWith((Func<Task, Task>) (async task => await this.controller.ExecuteBetAsync(tableId, gameId))).Unwrap();
+              await Task.Delay(betDelay).ContinueWith(async task => await this.controller.ExecuteBetAsync(tableId, gameId)).Unwrap();
             }
             catch (Exception ex)
             {
@@ -928,7 +900,7 @@ internal partial class AutoBetController
           if (tableId == this.controller.currentTableId && bet.IsMirrored && bet.Stake >= 1000UL)
           {
             this.controller.progression.SetBetStatus(gameId, DisplayMode.BS_CANCEL, 0UL);
-            this.controller.BetPlaced?.Invoke((object) this.controller, tableId, gameId);
+            this.controller.BetPlaced?.Invoke(this.controller, tableId, gameId);
             this.controller.Log("  배팅 취소");
             break;
           }
@@ -941,7 +913,7 @@ internal partial class AutoBetController
             this.controller.progression.SetBetStatus(gameId, DisplayMode.BS_RESULT, 0UL);
             if (!bet.IsMirrored)
               this.controller.SetVirtualTotal(this.controller.GetVirtualTotal() + bet.Stake);
-            this.controller.BetPlaced?.Invoke((object) this.controller, tableId, gameId);
+            this.controller.BetPlaced?.Invoke(this.controller, tableId, gameId);
             this.controller.Log("  배팅 성공");
             break;
           }
@@ -955,46 +927,45 @@ internal partial class AutoBetController
     /// </summary>
     internal void HandleBetAccepted(object sender, string tableId, string gameId, uint response, ulong[] amounts, ulong total)
     {
-      if (this.controller.IsMultiplayMode() && !(this.controller.currentTableId == tableId))
+      if (this.controller.IsMultiplayMode() && this.controller.currentTableId != tableId)
         return;
-      if (!this.controller.IsMultiplayMode() && tableId != this.owner.currentTableId)
+      if (!this.controller.IsMultiplayMode() && tableId != this.controller.currentTableId)
         return;
       BetRecord bet = this.controller.progression.CurrentBet;
       if (!bet.IsMirrored || bet.Status != DisplayMode.Wait && bet.Status != DisplayMode.Bet)
         return;
       bool accepted = response == 0U;
       this.controller.progression.SetBetStatus(gameId, accepted ? DisplayMode.BetSuccess : DisplayMode.BetFail, total);
-      this.controller.BetPlaced?.Invoke((object) this.controller, tableId, gameId);
+      this.controller.BetPlaced?.Invoke(this.controller, tableId, gameId);
       this.controller.Log(accepted ? $"  배팅 성공 {total:n0}원" : $"  배팅 실패 ({response})", accepted ? LogLevel.Normal : LogLevel.Lose);
     }
 
     internal void HandleGameResult(object sender, string tableId, string gameId, string gameNo, uint gameResult)
     {
-      if (this.controller.IsMultiplayMode() && !(this.controller.currentTableId == tableId))
+      if (this.controller.IsMultiplayMode() && this.controller.currentTableId != tableId)
         return;
-      if (!this.controller.IsMultiplayMode() && tableId != this.owner.currentTableId)
+      if (!this.controller.IsMultiplayMode() && tableId != this.controller.currentTableId)
         return;
       this.controller.ApplyBetResult(tableId, gameId, gameNo, gameResult);
-      this.controller.TableEvent?.Invoke((object) this.controller, AutoPlex.TableEvent.RESULT);
+      this.controller.TableEvent?.Invoke(this.controller, AutoPlex.TableEvent.RESULT);
     }
 
     internal void HandleHistoryUpdate(object sender, string tableId, string history)
     {
       if (this.controller.IsMultiplayMode())
         return;
-      if (!this.controller.IsMultiplayMode() && tableId != this.owner.currentTableId)
+      if (!this.controller.IsMultiplayMode() && tableId != this.controller.currentTableId)
         return;
       if (history == string.Empty)
       {
         // An empty history marks a new shoe. The step reset flag is set only when NewShoeResetStep
         // is on and auto change is off.
-        int num = this.controller.IsAutoTableChange() || AppSetting.Instance?.BettingSet.NewShoeResetStep != true ? 0 : 1;
-        bool flag = num != 0;
-        this.controller.progression.OnSessionEnd(tableId, flag);
+        bool resetStep = !this.controller.IsAutoTableChange() && AppSetting.Instance?.BettingSet.NewShoeResetStep == true;
+        this.controller.progression.OnSessionEnd(tableId, resetStep);
       }
       else
         this.controller.progression.OnNotice(tableId, history);
-      this.controller.TableEvent?.Invoke((object) this.controller, AutoPlex.TableEvent.ROAD);
+      this.controller.TableEvent?.Invoke(this.controller, AutoPlex.TableEvent.ROAD);
     }
 
     /// <summary>
@@ -1003,7 +974,7 @@ internal partial class AutoBetController
     /// </summary>
     internal void HandleRoundChanged(object sender, string tableId, string gameId, string gameNo)
     {
-      if (this.controller.IsMultiplayMode() || !this.controller.IsAutoTableChange() || this.controller.tableChangePending || !(tableId == this.controller.currentTableId))
+      if (this.controller.IsMultiplayMode() || !this.controller.IsAutoTableChange() || this.controller.tableChangePending || tableId != this.controller.currentTableId)
         return;
       MoveSet moveSet = AppSetting.Instance?.MoveSet;
       if (moveSet == null || !moveSet.RoundLimit)
