@@ -18,7 +18,7 @@ namespace AutoPlex;
 internal partial class AutoBetController
 {
   private MoneySet moneyTable;
-  private bool restartRequested;
+  private bool stopRequested;
   private GameAutomation gameClient;
   private bool isStarted;
   private ulong balance;
@@ -34,7 +34,7 @@ internal partial class AutoBetController
   /// </summary>
   private SessionMode sessionMode;
 
-  private EvolutionGameAdapter c3 { get; set; }
+  private EvolutionGameAdapter evolutionClient { get; set; }
 
   public event Action<object> SessionReset;
 
@@ -158,11 +158,11 @@ internal partial class AutoBetController
     return this.multiplayMode;
   }
 
-  public void RequestRestart()
+  public void RequestStop()
   {
     if (!this.isStarted)
       return;
-    this.restartRequested = true;
+    this.stopRequested = true;
   }
 
   public void ResetStatistics()
@@ -528,32 +528,32 @@ internal partial class AutoBetController
               if (moveSet.MoveWins > 0 && this.progression.WinStreak >= moveSet.MoveWins)
               {
                 this.Log($"{moveSet.MoveWins}회 연승  방이동", LogLevel.Notice);
-                this.c3.updateRoom();
+                this.evolutionClient.updateRoom();
               }
             }
             else if (moveSet.MoveWins > 0 && this.progression.SessionWins >= moveSet.MoveWins)
             {
               this.Log($"{moveSet.MoveWins}회 당첨  방이동", LogLevel.Notice);
-              this.c3.updateRoom();
+              this.evolutionClient.updateRoom();
             }
             if (moveSet.ContLossMove)
             {
               if (moveSet.MoveLosses > 0 && this.progression.LossStreak >= moveSet.MoveLosses)
               {
                 this.Log($"{moveSet.MoveLosses}회 연패  방이동", LogLevel.Notice);
-                this.c3.updateRoom();
+                this.evolutionClient.updateRoom();
               }
             }
             else if (moveSet.MoveLosses > 0 && this.progression.SessionLosses >= moveSet.MoveLosses)
             {
               this.Log($"{moveSet.MoveLosses}회 미당  방이동", LogLevel.Notice);
-              this.c3.updateRoom();
+              this.evolutionClient.updateRoom();
             }
           }
           else
           {
             this.Log("방이동 합니다.", LogLevel.Notice);
-            this.c3.updateRoom();
+            this.evolutionClient.updateRoom();
           }
         }
         OtherSet otherSet = AppSetting.Instance?.OtherSet;
@@ -610,7 +610,7 @@ internal partial class AutoBetController
     EventRelay relay = new EventRelay();
     relay.controller = this;
     this.gameClient = new EvolutionGameAdapter();
-    this.c3 = (EvolutionGameAdapter) this.gameClient;
+    this.evolutionClient = (EvolutionGameAdapter) this.gameClient;
     if (this.gameClient == null)
       return false;
     this.sessionMode = SessionMode.None;
@@ -686,12 +686,12 @@ internal partial class AutoBetController
   /// <summary>
   /// The running session: once Stop has been asked for, it ends and AutoStopRequested fires.
   /// </summary>
-  public async Task Runt()
+  public async Task RunUntilStoppedAsync()
   {
-    while (!this.restartRequested)
+    while (!this.stopRequested)
       await Task.Delay(500);
     this.isStarted = false;
-    this.restartRequested = false;
+    this.stopRequested = false;
     this.AutoStopped(false);
   }
 
@@ -706,13 +706,13 @@ internal partial class AutoBetController
       return false;
     this.InitializeSession();
     this.isStarted = true;
-    this.restartRequested = false;
-    while (!this.restartRequested && (!ChromeMagnager.checkPopup() || !(await this.ConnectGameAsync())))
+    this.stopRequested = false;
+    while (!this.stopRequested && (!ChromeMagnager.checkPopup() || !(await this.ConnectGameAsync())))
       await Task.Delay(500);
-    bool connected = !this.restartRequested;
+    bool connected = !this.stopRequested;
     if (connected)
       this.UrlDetected?.Invoke(this, AppConfig.Instance.GameSite.Url);
-    _ = this.Runt();
+    _ = this.RunUntilStoppedAsync();
     return connected;
   }
 
@@ -808,7 +808,7 @@ internal partial class AutoBetController
       this.controller.progression.OnTableChanged(tableId);
       this.controller.currentTableId = tableId;
       if (!this.controller.IsMultiplayMode())
-        this.controller.resultHistory.TableName = this.controller.c3.tableNames.ContainsKey(tableId) ? this.controller.c3.tableNames[tableId] : tableId;
+        this.controller.resultHistory.TableName = this.controller.evolutionClient.tableNames.ContainsKey(tableId) ? this.controller.evolutionClient.tableNames[tableId] : tableId;
       this.controller.roomRegistry.Reset();
       this.controller.TableEvent?.Invoke(this.controller, AutoPlex.TableEvent.ENTER);
       this.controller.Log(this.controller.resultHistory.TableName + " >> 방 입장 성공 (" + tableId + ")");
@@ -983,7 +983,7 @@ internal partial class AutoBetController
       if (history == null || (moveSet.StartRound == 0 || history.NameLength >= moveSet.StartRound) && (moveSet.EndRound == 0 || history.NameLength <= moveSet.EndRound))
         return;
       this.controller.Log($"{moveSet.StartRound} ~ {moveSet.EndRound}회차 제한  방이동 ({history.NameLength}회차)", LogLevel.Notice);
-      this.controller.c3.updateRoom();
+      this.controller.evolutionClient.updateRoom();
     }
   }
 

@@ -255,7 +255,7 @@ public class ControllerTests
         Task<bool> waiting = controller.StartAsync();
         Thread.Sleep(700);
         Assert.False(waiting.IsCompleted);
-        controller.RequestRestart();
+        controller.RequestStop();
         Assert.True(waiting.Wait(3000));
         Assert.False(waiting.Result);
         Support.WaitFor(() => stopped == 1, "the stop while waiting");

@@ -89,7 +89,7 @@ internal static class Support
         var stopped = new TaskCompletionSource();
         Action<object, bool> onStop = (_, _) => stopped.TrySetResult();
         controller.AutoStopRequested += onStop;
-        controller.RequestRestart();
+        controller.RequestStop();
         Assert.True(stopped.Task.Wait(5000), "the session did not end");
         controller.AutoStopRequested -= onStop;
         ChromeMagnager.ClearTab();

@@ -1034,7 +1034,7 @@ public partial class MainWindow : Window
 
     private void StopButton_Click( object sender, RoutedEventArgs e )
     {
-        AutoBetController.Instance().RequestRestart();
+        AutoBetController.Instance().RequestStop();
         BetEnableSwitch.IsChecked = false;
     }
 
