@@ -19,7 +19,7 @@ public abstract class GameAutomation
     /// 베팅패널에서 칩전송.
     /// </summary>
     public abstract Task<bool> PlaceBet(int betSlot, uint chip, int count = 1);
-    public abstract Task<uint> ReadBalance(string tableId, string gameId, int betSlot, uint amount);
+    public abstract Task<uint> SendBet(string tableId, string gameId, int betSlot, uint amount);
     public abstract Task<bool> TryEnterGame(IPage popup);
     public abstract Task<bool> TryLeaveGame(IPage popup);
     public abstract Task<bool> TrySelectTable(IPage popup, string tableId, string tableName, SortOrder order);
@@ -181,14 +181,14 @@ public abstract class GameAutomation
     /// <summary>
     /// 보유금 갱신.
     /// </summary>
-    public event Action<object, ulong> TimestampReported;
+    public event Action<object, ulong> BalanceReported;
 
     public event Action<object, string, bool, string, ColorScheme, string, string, List<uint>[], uint, uint> RoundDataReceived;
-    public event Action<object, string, string, string> SeatUpdated;
+    public event Action<object, string, string, string> NewGameStarted;
     public event Action<object, string, ColorScheme, string, string, uint> StatusChanged;
     public event Action<object, string, string> ResultReceived;
     public event Action<object, string, string, string, uint> PayoutReceived;
-    public event Action<object, string, string, bool, uint> CountdownUpdated;
+    public event Action<object, string, string, bool, uint> CardDealt;
     public event Action<object, string, string, BetTally> StatisticsReceived;
     public event Action<object, string, string, uint, ulong[], ulong> HistoryReceived;
     public event Action<object, string, string> RoundEnded;
@@ -257,12 +257,12 @@ public abstract class GameAutomation
         return (code & 0x100) != 0;
     }
 
-    public static bool HasPairFlag(int code)
+    public static bool HasPlayerPairFlag(int code)
     {
         return (code & 0x200) != 0;
     }
 
-    public static bool HasBonusFlag(int code)
+    public static bool HasBankerPairFlag(int code)
     {
         return (code & 0x400) != 0;
     }
@@ -281,7 +281,7 @@ public abstract class GameAutomation
                 text += "T";
             }
 
-            if (HasPairFlag(code))
+            if (HasPlayerPairFlag(code))
             {
                 if (text != string.Empty)
                 {
@@ -291,7 +291,7 @@ public abstract class GameAutomation
                 text += "Pr";
             }
 
-            if (HasBonusFlag(code))
+            if (HasBankerPairFlag(code))
             {
                 if (text != string.Empty)
                 {
@@ -356,9 +356,9 @@ public abstract class GameAutomation
     /// <summary>
     /// 보유금 갱신.
     /// </summary>
-    public void RaiseTimestampReported(ulong value)
+    public void RaiseBalanceReported(ulong value)
     {
-        this.TimestampReported?.Invoke(this, value);
+        this.BalanceReported?.Invoke(this, value);
     }
 
     public void RaiseRoundDataReceived(string tableId, bool flag, string dealer, ColorScheme status, string betText, string resultText, List<uint>[] chips, uint chipInfo, uint deadline)
@@ -366,9 +366,9 @@ public abstract class GameAutomation
         this.RoundDataReceived?.Invoke(this, tableId, flag, dealer, status, betText, resultText, chips, chipInfo, deadline);
     }
 
-    public void RaiseSeatUpdated(string tableId, string betText, string resultText)
+    public void RaiseNewGameStarted(string tableId, string betText, string resultText)
     {
-        this.SeatUpdated?.Invoke(this, tableId, betText, resultText);
+        this.NewGameStarted?.Invoke(this, tableId, betText, resultText);
     }
 
     public void RaiseStatusChanged(string tableId, ColorScheme status, string betText, string resultText, uint deadline)
@@ -386,9 +386,9 @@ public abstract class GameAutomation
         this.PayoutReceived?.Invoke(this, tableId, info, detail, chipInfo);
     }
 
-    public void RaiseCountdownUpdated(string tableId, string info, bool running, uint seconds)
+    public void RaiseCardDealt(string tableId, string info, bool running, uint seconds)
     {
-        this.CountdownUpdated?.Invoke(this, tableId, info, running, seconds);
+        this.CardDealt?.Invoke(this, tableId, info, running, seconds);
     }
 
     public void RaiseStatisticsReceived(string tableId, string info, BetTally tally)
@@ -594,11 +594,11 @@ internal class TableRegistry
             game.TableOpened += OnTableOpened;
             game.TableClosed += OnTableClosed;
             game.RoundDataReceived += OnRoundDataReceived;
-            game.SeatUpdated += OnSeatUpdated;
+            game.NewGameStarted += OnNewGameStarted;
             game.StatusChanged += OnStatusChanged;
             game.ResultReceived += OnResultReceived;
             game.PayoutReceived += OnPayoutReceived;
-            game.CountdownUpdated += OnCountdownUpdated;
+            game.CardDealt += OnCardDealt;
             game.StatisticsReceived += OnStatisticsReceived;
             game.RoundEnded += OnRoundEnded;
         }
@@ -614,11 +614,11 @@ internal class TableRegistry
             game.TableOpened -= OnTableOpened;
             game.TableClosed -= OnTableClosed;
             game.RoundDataReceived -= OnRoundDataReceived;
-            game.SeatUpdated -= OnSeatUpdated;
+            game.NewGameStarted -= OnNewGameStarted;
             game.StatusChanged -= OnStatusChanged;
             game.ResultReceived -= OnResultReceived;
             game.PayoutReceived -= OnPayoutReceived;
-            game.CountdownUpdated -= OnCountdownUpdated;
+            game.CardDealt -= OnCardDealt;
             game.StatisticsReceived -= OnStatisticsReceived;
             game.RoundEnded -= OnRoundEnded;
         }
@@ -663,7 +663,7 @@ internal class TableRegistry
         table.ApplyRoundData(sender, tableId, flag, dealer, status, betText, resultText, chips, chipInfo, deadline);
     }
 
-    public void OnSeatUpdated(object sender, string tableId, string betText, string resultText)
+    public void OnNewGameStarted(object sender, string tableId, string betText, string resultText)
     {
         TableState table = this.GetTable(tableId);
         if (table == null)
@@ -674,7 +674,7 @@ internal class TableRegistry
             };
             this.tables.Add(tableId, table);
         }
-        table.ApplySeatUpdate(sender, tableId, betText, resultText);
+        table.ApplyNewGame(sender, tableId, betText, resultText);
     }
 
     public void OnStatusChanged(object sender, string tableId, ColorScheme status, string betText, string resultText, uint deadline)
@@ -722,7 +722,7 @@ internal class TableRegistry
         table.ApplyPayout(sender, tableId, info, detail, chipInfo);
     }
 
-    public void OnCountdownUpdated(object sender, string tableId, string info, bool running, uint seconds)
+    public void OnCardDealt(object sender, string tableId, string info, bool running, uint seconds)
     {
         TableState table = this.GetTable(tableId);
         if (table == null)
@@ -734,7 +734,7 @@ internal class TableRegistry
             this.tables.Add(tableId, table);
         }
 
-        table.ApplyCountdown(sender, tableId, info, running, seconds);
+        table.ApplyCardDealt(sender, tableId, info, running, seconds);
     }
 
     public void OnStatisticsReceived(object sender, string tableId, string info, BetTally tally)
@@ -820,12 +820,12 @@ public partial class TableState
     /// </summary>
     private uint bettingDeadline;
 
-    public static bool HasExtendedFlag(uint value)
+    public static bool HasPlayerPair(uint value)
     {
         return (value & 0x10000) == 65536;
     }
 
-    public static bool HasSecondaryFlag(uint value)
+    public static bool HasBankerPair(uint value)
     {
         return (value & 0x20000) == 131072;
     }
@@ -926,11 +926,11 @@ public partial class TableState
         if (game != null)
         {
             game.RoundDataReceived += ApplyRoundData;
-            game.SeatUpdated += ApplySeatUpdate;
+            game.NewGameStarted += ApplyNewGame;
             game.StatusChanged += ApplyStatusChange;
             game.ResultReceived += ApplyResult;
             game.PayoutReceived += ApplyPayout;
-            game.CountdownUpdated += ApplyCountdown;
+            game.CardDealt += ApplyCardDealt;
             game.StatisticsReceived += ApplyStatistics;
             game.RoundEnded += ApplyRoundEnd;
         }
@@ -944,11 +944,11 @@ public partial class TableState
         if (game != null)
         {
             game.RoundDataReceived -= ApplyRoundData;
-            game.SeatUpdated -= ApplySeatUpdate;
+            game.NewGameStarted -= ApplyNewGame;
             game.StatusChanged -= ApplyStatusChange;
             game.ResultReceived -= ApplyResult;
             game.PayoutReceived -= ApplyPayout;
-            game.CountdownUpdated -= ApplyCountdown;
+            game.CardDealt -= ApplyCardDealt;
             game.StatisticsReceived -= ApplyStatistics;
             game.RoundEnded -= ApplyRoundEnd;
         }
@@ -993,7 +993,7 @@ public partial class TableState
     /// <summary>
     /// 게임방 페이로드에 딜링 리셋 패킷.
     /// </summary>
-    public void ApplySeatUpdate(object sender, string tableId, string betText, string resultText)
+    public void ApplyNewGame(object sender, string tableId, string betText, string resultText)
     {
         if (this.TableId != tableId)
         {
@@ -1067,7 +1067,7 @@ public partial class TableState
     /// A dealt card (1 to 52; 0 is face down) goes into the first free cell of its hand's row:
     /// row 1 when flag is set, else row 0. A full row drops it.
     /// </summary>
-    public void ApplyCountdown(object sender, string tableId, string gameId, bool flag, uint card)
+    public void ApplyCardDealt(object sender, string tableId, string gameId, bool flag, uint card)
     {
         int row = flag ? 1 : 0;
         for (int j = 0; card != 0 && j < this.ChipGrid.GetLength(1); j++)

@@ -36,11 +36,11 @@ public class BetRecord
             {
                 total += Stake;
             }
-            if (GameAutomation.HasPairFlag(Target))
+            if (GameAutomation.HasPlayerPairFlag(Target))
             {
                 total += Stake;
             }
-            if (GameAutomation.HasBonusFlag(Target))
+            if (GameAutomation.HasBankerPairFlag(Target))
             {
                 total += Stake;
             }
@@ -133,14 +133,14 @@ public class BetRecord
                     Payout += (ulong)((double)Stake * ((resultCode == 84) ? 8.0 : 0.0));
                 }
 
-                if (GameAutomation.HasPairFlag(Target))
+                if (GameAutomation.HasPlayerPairFlag(Target))
                 {
-                    Payout += (ulong)((double)Stake * (TableState.HasExtendedFlag(result) ? 11.0 : 0.0));
+                    Payout += (ulong)((double)Stake * (TableState.HasPlayerPair(result) ? 11.0 : 0.0));
                 }
 
-                if (GameAutomation.HasBonusFlag(Target))
+                if (GameAutomation.HasBankerPairFlag(Target))
                 {
-                    Payout += (ulong)((double)Stake * (TableState.HasSecondaryFlag(result) ? 11.0 : 0.0));
+                    Payout += (ulong)((double)Stake * (TableState.HasBankerPair(result) ? 11.0 : 0.0));
                 }
 
                 Outcome = ((Payout == staked) ? 84 : ((Payout > staked) ? 87 : 76));

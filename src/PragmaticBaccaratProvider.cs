@@ -125,7 +125,7 @@ internal class PragmaticBaccaratProvider : GameAutomation
     /// <summary>
     ///     배팅: the stake goes out as chips on the bet panel; the placed sum is returned.
     /// </summary>
-    public override async Task<uint> ReadBalance(string tableId, string gameId, int betSlot, uint amount)
+    public override async Task<uint> SendBet(string tableId, string gameId, int betSlot, uint amount)
     {
         return await BetByChips(betSlot, amount);
     }
@@ -567,7 +567,7 @@ internal class PragmaticBaccaratProvider : GameAutomation
             if (num >= 0.0)
             {
                 // The cast drops the fraction, so 1234.56 is raised as 1234.
-                RaiseTimestampReported((ulong)num);
+                RaiseBalanceReported((ulong)num);
             }
         }
         catch
@@ -818,7 +818,7 @@ internal class PragmaticBaccaratProvider : GameAutomation
         var value2 = element.Attributes["table"]?.Value;
         // A new game starts with all bet totals at zero.
         betTotals.Reset();
-        RaiseSeatUpdated(value2 ?? "", value ?? "", innerText ?? "");
+        RaiseNewGameStarted(value2 ?? "", value ?? "", innerText ?? "");
     }
 
     private void OnTimer(XmlElement element)
@@ -982,7 +982,7 @@ internal class PragmaticBaccaratProvider : GameAutomation
                 return num5 * 13 + result;
             };
             var num2 = @func(element.Attributes["sc"]?.Value ?? "");
-            RaiseCountdownUpdated(value2 ?? "", "", num != 0, (uint)num2);
+            RaiseCardDealt(value2 ?? "", "", num != 0, (uint)num2);
         }
         catch
         {

@@ -308,7 +308,7 @@ internal partial class AutoBetController
     {
       if (this.gameClient != null)
       {
-        result = await this.gameClient.ReadBalance(tableId, gameId, target, amount);
+        result = await this.gameClient.SendBet(tableId, gameId, target, amount);
         // Only real sends move lastBetTime, which drives the 150 s keep-alive check.
         this.lastBetTime = DateTime.Now;
       }
@@ -626,12 +626,12 @@ internal partial class AutoBetController
     this.gameClient.ServerFound += relay.HandleTableEntered;
     this.gameClient.ConnectionChanged += relay.HandleTableLeft;
     this.gameClient.RoundDataReceived += relay.HandleBettingWindow;
-    this.gameClient.TimestampReported += relay.HandleBalanceChanged;
+    this.gameClient.BalanceReported += relay.HandleBalanceChanged;
     this.gameClient.StatusChanged += relay.HandleGameStatus;
     this.gameClient.PayoutReceived += relay.HandleGameResult;
     this.gameClient.ResultReceived += relay.HandleHistoryUpdate;
     this.gameClient.HistoryReceived += relay.HandleBetAccepted;
-    this.gameClient.SeatUpdated += relay.HandleRoundChanged;
+    this.gameClient.NewGameStarted += relay.HandleRoundChanged;
     return true;
   }
 

@@ -16,12 +16,12 @@ public class AdapterTests
         game.RoundDataReceived += (_, id, active, dealer, status, gameId, number, cards, result, ms) =>
             seen.Add($"RoundDataReceived({id},{active},{dealer},{status},{gameId},{number},{string.Join(",", cards[0])}|{string.Join(",", cards[1])},0x{result:X},{ms})");
         game.StatusChanged += (_, id, status, gameId, number, ms) => seen.Add($"StatusChanged({id},{status},{gameId},{number},{ms})");
-        game.SeatUpdated += (_, id, gameId, number) => seen.Add($"SeatUpdated({id},{gameId},{number})");
+        game.NewGameStarted += (_, id, gameId, number) => seen.Add($"NewGameStarted({id},{gameId},{number})");
         game.ResultReceived += (_, id, road) => seen.Add($"ResultReceived({id},{road})");
-        game.CountdownUpdated += (_, id, gameId, side, card) => seen.Add($"CountdownUpdated({id},{gameId},{side},{card})");
+        game.CardDealt += (_, id, gameId, side, card) => seen.Add($"CardDealt({id},{gameId},{side},{card})");
         game.StatisticsReceived += (_, id, gameId, tally) => seen.Add($"StatisticsReceived({id},{gameId},{tally.RoundCount},P={tally.Player.Amount}/{tally.Player.WinCount}/{tally.Player.LossCount})");
         game.HistoryReceived += (_, id, gameId, code, amounts, total) => seen.Add($"HistoryReceived({id},{gameId},{code},{string.Join(",", amounts)},{total})");
-        game.TimestampReported += (_, balance) => seen.Add($"TimestampReported({balance})");
+        game.BalanceReported += (_, balance) => seen.Add($"BalanceReported({balance})");
         game.PayoutReceived += (_, id, gameId, number, result) => seen.Add($"PayoutReceived({id},{gameId},{number},0x{result:X})");
         return seen;
     }
@@ -43,16 +43,16 @@ public class AdapterTests
             ("""{"type":"baccarat.tableState","args":{"tableId":"tbl1","active":true,"dealer":{"screenName":"Kim"},"currentGame":{"betting":"BetsOpen","dealing":"Idle","gameId":"g1","gameNumber":"n1","timeRemaining":15000,"gameData":{"playerHand":{"cards":[1,13]},"bankerHand":{"cards":[52]},"result":{"winner":"Banker","playerPair":false,"bankerPair":true}}}}}""",
                 "RoundDataReceived(tbl1,True,Kim,Betting,g1,n1,1,13|52,0x20042,15000)"),
             ("""{"type":"baccarat.gameState","args":{"tableId":"tbl1","betting":"BetsClosed","dealing":"Revealing","gameId":"g1","gameNumber":"n1","timeRemaining":0}}""", "StatusChanged(tbl1,CardOpened,g1,n1,0)"),
-            ("""{"type":"baccarat.newGame","args":{"tableId":"tbl1","gameId":"g2","gameNumber":"n2"}}""", "SeatUpdated(tbl1,g2,n2)"),
+            ("""{"type":"baccarat.newGame","args":{"tableId":"tbl1","gameId":"g2","gameNumber":"n2"}}""", "NewGameStarted(tbl1,g2,n2)"),
             ("""{"type":"baccarat.encodedShoeState","args":{"tableId":"tbl1","history":"%F$H$r"}}""", "ResultReceived(tbl1,BPT)"),
-            ("""{"type":"baccarat.cardDealt","args":{"tableId":"tbl1","gameId":"g1","card":"KD","spot":"Banker"}}""", "CountdownUpdated(tbl1,g1,True,52)"),
+            ("""{"type":"baccarat.cardDealt","args":{"tableId":"tbl1","gameId":"g1","card":"KD","spot":"Banker"}}""", "CardDealt(tbl1,g1,True,52)"),
             ("""{"type":"baccarat.bettingStats","args":{"tableId":"tbl1","gameId":"g1","bettors":12,"watchers":40,"stats":{"Player":{"amount":1500.5,"players":5,"percentage":40}}}}""", "StatisticsReceived(tbl1,g1,12,P=1500.5/5/40)"),
             ("""{"type":"baccarat.playerBettingState","args":{"tableId":"tbl1","gameId":"g1","state":{"status":"Accepted","acceptedBets":{"Banker":{"amount":10000}},"totalAmount":10000,"balance":990000}}}""",
-                "HistoryReceived(tbl1,g1,0,0,10000,0,0,0,0,10000) TimestampReported(990000)"),
+                "HistoryReceived(tbl1,g1,0,0,10000,0,0,0,0,10000) BalanceReported(990000)"),
             ("""{"type":"baccarat.playerBettingState","args":{"tableId":"tbl1","gameId":"g1","state":{"status":"Rejected","rejectedBets":{"Banker":{"amount":10000,"error":"InsufficientFunds"}},"totalAmount":0}}}""",
                 "HistoryReceived(tbl1,g1,1,0,10000,0,0,0,0,0)"),
             ("""{"type":"baccarat.resolved","args":{"tableId":"tbl1","gameId":"g1","gameNumber":"n1","result":{"winner":"Player","playerPair":true,"bankerPair":false}}}""", "PayoutReceived(tbl1,g1,n1,0x10050)"),
-            ("""{"type":"balanceUpdated","args":{"balance":"123456.7"}}""", "TimestampReported(123456)"),
+            ("""{"type":"balanceUpdated","args":{"balance":"123456.7"}}""", "BalanceReported(123456)"),
             ("""{"type":"baccarat.newGame","args":{"tableId":"tbl1"}}""", ""),
             ("""{"type":"baccarat.resolved",""", ""),
         };
@@ -86,11 +86,11 @@ public class AdapterTests
             ("""{"tableId":"op1","gameResult":[{"winner":"PLAYER_WIN"}]}""", "PlayerInfoChanged(pt1,P,True)"),
             ("""{"tableId":"op1","tableType":"BACCARAT","tableSubtype":"speedbaccarat","tableName":"Speed 1","tableOpen":true,"tableLimits":{"minBet":1000,"maxBet":5000000},"gameResult":[],"statistics":"[[\"B00\",\"B00\",\"P00\",\"\",\"\",\"\"],[\"B01\",\"\",\"\",\"\",\"\",\"\"]]"}""",
                 "PlayerRegistered(pt1,,Speed 1,Baccarat,1000,5000000) PlayerInfoChanged(pt1,BBBT,False) PlayerStatusChanged(pt1,ROOM_NORMAL,)"),
-            ("""<game id="G100" table="pt1">1001</game>""", "SeatUpdated(pt1,G100,1001)"),
+            ("""<game id="G100" table="pt1">1001</game>""", "NewGameStarted(pt1,G100,1001)"),
             ("""<timer id="G100" table="pt1">15</timer>""", "StatusChanged(pt1,Betting,G100,,15000)"),
             ("""<betsclosed table="pt1"/>""", "StatusChanged(pt1,BettingClosed,,,0)"),
             ("""<bets table="pt1"><bet betcode="1" amount="10000"/></bets>""", "HistoryReceived(pt1,,0,0,10000,0,0,0,0,10000)"),
-            ("""<card table="pt1" place="player" sc="KD"/>""", "CountdownUpdated(pt1,,True,52)"),
+            ("""<card table="pt1" place="player" sc="KD"/>""", "CardDealt(pt1,,True,52)"),
             ("""<statistic table="pt1">{"beadPlate":[["B","R","G","-"],["R"]]}</statistic>""", "ResultReceived(pt1,PBTB)"),
             ("""<gameresult table="pt1" id="G100" time="12:00:05" result="banker" player_pair="true" banker_pair="true"/>""", "PayoutReceived(pt1,G100,12:00:05,0x30042)"),
             ("""<gameresult table="pt1" """, ""),

@@ -65,7 +65,7 @@ public class RuleTests
     {
         var table = new TableState();
         table.ApplyResult(null, "t", road);
-        table.ApplySeatUpdate(null, "t", "g", "n");
+        table.ApplyNewGame(null, "t", "g", "n");
         return table;
     }
 
