@@ -145,8 +145,7 @@ public abstract class GameAutomation
                     await Task.Delay(100);
                 }
             }
-            int num = i + 1;
-            i = num;
+            i++;
         }
         return betmoney;
     }
@@ -205,35 +204,35 @@ public abstract class GameAutomation
         {
             case JsonValueKind.String:
                 {
-                    string getString = element.GetString();
-                    if (int.TryParse(getString, out var result))
+                    string text = element.GetString();
+                    if (int.TryParse(text, out var integer))
                     {
-                        return result;
+                        return integer;
                     }
 
-                    if (double.TryParse(getString, out var result2))
+                    if (double.TryParse(text, out var number))
                     {
-                        return result2;
+                        return number;
                     }
 
                     break;
                 }
             case JsonValueKind.Number:
                 {
-                    if (element.TryGetInt32(out var value))
+                    if (element.TryGetInt32(out var int32))
                     {
-                        return (double)value;
+                        return int32;
                     }
 
                     // Int64 values beyond 2^53 lose precision when returned as double.
-                    if (element.TryGetInt64(out var value2))
+                    if (element.TryGetInt64(out var int64))
                     {
-                        return value2;
+                        return int64;
                     }
 
-                    if (element.TryGetDouble(out var value3))
+                    if (element.TryGetDouble(out var number))
                     {
-                        return value3;
+                        return number;
                     }
 
                     break;
@@ -246,7 +245,7 @@ public abstract class GameAutomation
     public static bool IsBettingCode(int code)
     {
         // Only the low byte is compared, so the flag bits 0x100 to 0x400 do not affect this test.
-        return (code & 0xFF) == 67;
+        return (code & 0xFF) == 'C';
     }
 
     /// <summary>
@@ -268,7 +267,7 @@ public abstract class GameAutomation
     }
 
     /// <summary>
-    /// If the low byte is 67, the flags are listed in the order T, Pr, Br, separated by spaces. For
+    /// If the low byte is 'C', the flags are listed in the order T, Pr, Br, separated by spaces. For
     /// example, 0x743 gives "T Pr Br", and 0x043 with no flags gives an empty string.
     /// </summary>
     public static string DescribeBetCode(int code)
@@ -303,9 +302,9 @@ public abstract class GameAutomation
         }
         else
         {
-            // Outside the 67 case, only 66 maps to "B" and every other code, whatever it is, maps
+            // Outside the 'C' case, only 'B' maps to "B" and every other code, whatever it is, maps
             // to "P".
-            text = ((code == 66) ? "B" : "P");
+            text = code == 'B' ? "B" : "P";
         }
 
         return text;
@@ -361,44 +360,44 @@ public abstract class GameAutomation
         this.BalanceReported?.Invoke(this, value);
     }
 
-    public void RaiseRoundDataReceived(string tableId, bool flag, string dealer, ColorScheme status, string betText, string resultText, List<uint>[] chips, uint chipInfo, uint deadline)
+    public void RaiseRoundDataReceived(string tableId, bool active, string dealer, ColorScheme status, string gameId, string gameNumber, List<uint>[] cards, uint result, uint timeRemaining)
     {
-        this.RoundDataReceived?.Invoke(this, tableId, flag, dealer, status, betText, resultText, chips, chipInfo, deadline);
+        this.RoundDataReceived?.Invoke(this, tableId, active, dealer, status, gameId, gameNumber, cards, result, timeRemaining);
     }
 
-    public void RaiseNewGameStarted(string tableId, string betText, string resultText)
+    public void RaiseNewGameStarted(string tableId, string gameId, string gameNumber)
     {
-        this.NewGameStarted?.Invoke(this, tableId, betText, resultText);
+        this.NewGameStarted?.Invoke(this, tableId, gameId, gameNumber);
     }
 
-    public void RaiseStatusChanged(string tableId, ColorScheme status, string betText, string resultText, uint deadline)
+    public void RaiseStatusChanged(string tableId, ColorScheme status, string gameId, string gameNumber, uint timeRemaining)
     {
-        this.StatusChanged?.Invoke(this, tableId, status, betText, resultText, deadline);
+        this.StatusChanged?.Invoke(this, tableId, status, gameId, gameNumber, timeRemaining);
     }
 
-    public void RaiseResultReceived(string tableId, string rawCode)
+    public void RaiseResultReceived(string tableId, string road)
     {
-        this.ResultReceived?.Invoke(this, tableId, rawCode);
+        this.ResultReceived?.Invoke(this, tableId, road);
     }
 
-    public void RaisePayoutReceived(string tableId, string info, string detail, uint chipInfo)
+    public void RaisePayoutReceived(string tableId, string gameId, string gameNumber, uint result)
     {
-        this.PayoutReceived?.Invoke(this, tableId, info, detail, chipInfo);
+        this.PayoutReceived?.Invoke(this, tableId, gameId, gameNumber, result);
     }
 
-    public void RaiseCardDealt(string tableId, string info, bool running, uint seconds)
+    public void RaiseCardDealt(string tableId, string gameId, bool side, uint card)
     {
-        this.CardDealt?.Invoke(this, tableId, info, running, seconds);
+        this.CardDealt?.Invoke(this, tableId, gameId, side, card);
     }
 
-    public void RaiseStatisticsReceived(string tableId, string info, BetTally tally)
+    public void RaiseStatisticsReceived(string tableId, string gameId, BetTally tally)
     {
-        this.StatisticsReceived?.Invoke(this, tableId, info, tally);
+        this.StatisticsReceived?.Invoke(this, tableId, gameId, tally);
     }
 
-    public void RaiseHistoryReceived(string tableId, string info, uint count, ulong[] values, ulong total)
+    public void RaiseHistoryReceived(string tableId, string gameId, uint response, ulong[] amounts, ulong total)
     {
-        this.HistoryReceived?.Invoke(this, tableId, info, count, values, total);
+        this.HistoryReceived?.Invoke(this, tableId, gameId, response, amounts, total);
     }
 
     public void RaiseRoundEnded(string tableId, string dealer)
@@ -411,19 +410,19 @@ public abstract class GameAutomation
         this.ChipsRefreshed?.Invoke(this);
     }
 
-    public void RaisePlayerRegistered(string playerId, string nickname, string name, SortOrder order, uint amount, uint limit, bool firstFlag, bool secondFlag, int index)
+    public void RaisePlayerRegistered(string tableId, string subId, string name, SortOrder order, uint minBet, uint maxBet, bool firstFlag, bool open, int index)
     {
-        this.PlayerRegistered?.Invoke(this, playerId, nickname, name, order, amount, limit, firstFlag, secondFlag, index);
+        this.PlayerRegistered?.Invoke(this, tableId, subId, name, order, minBet, maxBet, firstFlag, open, index);
     }
 
-    public void RaisePlayerInfoChanged(string playerId, string text, bool append = false)
+    public void RaisePlayerInfoChanged(string tableId, string road, bool append = false)
     {
-        this.PlayerInfoChanged?.Invoke(this, playerId, text, append);
+        this.PlayerInfoChanged?.Invoke(this, tableId, road, append);
     }
 
-    public void RaisePlayerStatusChanged(string playerId, RoomStatus level, string message)
+    public void RaisePlayerStatusChanged(string tableId, RoomStatus status, string dealer)
     {
-        this.PlayerStatusChanged?.Invoke(this, playerId, level, message);
+        this.PlayerStatusChanged?.Invoke(this, tableId, status, dealer);
     }
 }
 
@@ -477,9 +476,9 @@ internal class PlayerRegistry
         this.players.Clear();
     }
 
-    public PlayerEntry GetPlayer(string playerId)
+    public PlayerEntry GetPlayer(string tableId)
     {
-        if (!this.players.TryGetValue(playerId, out PlayerEntry value))
+        if (!this.players.TryGetValue(tableId, out PlayerEntry value))
         {
             return null;
         }
@@ -487,10 +486,10 @@ internal class PlayerRegistry
         return value;
     }
 
-    public string GetPlayerNickname(string playerId)
+    public string GetPlayerName(string tableId)
     {
-        // An unknown player gives an empty string, never null.
-        PlayerEntry entry = this.GetPlayer(playerId);
+        // An unknown table gives an empty string, never null.
+        PlayerEntry entry = this.GetPlayer(tableId);
         if (entry == null)
         {
             return "";
@@ -499,81 +498,81 @@ internal class PlayerRegistry
         return entry.Name;
     }
 
-    public void OnPlayerRegistered(object sender, string playerId, string nickname, string name, SortOrder order, uint amount, uint limit, bool firstFlag, bool secondFlag, int index)
+    public void OnPlayerRegistered(object sender, string tableId, string subId, string name, SortOrder order, uint minBet, uint maxBet, bool firstFlag, bool open, int index)
     {
         PlayerEntry entry = new PlayerEntry
         {
-            PlayerId = playerId,
-            Nickname = nickname,
+            TableId = tableId,
+            SubId = subId,
             Name = name,
             Order = order,
-            Amount = amount,
-            Limit = limit
+            MinBet = minBet,
+            MaxBet = maxBet
         };
-        // Registering again replaces the entry, dropping its pending text and status. The two
-        // flags and the index are not stored.
-        this.players[playerId] = entry;
+        // Registering again replaces the entry, dropping its road and status. The two flags and
+        // the index are not stored.
+        this.players[tableId] = entry;
     }
 
-    public void OnPlayerInfoChanged(object sender, string playerId, string text, bool append)
+    public void OnPlayerInfoChanged(object sender, string tableId, string road, bool append)
     {
-        // Info for a player that has not been registered is dropped.
-        PlayerEntry entry = this.players.GetValueOrDefault(playerId);
+        // A road for a table that has not been registered is dropped.
+        PlayerEntry entry = this.players.GetValueOrDefault(tableId);
         if (entry != null)
         {
             if (append)
             {
-                entry.SetPendingText(entry.GetPendingText() + text);
+                entry.SetRoad(entry.GetRoad() + road);
             }
             else
             {
-                entry.SetPendingText(text);
+                entry.SetRoad(road);
             }
         }
     }
 
-    public void OnPlayerStatusChanged(object sender, string playerId, RoomStatus level, string message)
+    public void OnPlayerStatusChanged(object sender, string tableId, RoomStatus status, string dealer)
     {
-        // Status for a player that has not been registered is dropped.
-        PlayerEntry entry = this.players.GetValueOrDefault(playerId);
+        // Status for a table that has not been registered is dropped.
+        PlayerEntry entry = this.players.GetValueOrDefault(tableId);
         if (entry != null)
         {
-            entry.Status = level;
-            entry.StatusMessage = message;
+            entry.Status = status;
+            entry.Dealer = dealer;
         }
     }
 }
 public class PlayerEntry
 {
     public SortOrder Order;
-    public uint Amount;
-    public uint Limit;
+    public uint MinBet;
+    public uint MaxBet;
     public RoomStatus Status;
-    public string PlayerId = "";
-    public string Nickname = "";
-    private string pendingText = "";
+    public string TableId = "";
+    public string SubId = "";
+    private string road = "";
     public string Name = "";
-    public string StatusMessage = "";
-    private ulong pendingChangedAt;
+    public string Dealer = "";
+    private ulong roadChangedAt;
 
-    public string GetPendingText()
+    public string GetRoad()
     {
-        return this.pendingText;
+        return this.road;
     }
 
-    public void SetPendingText(string text)
+    public void SetRoad(string road)
     {
-        // Every change to the text restarts the elapsed timer, including appends.
-        this.pendingText = text;
-        this.pendingChangedAt = (ulong)Environment.TickCount64;
+        // Every change to the road restarts the elapsed timer, including appends.
+        this.road = road;
+        this.roadChangedAt = (ulong)Environment.TickCount64;
     }
 
     public ulong GetElapsedMs()
     {
-        // ulong.MaxValue means the text has never been set.
-        if (this.pendingChangedAt != 0UL)
+        // ulong.MaxValue means the road has never been set.
+        if (this.roadChangedAt != 0UL)
         {
-            return (ulong)Environment.TickCount64 - this.pendingChangedAt;
+            return (ulong)Environment.TickCount64 - this.roadChangedAt;
         }
 
         return ulong.MaxValue;
@@ -648,7 +647,7 @@ internal class TableRegistry
     /// Any round event for an unseen id creates a bare entry with no name, so entries can exist
     /// before TableOpened.
     /// </summary>
-    public void OnRoundDataReceived(object sender, string tableId, bool flag, string dealer, ColorScheme status, string betText, string resultText, List<uint>[] chips, uint chipInfo, uint deadline)
+    public void OnRoundDataReceived(object sender, string tableId, bool active, string dealer, ColorScheme status, string gameId, string gameNumber, List<uint>[] cards, uint result, uint timeRemaining)
     {
         TableState table = this.GetTable(tableId);
         if (table == null)
@@ -660,10 +659,10 @@ internal class TableRegistry
             this.tables.Add(tableId, table);
         }
 
-        table.ApplyRoundData(sender, tableId, flag, dealer, status, betText, resultText, chips, chipInfo, deadline);
+        table.ApplyRoundData(sender, tableId, active, dealer, status, gameId, gameNumber, cards, result, timeRemaining);
     }
 
-    public void OnNewGameStarted(object sender, string tableId, string betText, string resultText)
+    public void OnNewGameStarted(object sender, string tableId, string gameId, string gameNumber)
     {
         TableState table = this.GetTable(tableId);
         if (table == null)
@@ -674,10 +673,10 @@ internal class TableRegistry
             };
             this.tables.Add(tableId, table);
         }
-        table.ApplyNewGame(sender, tableId, betText, resultText);
+        table.ApplyNewGame(sender, tableId, gameId, gameNumber);
     }
 
-    public void OnStatusChanged(object sender, string tableId, ColorScheme status, string betText, string resultText, uint deadline)
+    public void OnStatusChanged(object sender, string tableId, ColorScheme status, string gameId, string gameNumber, uint timeRemaining)
     {
         TableState table = this.GetTable(tableId);
         if (table == null)
@@ -689,10 +688,10 @@ internal class TableRegistry
             this.tables.Add(tableId, table);
         }
 
-        table.ApplyStatusChange(sender, tableId, status, betText, resultText, deadline);
+        table.ApplyStatusChange(sender, tableId, status, gameId, gameNumber, timeRemaining);
     }
 
-    public void OnResultReceived(object sender, string tableId, string rawCode)
+    public void OnResultReceived(object sender, string tableId, string road)
     {
         TableState table = this.GetTable(tableId);
         if (table == null)
@@ -704,10 +703,10 @@ internal class TableRegistry
             this.tables.Add(tableId, table);
         }
 
-        table.ApplyResult(sender, tableId, rawCode);
+        table.ApplyResult(sender, tableId, road);
     }
 
-    public void OnPayoutReceived(object sender, string tableId, string info, string detail, uint chipInfo)
+    public void OnPayoutReceived(object sender, string tableId, string gameId, string gameNumber, uint result)
     {
         TableState table = this.GetTable(tableId);
         if (table == null)
@@ -719,10 +718,10 @@ internal class TableRegistry
             this.tables.Add(tableId, table);
         }
 
-        table.ApplyPayout(sender, tableId, info, detail, chipInfo);
+        table.ApplyPayout(sender, tableId, gameId, gameNumber, result);
     }
 
-    public void OnCardDealt(object sender, string tableId, string info, bool running, uint seconds)
+    public void OnCardDealt(object sender, string tableId, string gameId, bool side, uint card)
     {
         TableState table = this.GetTable(tableId);
         if (table == null)
@@ -734,10 +733,10 @@ internal class TableRegistry
             this.tables.Add(tableId, table);
         }
 
-        table.ApplyCardDealt(sender, tableId, info, running, seconds);
+        table.ApplyCardDealt(sender, tableId, gameId, side, card);
     }
 
-    public void OnStatisticsReceived(object sender, string tableId, string info, BetTally tally)
+    public void OnStatisticsReceived(object sender, string tableId, string gameId, BetTally tally)
     {
         TableState table = this.GetTable(tableId);
         if (table == null)
@@ -749,7 +748,7 @@ internal class TableRegistry
             this.tables.Add(tableId, table);
         }
 
-        table.ApplyStatistics(sender, tableId, info, tally);
+        table.ApplyStatistics(sender, tableId, gameId, tally);
     }
 
     public void OnRoundEnded(object sender, string tableId, string dealer)
@@ -804,15 +803,15 @@ public partial class TableState
     public string TableName = "";
     public string Dealer = "";
     public string TableId = "";
-    public string LastBetText = "";
-    public string LastResultText = "";
-    public uint[,] ChipGrid = new uint[2, 3];
-    public string RawCode = "";
+    public string GameId = "";
+    public string GameNumber = "";
+    public uint[,] Cards = new uint[2, 3];
+    public string Road = "";
     public ColorScheme Status;
-    private int filledCount = 0;
-    public int ChipTotal;
-    public int NameLength;
-    public int DisplayLength;
+    private int dealtCount = 0;
+    public int ResultCode;
+    public int RoundNumber;
+    public int RoundNumberWithoutTies;
     private long deadlineStartedAt;
     public BetTally Tally = new BetTally();
     /// <summary>
@@ -822,12 +821,12 @@ public partial class TableState
 
     public static bool HasPlayerPair(uint value)
     {
-        return (value & 0x10000) == 65536;
+        return (value & 0x10000) != 0;
     }
 
     public static bool HasBankerPair(uint value)
     {
-        return (value & 0x20000) == 131072;
+        return (value & 0x20000) != 0;
     }
 
     /// <summary>
@@ -845,10 +844,10 @@ public partial class TableState
     {
         if (this.Status == ColorScheme.Betting)
         {
-            uint num = (uint)(Environment.TickCount64 - this.deadlineStartedAt);
-            if (num <= this.bettingDeadline)
+            uint elapsed = (uint)(Environment.TickCount64 - this.deadlineStartedAt);
+            if (elapsed <= this.bettingDeadline)
             {
-                return this.bettingDeadline - num;
+                return this.bettingDeadline - elapsed;
             }
         }
         return 0u;
@@ -867,16 +866,16 @@ public partial class TableState
         }
     }
 
-    public string GetCleanedName()
+    public string GetRoadWithoutTies()
     {
-        return this.RawCode.Replace("T", "");
+        return this.Road.Replace("T", "");
     }
 
-    public List<string> SplitBetCodes()
+    public List<string> SplitRuns()
     {
         List<string> stringList = new List<string>();
         string body = "";
-        foreach (char item in this.RawCode)
+        foreach (char item in this.Road)
         {
             if (item == 'B' || item == 'P')
             {
@@ -906,14 +905,14 @@ public partial class TableState
         this.TableName = "";
         this.Dealer = "";
         this.TableId = "";
-        this.LastBetText = "";
-        this.LastResultText = "";
-        this.RawCode = "";
+        this.GameId = "";
+        this.GameNumber = "";
+        this.Road = "";
         this.Status = ColorScheme.None;
-        this.ClearChipGrid();
-        this.ChipTotal = 0;
-        this.NameLength = 0;
-        this.DisplayLength = 0;
+        this.ClearCards();
+        this.ResultCode = 0;
+        this.RoundNumber = 0;
+        this.RoundNumberWithoutTies = 0;
     }
 
     /// <summary>
@@ -954,14 +953,14 @@ public partial class TableState
         }
     }
 
-    private void ClearChipGrid()
+    private void ClearCards()
     {
-        this.filledCount = 0;
-        for (int num = 0; num < this.ChipGrid.GetLength(0); num++)
+        this.dealtCount = 0;
+        for (int row = 0; row < this.Cards.GetLength(0); row++)
         {
-            for (int num2 = 0; num2 < this.ChipGrid.GetLength(1); num2++)
+            for (int column = 0; column < this.Cards.GetLength(1); column++)
             {
-                this.ChipGrid[num, num2] = 0u;
+                this.Cards[row, column] = 0u;
             }
         }
     }
@@ -969,86 +968,86 @@ public partial class TableState
     /// <summary>
     /// 게임방 페이로드.
     /// </summary>
-    public void ApplyRoundData(object sender, string tableId, bool flag, string dealer, ColorScheme status, string betText, string resultText, List<uint>[] chips, uint chipInfo, uint deadline)
+    public void ApplyRoundData(object sender, string tableId, bool active, string dealer, ColorScheme status, string gameId, string gameNumber, List<uint>[] cards, uint result, uint timeRemaining)
     {
         this.TableId = tableId;
         this.Dealer = dealer;
         this.Status = status;
-        this.LastBetText = betText;
-        this.LastResultText = resultText;
-        // Only the low 16 bits are kept. For example, 0x10005 gives ChipTotal 5.
-        this.ChipTotal = TableState.GetLowWord(chipInfo);
-        // Cells that chips does not cover become 0, and entries past the 2×3 grid are dropped. The
-        // chips array and each of its first two rows must be non-null.
-        for (int i = 0; i < this.ChipGrid.GetLength(0); i++)
+        this.GameId = gameId;
+        this.GameNumber = gameNumber;
+        // Only the low 16 bits are kept. For example, 0x10005 gives ResultCode 5.
+        this.ResultCode = TableState.GetLowWord(result);
+        // Cells that cards does not cover become 0, and entries past the 2×3 grid are dropped. The
+        // cards array and each of its first two rows must be non-null.
+        for (int i = 0; i < this.Cards.GetLength(0); i++)
         {
-            for (int j = 0; j < this.ChipGrid.GetLength(1); j++)
+            for (int j = 0; j < this.Cards.GetLength(1); j++)
             {
-                this.ChipGrid[i, j] = ((i >= chips.Count() || j >= chips[i].Count) ? 0u : chips[i][j]);
+                this.Cards[i, j] = ((i >= cards.Count() || j >= cards[i].Count) ? 0u : cards[i][j]);
             }
         }
-        this.SetBettingDeadline(deadline);
+        this.SetBettingDeadline(timeRemaining);
     }
 
     /// <summary>
     /// 게임방 페이로드에 딜링 리셋 패킷.
     /// </summary>
-    public void ApplyNewGame(object sender, string tableId, string betText, string resultText)
+    public void ApplyNewGame(object sender, string tableId, string gameId, string gameNumber)
     {
         if (this.TableId != tableId)
         {
             this.TableId = tableId;
         }
 
-        this.LastBetText = betText;
-        this.LastResultText = resultText;
+        this.GameId = gameId;
+        this.GameNumber = gameNumber;
         this.Status = ColorScheme.DealCardsWait;
-        this.ClearChipGrid();
+        this.ClearCards();
         this.Tally.Reset();
-        // For example, RawCode "BPT" gives NameLength 4 and DisplayLength 3, because the cleaned
-        // name drops every T.
-        this.NameLength = this.RawCode.Length + 1;
-        this.DisplayLength = this.GetCleanedName().Length + 1;
+        // For example, Road "BPT" gives RoundNumber 4 and RoundNumberWithoutTies 3, because the
+        // road without ties drops every T.
+        this.RoundNumber = this.Road.Length + 1;
+        this.RoundNumberWithoutTies = this.GetRoadWithoutTies().Length + 1;
     }
 
-    public void ApplyStatusChange(object sender, string tableId, ColorScheme status, string betText, string resultText, uint deadline)
+    public void ApplyStatusChange(object sender, string tableId, ColorScheme status, string gameId, string gameNumber, uint timeRemaining)
     {
         this.Status = status;
         // Empty texts do not overwrite the previous ones, and the deadline restarts only on
         // entering Betting.
         if (status == ColorScheme.Betting)
         {
-            if (betText != string.Empty)
+            if (gameId != string.Empty)
             {
-                this.LastBetText = betText;
+                this.GameId = gameId;
             }
 
-            if (resultText != string.Empty)
+            if (gameNumber != string.Empty)
             {
-                this.LastResultText = resultText;
+                this.GameNumber = gameNumber;
             }
 
-            this.SetBettingDeadline(deadline);
+            this.SetBettingDeadline(timeRemaining);
         }
     }
 
-    public void ApplyResult(object sender, string tableId, string rawCode)
+    public void ApplyResult(object sender, string tableId, string road)
     {
-        this.RawCode = rawCode;
-        // An empty raw code also clears the chip grid. Any other code leaves the grid as it is.
-        if (rawCode == string.Empty)
+        this.Road = road;
+        // An empty road also clears the cards. Any other road leaves them as they are.
+        if (road == string.Empty)
         {
-            this.ClearChipGrid();
+            this.ClearCards();
         }
     }
 
-    public void ApplyPayout(object sender, string tableId, string info, string detail, uint chipInfo)
+    public void ApplyPayout(object sender, string tableId, string gameId, string gameNumber, uint result)
     {
         this.Status = ColorScheme.CardOpened;
-        this.ChipTotal = TableState.GetLowWord(chipInfo);
+        this.ResultCode = TableState.GetLowWord(result);
     }
 
-    public void ApplyStatistics(object sender, string tableId, string info, BetTally tally)
+    public void ApplyStatistics(object sender, string tableId, string gameId, BetTally tally)
     {
         // Fields are copied into the existing tally rather than replacing it, so the caller's
         // object is not kept. Both tallies must hold at least three entries.
@@ -1065,17 +1064,17 @@ public partial class TableState
 
     /// <summary>
     /// A dealt card (1 to 52; 0 is face down) goes into the first free cell of its hand's row:
-    /// row 1 when flag is set, else row 0. A full row drops it.
+    /// row 1 when side is set, else row 0. A full row drops it.
     /// </summary>
-    public void ApplyCardDealt(object sender, string tableId, string gameId, bool flag, uint card)
+    public void ApplyCardDealt(object sender, string tableId, string gameId, bool side, uint card)
     {
-        int row = flag ? 1 : 0;
-        for (int j = 0; card != 0 && j < this.ChipGrid.GetLength(1); j++)
+        int row = side ? 1 : 0;
+        for (int j = 0; card != 0 && j < this.Cards.GetLength(1); j++)
         {
-            if (this.ChipGrid[row, j] == 0u)
+            if (this.Cards[row, j] == 0u)
             {
-                this.ChipGrid[row, j] = card;
-                this.filledCount++;
+                this.Cards[row, j] = card;
+                this.dealtCount++;
                 return;
             }
         }

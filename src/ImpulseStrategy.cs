@@ -19,7 +19,7 @@ internal class ImpulseStrategy : Strategy
         if (rule == null || rule.Pattern == null)
             return 0;
 
-        List<string> listPattern = tableInfo?.SplitBetCodes();
+        List<string> listPattern = tableInfo?.SplitRuns();
         if (listPattern == null || rule.Pattern.Length <= 0 || rule.BaseIndex >= listPattern.Count)
             return 0;
 

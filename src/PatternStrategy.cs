@@ -8,12 +8,12 @@ internal class PatternStrategy : Strategy
         if (rule == null || rule.Elements == null)
             return 0;
 
-        string tableString = tableInfo?.GetCleanedName();
+        string tableString = tableInfo?.GetRoadWithoutTies();
         if (tableString == null)
             return 0;
 
         PatternElement equalElement = null;
-        // The longest pattern that ends the cleaned history wins. Among equal lengths the first
+        // The longest pattern that ends the road without ties wins. Among equal lengths the first
         // listed is kept, and patterns longer than the history are skipped.
         foreach (PatternElement element in rule.Elements)
         {

@@ -27,8 +27,8 @@ internal partial class ProbabilityStrategy : Strategy
         if (GetRule() is not PatternProbabilityRule && GetRule() is not SheetProbabilityRule)
             return 0;
 
-        _ = tableInfo?.RawCode.Length;
-        if (tableInfo == null || tableInfo.RawCode.Length < 1)
+        _ = tableInfo?.Road.Length;
+        if (tableInfo == null || tableInfo.Road.Length < 1)
             return 0;
 
         double[] doubleArray;
@@ -36,7 +36,7 @@ internal partial class ProbabilityStrategy : Strategy
         {
             Dictionary<string, int[]> dictionary = new Dictionary<string, int[]>();
             // Ties are dropped so suffixes contain only the two sides.
-            string history = tableInfo.RawCode.Replace("T", "");
+            string history = tableInfo.Road.Replace("T", "");
             BuildPatternCounts(history, ref dictionary);
             ComputeProbabilities(history, dictionary, out doubleArray);
             // A simulated pass computes fresh values but keeps the stored ones.

@@ -20,10 +20,10 @@ internal partial class SheetStrategy : Strategy
 
     public override bool IsBetAllowed(PlayerEntry player)
     {
-        // Allowed only when the first value computed over the pending text is above 0.5. Empty
-        // pending text or another rule type returns false.
-        if (player != null && player.GetPendingText() != string.Empty && GetRule() is SheetProbabilityRule Rule)
-            return ComputeSheetProbabilities(player.GetPendingText(), Rule.Sheet, out double[] doubleArray).Item1 > 0.5;
+        // Allowed only when the first value computed over the table's road is above 0.5. An empty
+        // road or another rule type returns false.
+        if (player != null && player.GetRoad() != string.Empty && GetRule() is SheetProbabilityRule Rule)
+            return ComputeSheetProbabilities(player.GetRoad(), Rule.Sheet, out double[] doubleArray).Item1 > 0.5;
 
         return false;
     }
@@ -33,7 +33,7 @@ internal partial class SheetStrategy : Strategy
         if(GetRule() is not SheetProbabilityRule Rule || tableInfo == null)
             return 0;
 
-        string history = tableInfo.RawCode.Replace("T", "");
+        string history = tableInfo.Road.Replace("T", "");
         // No bet until the history is at least sheetCount long, while the two values are equal, or
         // below MinPercent.
         if (history.Length < sheetCount || sheetProbabilities[0] == sheetProbabilities[1] || Rule.MinPercent > Math.Max(sheetProbabilities[0] * 100, sheetProbabilities[1] * 100))

@@ -8,7 +8,7 @@ internal class StepPatternStrategy : Strategy
         if (rule == null || rule.Elements == null)
             return 0;
 
-        string tableString = tableInfo?.GetCleanedName();
+        string tableString = tableInfo?.GetRoadWithoutTies();
         if (tableString == null)
             return 0;
 

@@ -7,7 +7,7 @@ internal class VerticalSheetStrategy : SheetIntervalStrategyBase
         if (GetRule() == null || tableInfo == null)
             return 0;
 
-        int totalMatchCount = GetRule().IsTieNeeded() ? tableInfo.NameLength : tableInfo.DisplayLength;
+        int totalMatchCount = GetRule().IsTieNeeded() ? tableInfo.RoundNumber : tableInfo.RoundNumberWithoutTies;
         if (totalMatchCount <= 0 || GetRule() is not VerticalSheetRule Rule || Rule.Sheet <= 0 || Rule.Interval <= 0 || Rule.OneWinShoeStop && LastOutcome == 87)
             return 0;
 
@@ -23,7 +23,7 @@ internal class VerticalSheetStrategy : SheetIntervalStrategyBase
             return 0;
 
         int offset = (loopIndex - Rule.Interval) * Rule.Sheet + matchIndex;
-        string targetString = Rule.IsTieNeeded() ? tableInfo.RawCode : tableInfo.GetCleanedName();
+        string targetString = Rule.IsTieNeeded() ? tableInfo.Road : tableInfo.GetRoadWithoutTies();
         if (offset < 0 || offset >= targetString.Length)
             return 0;
 

@@ -93,10 +93,10 @@ internal partial class AutoBetController
 
   public string ResolveTableName(string tableId)
   {
-    // Name lookup falls back to the registry nickname, then to the id itself.
+    // Name lookup falls back to the lobby registry's name, then to the id itself.
     string str = this.IsMultiplayMode() ? this.tableHistories.GetTableName(tableId) : this.resultHistory.TableName;
     if (string.IsNullOrEmpty(str))
-      str = this.roomRegistry.GetPlayerNickname(tableId);
+      str = this.roomRegistry.GetPlayerName(tableId);
     if (string.IsNullOrEmpty(str))
       str = tableId;
     return str;
@@ -241,7 +241,7 @@ internal partial class AutoBetController
   }
 
   /// <summary>
-  /// Pattern rules read only the single-table history's cleaned name, even in multiplay mode. The
+  /// Pattern rules read only the single-table road without ties, even in multiplay mode. The
   /// result is a character code taken from that string, and 0 means no pattern matched. Wire walk
   /// is tested first, so it wins when both rules match.
   /// </summary>
@@ -250,43 +250,43 @@ internal partial class AutoBetController
     BettingSet bettingSet = AppSetting.Instance?.BettingSet;
     if (bettingSet == null)
       return 0;
-    string str = this.resultHistory.GetCleanedName();
+    string road = this.resultHistory.GetRoadWithoutTies();
     // Wire walk matches when the last WireWalkCount characters are all equal, and it bets the same
     // code again. For example, with a count of 3, a string ending "…AAA" returns the code of A.
-    if (bettingSet.WireWalkEnable && bettingSet.WireWalkCount > 0 && str.Length >= bettingSet.WireWalkCount)
+    if (bettingSet.WireWalkEnable && bettingSet.WireWalkCount > 0 && road.Length >= bettingSet.WireWalkCount)
     {
-      bool flag = true;
+      bool allEqual = true;
       for (int index = 0; index < bettingSet.WireWalkCount; ++index)
       {
-        if (index > 0 && str[str.Length - index] != str[str.Length - index - 1])
+        if (index > 0 && road[road.Length - index] != road[road.Length - index - 1])
         {
-          flag = false;
+          allEqual = false;
           break;
         }
       }
-      if (flag)
+      if (allEqual)
       {
         reason = $"{bettingSet.WireWalkCount}회 줄타기";
-        return str[str.Length - 1];
+        return road[road.Length - 1];
       }
     }
     // Plop matches when the last PlopCount characters alternate. It returns the other side of the
     // P/B pair from the last character, so a last P gives B and anything else gives P.
-    if (bettingSet.PlopBetEnable && bettingSet.PlopCount > 0 && str.Length >= bettingSet.PlopCount)
+    if (bettingSet.PlopBetEnable && bettingSet.PlopCount > 0 && road.Length >= bettingSet.PlopCount)
     {
-      bool flag = true;
+      bool alternating = true;
       for (int index = 0; index < bettingSet.PlopCount; ++index)
       {
-        if (index > 0 && str[str.Length - index] == str[str.Length - index - 1])
+        if (index > 0 && road[road.Length - index] == road[road.Length - index - 1])
         {
-          flag = false;
+          alternating = false;
           break;
         }
       }
-      if (flag)
+      if (alternating)
       {
         reason = $"{bettingSet.PlopCount}회 퐁당";
-        return str[str.Length - 1] == 'P' ? 'B' : 'P';
+        return road[road.Length - 1] == 'P' ? 'B' : 'P';
       }
     }
     return 0;
@@ -407,7 +407,7 @@ internal partial class AutoBetController
   }
 
   /// <summary>
-  /// Only multiplay mode enters tables this way. With auto change, the round limit checks RawCode
+  /// Only multiplay mode enters tables this way. With auto change, the round limit checks Road
   /// length: StartRound is inclusive and EndRound exclusive. For example, Start 5 and End 30 admit
   /// lengths 5–29. A zero bound is ignored.
   /// </summary>
@@ -421,7 +421,7 @@ internal partial class AutoBetController
       if (moveSet == null)
         return false;
       TableState history = this.tableHistories.GetTable(tableId);
-      if (history == null || moveSet.RoundLimit && (moveSet.StartRound != 0 || moveSet.EndRound != 0) && (moveSet.StartRound != 0 && history.RawCode.Length < moveSet.StartRound || moveSet.EndRound != 0 && history.RawCode.Length >= moveSet.EndRound))
+      if (history == null || moveSet.RoundLimit && (moveSet.StartRound != 0 || moveSet.EndRound != 0) && (moveSet.StartRound != 0 && history.Road.Length < moveSet.StartRound || moveSet.EndRound != 0 && history.Road.Length >= moveSet.EndRound))
         return false;
     }
     PlayerEntry table = this.roomRegistry.GetPlayer(tableId);
@@ -442,7 +442,7 @@ internal partial class AutoBetController
   private void ApplyBetResult(string tableId, string gameId, string gameNo, uint gameResult)
   {
     MainConfig mainConfig = AppConfig.Instance?.MainConfig;
-    int result = this.progression.ApplyResult(this.GetHistory().NameLength, this.GetHistory().DisplayLength, gameId, gameResult, mainConfig?.MoneyType ?? MoneyType.None, this.moneyTable, this.IsMultiplayMode());
+    int result = this.progression.ApplyResult(this.GetHistory().RoundNumber, this.GetHistory().RoundNumberWithoutTies, gameId, gameResult, mainConfig?.MoneyType ?? MoneyType.None, this.moneyTable, this.IsMultiplayMode());
     if (result != 0)
     {
       this.BetPlaced?.Invoke(this, tableId, gameId);
@@ -647,7 +647,7 @@ internal partial class AutoBetController
 
   /// <summary>
   /// Picks a random normal TABLE room other than the current one. StartRound and EndRound are both
-  /// inclusive on pending text length, so Start 5 and End 30 admit 5–30. The filtered sequence is
+  /// inclusive on the road's length, so Start 5 and End 30 admit 5–30. The filtered sequence is
   /// enumerated twice, once by Count and once by ElementAt.
   /// </summary>
   private async Task<bool> TrySelectTableAsync(IPage popup)
@@ -657,15 +657,15 @@ internal partial class AutoBetController
     MoveSet ms = AppSetting.Instance?.MoveSet;
     if (ms == null)
       return false;
-    IEnumerable<PlayerEntry> candidates = this.roomRegistry.players.Select(pr => pr.Value).Where(ts => ts != null && ts.Order == SortOrder.TABLE && ts.Status == RoomStatus.ROOM_NORMAL).Where(ts => ts?.PlayerId != this.currentTableId);
+    IEnumerable<PlayerEntry> candidates = this.roomRegistry.players.Select(pr => pr.Value).Where(ts => ts != null && ts.Order == SortOrder.TABLE && ts.Status == RoomStatus.ROOM_NORMAL).Where(ts => ts?.TableId != this.currentTableId);
     if (ms.RoundLimit)
     {
       if (ms.StartRound != 0 || ms.EndRound != 0)
       {
         if (ms.StartRound != 0)
-          candidates = candidates.Where(ts => ts?.GetPendingText().Length >= ms.StartRound);
+          candidates = candidates.Where(ts => ts?.GetRoad().Length >= ms.StartRound);
         if (ms.EndRound != 0)
-          candidates = candidates.Where(ts => ts?.GetPendingText().Length < ms.EndRound + 1);
+          candidates = candidates.Where(ts => ts?.GetRoad().Length < ms.EndRound + 1);
       }
     }
     IEnumerable<PlayerEntry> allowed = candidates.Where(ts =>
@@ -679,8 +679,8 @@ internal partial class AutoBetController
     PlayerEntry table = allowed.ElementAt(new Random().Next(0, count));
     if (table == null)
       return false;
-    this.Log(table.Name + " 방 입장 중... " + table.PlayerId);
-    return await this.gameClient.TrySelectTable(popup, table.PlayerId, table.Nickname, SortOrder.TABLE);
+    this.Log(table.Name + " 방 입장 중... " + table.TableId);
+    return await this.gameClient.TrySelectTable(popup, table.TableId, table.SubId, SortOrder.TABLE);
   }
 
   /// <summary>
@@ -969,7 +969,7 @@ internal partial class AutoBetController
     }
 
     /// <summary>
-    /// Single-table round limit uses NameLength with both bounds inclusive. The table moves once
+    /// Single-table round limit uses RoundNumber with both bounds inclusive. The table moves once
     /// the count leaves the range. It is skipped while a change is already pending.
     /// </summary>
     internal void HandleRoundChanged(object sender, string tableId, string gameId, string gameNo)
@@ -980,9 +980,9 @@ internal partial class AutoBetController
       if (moveSet == null || !moveSet.RoundLimit)
         return;
       TableState history = !this.controller.IsMultiplayMode() ? this.controller.GetHistory() : this.controller.tableHistories.GetTable(tableId);
-      if (history == null || (moveSet.StartRound == 0 || history.NameLength >= moveSet.StartRound) && (moveSet.EndRound == 0 || history.NameLength <= moveSet.EndRound))
+      if (history == null || (moveSet.StartRound == 0 || history.RoundNumber >= moveSet.StartRound) && (moveSet.EndRound == 0 || history.RoundNumber <= moveSet.EndRound))
         return;
-      this.controller.Log($"{moveSet.StartRound} ~ {moveSet.EndRound}회차 제한  방이동 ({history.NameLength}회차)", LogLevel.Notice);
+      this.controller.Log($"{moveSet.StartRound} ~ {moveSet.EndRound}회차 제한  방이동 ({history.RoundNumber}회차)", LogLevel.Notice);
       this.controller.evolutionClient.updateRoom();
     }
   }
