@@ -12,8 +12,8 @@ public class BetRecord
     public int Target = 0;
     public ulong Stake;
     public string Tag = "";
-    public bool IsMirrored;
-    public uint ResultId;
+    public bool IsReal;
+    public uint Result;
     public ulong Payout;
     public int Outcome;
     private static uint nextId;
@@ -60,8 +60,8 @@ public class BetRecord
         Target = 0;
         Stake = 0uL;
         Tag = "";
-        IsMirrored = false;
-        ResultId = 0u;
+        IsReal = false;
+        Result = 0u;
         Payout = 0uL;
         Outcome = 0;
     }
@@ -69,14 +69,14 @@ public class BetRecord
     public void Begin(string key, int target, ulong stake, bool isMirrored, string tag)
     {
         // nextId is shared by every record and wraps to 0 after uint.MaxValue.
-        Id = new Func<uint>(() => nextId++).Invoke();
+        Id = nextId++;
         Status = DisplayMode.Wait;
         Key = key;
         Target = target;
         Stake = stake;
-        IsMirrored = isMirrored;
+        IsReal = isMirrored;
         Tag = tag;
-        ResultId = 0u;
+        Result = 0u;
         Payout = 0uL;
         Outcome = 0;
     }
@@ -113,7 +113,7 @@ public class BetRecord
     }
 
     /// <summary>
-    /// Progression treats 87 as a win, 76 as a loss and 84 as neither. Settling needs a matching
+    /// Progression treats 'W' as a win, 'L' as a loss and 'T' as neither. Settling needs a matching
     /// key and BetSuccess; anything else clears the record and returns 0.
     /// </summary>
     public int Settle(string key, uint result)
@@ -127,42 +127,42 @@ public class BetRecord
                 Payout = 0uL;
                 if (GameAutomation.HasTieFlag(Target))
                 {
-                    // Flagged bets pay 8x on result 84 and 11x per matching flag. The total is
+                    // Flagged bets pay 8x on a tie and 11x per matching pair. The total is
                     // compared with the combined stake: stake 100 on two flags with one 11x hit
                     // pays 1100 against 200, which is a win.
-                    Payout += (ulong)((double)Stake * ((resultCode == 84) ? 8.0 : 0.0));
+                    Payout += (ulong)(Stake * (resultCode == 'T' ? 8.0 : 0.0));
                 }
 
                 if (GameAutomation.HasPlayerPairFlag(Target))
                 {
-                    Payout += (ulong)((double)Stake * (TableState.HasPlayerPair(result) ? 11.0 : 0.0));
+                    Payout += (ulong)(Stake * (TableState.HasPlayerPair(result) ? 11.0 : 0.0));
                 }
 
                 if (GameAutomation.HasBankerPairFlag(Target))
                 {
-                    Payout += (ulong)((double)Stake * (TableState.HasBankerPair(result) ? 11.0 : 0.0));
+                    Payout += (ulong)(Stake * (TableState.HasBankerPair(result) ? 11.0 : 0.0));
                 }
 
-                Outcome = ((Payout == staked) ? 84 : ((Payout > staked) ? 87 : 76));
+                Outcome = Payout == staked ? 'T' : Payout > staked ? 'W' : 'L';
             }
             else if (Target == resultCode)
             {
-                // A correct plain pick pays 2x, or 1.95x on result 66, so a stake of 100 pays 195.
-                // A wrong pick on result 84 returns the stake.
-                Payout = (ulong)((double)Stake * ((resultCode == 66) ? 1.95 : 2.0));
-                Outcome = 87;
+                // A correct plain pick pays 2x, or 1.95x on a banker win, so a stake of 100 pays 195.
+                // A wrong pick on a tie returns the stake.
+                Payout = (ulong)(Stake * (resultCode == 'B' ? 1.95 : 2.0));
+                Outcome = 'W';
             }
-            else if (resultCode == 84)
+            else if (resultCode == 'T')
             {
                 Payout = Stake;
-                Outcome = 84;
+                Outcome = 'T';
             }
             else
             {
                 Payout = 0uL;
-                Outcome = 76;
+                Outcome = 'L';
             }
-            ResultId = result;
+            Result = result;
             Status = DisplayMode.Done;
             return Outcome;
         }

@@ -139,15 +139,15 @@ public class Progression
     }
 
     /// <summary>
-    /// Outcome codes come from BetRecord.Settle. 84 and 0 change no counters and no level. Each
+    /// Outcome codes come from BetRecord.Settle. 'T' and 0 change no counters and no level. Each
     /// result is tallied under the level it was played at, before the level moves.
     /// </summary>
-    public int ApplyResult(int hand, int level, string tableId, uint result, MoneyType moneyType, MoneySet moneySet, bool isMirrored)
+    public int ApplyResult(int hand, int level, string key, uint result, MoneyType moneyType, MoneySet moneySet, bool multiplay)
     {
-        int outcome = CurrentBet.Settle(tableId, result);
+        int outcome = CurrentBet.Settle(key, result);
         switch (outcome)
         {
-            case 76:
+            case 'L':
                 Losses++;
                 SessionLosses++;
                 LossStreak++;
@@ -202,7 +202,7 @@ public class Progression
                         break;
                 }
                 break;
-            case 87:
+            case 'W':
                 Wins++;
                 SessionWins++;
                 WinStreak++;
@@ -258,7 +258,7 @@ public class Progression
                 break;
         }
 
-        Strategy?.RecordResult(hand, level, tableId, result, outcome, isMirrored);
+        Strategy?.RecordResult(hand, level, key, result, outcome, multiplay);
         return outcome;
     }
 

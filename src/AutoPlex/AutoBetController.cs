@@ -397,9 +397,9 @@ internal partial class AutoBetController
     this.progression.BeginBet(gameId, target, betAmount, isReal, pattern);
     this.BetPlaced?.Invoke(this, tableId, gameId);
     // The stake is narrowed to uint for the client call.
-    uint returnAmount = await this.PlaceBetAsync(tableId, bet.Target, (uint) bet.Stake, bet.IsMirrored, gameId);
+    uint returnAmount = await this.PlaceBetAsync(tableId, bet.Target, (uint) bet.Stake, bet.IsReal, gameId);
     string tableName = this.ResolveTableName(tableId) ?? "";
-    string mode = bet.IsMirrored ? "실제" : "가상";
+    string mode = bet.IsReal ? "실제" : "가상";
     this.Log($">>>> {tableName} {GameAutomation.DescribeBetCode(bet.Target)} - {returnAmount:n0}/{bet.Stake:n0}원 ({this.progression.GetLevel() + 1}단계 {this.progression.GetUnit() + 1}차) 배팅 {mode} ( {bet.Tag} )", LogLevel.Bet);
     // The amount returned by PlaceBetAsync is recorded, which is 0 when a real send had no client.
     this.progression.ConfirmBet(gameId, returnAmount);
@@ -897,7 +897,7 @@ internal partial class AutoBetController
         case ColorScheme.BS_CANCELLED:
           // Cancellation only applies to bets that were actually sent, using the same 1000
           // threshold as PlaceBetAsync.
-          if (tableId == this.controller.currentTableId && bet.IsMirrored && bet.Stake >= 1000UL)
+          if (tableId == this.controller.currentTableId && bet.IsReal && bet.Stake >= 1000UL)
           {
             this.controller.progression.SetBetStatus(gameId, DisplayMode.BS_CANCEL, 0UL);
             this.controller.BetPlaced?.Invoke(this.controller, tableId, gameId);
@@ -908,10 +908,10 @@ internal partial class AutoBetController
         case ColorScheme.BS_OPENED:
           // Virtual and sub-1000 bets never reach the client, so they are settled as placed when
           // the round opens. Virtual stakes add to virtualTotal.
-          if (tableId == this.controller.currentTableId && (!bet.IsMirrored || bet.Stake < 1000UL) && bet.Status == DisplayMode.BS_READY)
+          if (tableId == this.controller.currentTableId && (!bet.IsReal || bet.Stake < 1000UL) && bet.Status == DisplayMode.BS_READY)
           {
             this.controller.progression.SetBetStatus(gameId, DisplayMode.BS_RESULT, 0UL);
-            if (!bet.IsMirrored)
+            if (!bet.IsReal)
               this.controller.SetVirtualTotal(this.controller.GetVirtualTotal() + bet.Stake);
             this.controller.BetPlaced?.Invoke(this.controller, tableId, gameId);
             this.controller.Log("  배팅 성공");
@@ -932,7 +932,7 @@ internal partial class AutoBetController
       if (!this.controller.IsMultiplayMode() && tableId != this.controller.currentTableId)
         return;
       BetRecord bet = this.controller.progression.CurrentBet;
-      if (!bet.IsMirrored || bet.Status != DisplayMode.Wait && bet.Status != DisplayMode.Bet)
+      if (!bet.IsReal || bet.Status != DisplayMode.Wait && bet.Status != DisplayMode.Bet)
         return;
       bool accepted = response == 0U;
       this.controller.progression.SetBetStatus(gameId, accepted ? DisplayMode.BetSuccess : DisplayMode.BetFail, total);
