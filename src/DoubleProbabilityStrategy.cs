@@ -11,16 +11,16 @@ internal partial class DoubleProbabilityStrategy : ProbabilityStrategy
     private double winRate = 1d;
     private bool winRateInitialized = false;
 
-    public override double GetPrimaryFactor()
+    public override double GetPlayerProbability()
     {
-        // When winRate is below half the bet is inverted, so the factors swap to stay with the
+        // When winRate is below half the bet is inverted, so the probabilities swap to stay with the
         // side actually bet.
-        return winRate >= 0.5 ? base.GetPrimaryFactor() : base.GetSecondaryFactor();
+        return winRate >= 0.5 ? base.GetPlayerProbability() : base.GetBankerProbability();
     }
 
-    public override double GetSecondaryFactor()
+    public override double GetBankerProbability()
     {
-        return winRate < 0.5 ? base.GetPrimaryFactor() : base.GetSecondaryFactor();
+        return winRate < 0.5 ? base.GetPlayerProbability() : base.GetBankerProbability();
     }
 
     public override bool IsBetAllowed(PlayerEntry player)
@@ -30,34 +30,34 @@ internal partial class DoubleProbabilityStrategy : ProbabilityStrategy
 
     public override int CalculateBet(TableState tableInfo, Progression progression, bool recalculate, bool simulate, ref string detail)
     {
-        int num = base.CalculateBet(tableInfo, progression, recalculate, simulate, ref detail);
-        if (num != 0)
+        int target = base.CalculateBet(tableInfo, progression, recalculate, simulate, ref detail);
+        if (target != 0)
         {
             detail += $" 승률: {winRate * 100d:0.##}%";
-            if (GetRule() is DoublePatternProbabilityRule Rule && Rule.RandomTarget)
+            if (GetRule() is DoublePatternProbabilityRule rule && rule.RandomTarget)
             {
                 // Draws a value in [0,1) in steps of 1/(sampleCount+1), keeping only the last of
                 // level+1 draws. A draw above winRate flips the side, so a rate of 1 never flips.
-                int num2 = (int)sampleCount + 1;
-                double num3 = 0d;
-                int num4 = Math.Max(1, progression.GetLevel() + 1);
-                for (int j = 0; j < num4; j++)
-                    num3 = (double)RandomNumberGenerator.GetInt32(num2) / (double)num2;
+                int steps = (int)sampleCount + 1;
+                double draw = 0d;
+                int draws = Math.Max(1, progression.GetLevel() + 1);
+                for (int j = 0; j < draws; j++)
+                    draw = (double)RandomNumberGenerator.GetInt32(steps) / steps;
 
-                detail += $" 랜덤: {num3 * 100d:0.##}%";
-                if (num3 > winRate)
+                detail += $" 랜덤: {draw * 100d:0.##}%";
+                if (draw > winRate)
                 {
-                    num = ((num == 'B') ? 'P' : 'B');
+                    target = target == 'B' ? 'P' : 'B';
                     detail += " 랜덤역";
                 }
             }
             else if (winRate < 0.5)
             {
-                num = ((num == 'B') ? 'P' : 'B');
+                target = target == 'B' ? 'P' : 'B';
             }
         }
 
-        return num;
+        return target;
     }
 
     public override void Reset()
@@ -67,12 +67,12 @@ internal partial class DoubleProbabilityStrategy : ProbabilityStrategy
         sampleCount = 1d;
     }
 
-    public override void RecordResult(int hand, int level, string text, uint result, int outcome, bool simulated)
+    public override void RecordResult(int hand, int level, string key, uint result, int outcome, bool multiplay)
     {
         // The rate is updated before the base records the result, so it scores the prediction made
         // from the counts before this hand.
         UpdateWinRate(TableState.GetLowWord(result));
-        base.RecordResult(hand, level, text, result, outcome, simulated);
+        base.RecordResult(hand, level, key, result, outcome, multiplay);
     }
 
     public override void ClearLastResult()
@@ -116,7 +116,7 @@ internal partial class DoubleProbabilityStrategy : ProbabilityStrategy
     private void InitializeWinRate(string text)
     {
         text = text.Replace("T", "");
-        var (rate, samples, dictionary) = ComputeWinRate(text);
+        var (rate, samples, _) = ComputeWinRate(text);
         winRate = rate;
         sampleCount = samples;
     }
@@ -144,8 +144,8 @@ internal partial class DoubleProbabilityStrategy : ProbabilityStrategy
 
     private void UpdateWinRate(int result)
     {
-        // A result of 84 leaves the rate unchanged.
-        if (result == 84)
+        // A tie leaves the rate unchanged.
+        if (result == 'T')
             return;
 
         lock (syncLock)
@@ -156,7 +156,7 @@ internal partial class DoubleProbabilityStrategy : ProbabilityStrategy
             sampleCount++;
             // The left comparison is true when the side bet after any inversion is P. It counts as
             // a hit when that agrees with whether the result is P.
-            if ((previousProbability < 0.5) == (base.GetPrimaryFactor() < base.GetSecondaryFactor()) == (result == 'P'))
+            if ((previousProbability < 0.5) == (base.GetPlayerProbability() < base.GetBankerProbability()) == (result == 'P'))
                 winRate++;
 
             winRate /= sampleCount;

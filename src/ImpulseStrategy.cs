@@ -26,9 +26,8 @@ internal class ImpulseStrategy : Strategy
         // Index of the run used as the base, counted from the oldest run. For example, with 5 runs
         // and BaseIndex 1, i is 3.
         int i = listPattern.Count - 1 - rule.BaseIndex;
-        // Once a bet at this base index has ended with LastOutcome 87, the same index gives no
-        // further bet.
-        if (i == lastBaseIndex && LastOutcome == 87)
+        // Once a bet at this base index has been won, the same index gives no further bet.
+        if (i == lastBaseIndex && LastOutcome == 'W')
             return 0;
 
         // Step mode picks the pattern cell by run index, otherwise by progression level. Both

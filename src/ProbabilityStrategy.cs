@@ -12,12 +12,12 @@ internal partial class ProbabilityStrategy : Strategy
     private double[] probabilities = new double[2];
     private bool initialized = false;
 
-    public override double GetPrimaryFactor()
+    public override double GetPlayerProbability()
     {
         return probabilities[0];
     }
 
-    public override double GetSecondaryFactor()
+    public override double GetBankerProbability()
     {
         return probabilities[1];
     }
@@ -27,7 +27,6 @@ internal partial class ProbabilityStrategy : Strategy
         if (GetRule() is not PatternProbabilityRule && GetRule() is not SheetProbabilityRule)
             return 0;
 
-        _ = tableInfo?.Road.Length;
         if (tableInfo == null || tableInfo.Road.Length < 1)
             return 0;
 
@@ -50,14 +49,14 @@ internal partial class ProbabilityStrategy : Strategy
 
         int minPercent = 0;
         bool randomTarget = false;
-        if (GetRule() is PatternProbabilityRule Rule)
+        if (GetRule() is PatternProbabilityRule patternRule)
         {
-            minPercent = Rule.MinPercent;
-            randomTarget = Rule.RandomTarget;
+            minPercent = patternRule.MinPercent;
+            randomTarget = patternRule.RandomTarget;
         }
-        else if (GetRule() is SheetProbabilityRule Rule2)
+        else if (GetRule() is SheetProbabilityRule sheetRule)
         {
-            minPercent = Rule2.MinPercent;
+            minPercent = sheetRule.MinPercent;
         }
 
         // Equal values, including both zero when no suffix matched, give no bet. MinPercent is
@@ -87,11 +86,11 @@ internal partial class ProbabilityStrategy : Strategy
         }
     }
 
-    public override void RecordResult(int hand, int level, string text, uint result, int outcome, bool simulated)
+    public override void RecordResult(int hand, int level, string key, uint result, int outcome, bool multiplay)
     {
-        base.RecordResult(hand, level, text, result, outcome, simulated);
-        // Simulated results never change the learned counts.
-        if (simulated)
+        base.RecordResult(hand, level, key, result, outcome, multiplay);
+        // Results in multiplay mode never change the learned counts.
+        if (multiplay)
             return;
 
         UpdatePatternCounts(TableState.GetLowWord(result));
@@ -148,9 +147,8 @@ internal partial class ProbabilityStrategy : Strategy
             BuildPatternCounts(history, ref patternCounts);
             if (history.Length >= 6)
             {
-                int num = history.Length;
                 // Keeps only the last six results, the longest suffix that is scored.
-                recentHistory = history.Substring(num - 6, num - (num - 6));
+                recentHistory = history[^6..];
             }
             else
             {
@@ -230,12 +228,12 @@ internal partial class ProbabilityStrategy : Strategy
                 for (int j = 0; j < 2; j++)
                 {
                     array[j] += subs.Length;
-                    result[j] += (double)subs.Length * (double)value[j] / num;
+                    result[j] += (double)subs.Length * value[j] / num;
                 }
             }
         }
 
         for (int k = 0; k < 2; k++)
-            result[k] = array[k] == 0 ? 0.0 : result[k] / (double)array[k];
+            result[k] = array[k] == 0 ? 0.0 : result[k] / array[k];
     }
 }

@@ -35,12 +35,12 @@ internal abstract class RuleControlBase<T> : UserControl where T : IRule, new()
     {
     }
 
-    public virtual bool ValidateData(bool showMessage)
+    public virtual bool ValidateData(bool no_warn)
     {
         return true;
     }
 
-    public virtual void UpdateState(Strategy strategy, TableEvent mode, params object[] args)
+    public virtual void UpdateState(Strategy strategy, TableEvent state, params object[] args)
     {
     }
 

@@ -9,8 +9,8 @@ internal class SheetIntervalStrategyBase : Strategy
 
         // Counts hands when ties are needed, levels otherwise. A count of 7 with sheet 3 falls in
         // loop 2.
-        int num = GetRule().IsTieNeeded() ? LastHand : LastLevel;
-        return num > 0 && ((num - 1) / sheet) == loopIndex && LastOutcome == 87;
+        int count = GetRule().IsTieNeeded() ? LastHand : LastLevel;
+        return count > 0 && ((count - 1) / sheet) == loopIndex && LastOutcome == 'W';
     }
 
     public virtual bool IsOffsetAllowed(int matchIndex)

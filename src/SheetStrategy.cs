@@ -8,14 +8,14 @@ internal partial class SheetStrategy : Strategy
     private double winRate = 1d;
     private int lastTarget = 0;
 
-    public override double GetPrimaryFactor()
+    public override double GetPlayerProbability()
     {
-        return GetFactor(80);
+        return GetProbability('P');
     }
 
-    public override double GetSecondaryFactor()
+    public override double GetBankerProbability()
     {
-        return GetFactor(66);
+        return GetProbability('B');
     }
 
     public override bool IsBetAllowed(PlayerEntry player)
@@ -44,7 +44,7 @@ internal partial class SheetStrategy : Strategy
         // The base bet is flipped when exactly one holds: "opposite" beats "same", or winRate is
         // below half.
         if ((sheetProbabilities[0] < sheetProbabilities[1]) != (winRate < 0.5))
-            result = result == 66 ? 80 : 66;
+            result = result == 'B' ? 'P' : 'B';
 
         detail = $"매수: {sheetCount}매, 동일: {sheetProbabilities[0] * 100:0.##}%, 반대: {sheetProbabilities[1] * 100:0.##}%, 승률: {winRate * 100:0.##}%";
         if (!simulate)
@@ -138,7 +138,7 @@ internal partial class SheetStrategy : Strategy
     /// Returns 0 before any real bet. Otherwise it gives the larger value for the side last bet and
     /// the smaller one for the other side.
     /// </summary>
-    private double GetFactor(int side)
+    private double GetProbability(int side)
     {
         if (lastTarget == 0)
             return 0;

@@ -12,8 +12,8 @@ public class Strategy
     public int LastLevel;
     public int LastOutcome;
 
-    private double primaryFactor = 1.0;
-    private double secondaryFactor = 1.0;
+    private double playerProbability = 1.0;
+    private double bankerProbability = 1.0;
     private BaseRule rule;
 
     public static Strategy Create(BaseRule baseRule)
@@ -45,24 +45,24 @@ public class Strategy
         return rule;
     }
 
-    public virtual double GetPrimaryFactor()
+    public virtual double GetPlayerProbability()
     {
-        return primaryFactor;
+        return playerProbability;
     }
 
-    public virtual void SetPrimaryFactor(double value)
+    public virtual void SetPlayerProbability(double value)
     {
-        primaryFactor = value;
+        playerProbability = value;
     }
 
-    public virtual double GetSecondaryFactor()
+    public virtual double GetBankerProbability()
     {
-        return secondaryFactor;
+        return bankerProbability;
     }
 
-    public virtual void SetSecondaryFactor(double value)
+    public virtual void SetBankerProbability(double value)
     {
-        secondaryFactor = value;
+        bankerProbability = value;
     }
 
     public virtual void Reset()
@@ -78,15 +78,15 @@ public class Strategy
     }
 
     /// <summary>
-    /// The base returns 0 and an empty message.
+    /// The base returns 0 and an empty detail.
     /// </summary>
-    public virtual int CalculateBet(TableState tableInfo, Progression progression, bool primaryFlag, bool secondaryFlag, ref string message)
+    public virtual int CalculateBet(TableState tableInfo, Progression progression, bool recalculate, bool simulate, ref string detail)
     {
-        message = "";
+        detail = "";
         return 0;
     }
 
-    public virtual void RecordResult(int hand, int level, string tableId, uint result, int outcome, bool isMirrored)
+    public virtual void RecordResult(int hand, int level, string key, uint result, int outcome, bool multiplay)
     {
         // An unsettled bet (outcome 0) leaves the last result as it was.
         if (outcome == 0)

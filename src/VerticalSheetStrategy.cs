@@ -8,7 +8,7 @@ internal class VerticalSheetStrategy : SheetIntervalStrategyBase
             return 0;
 
         int totalMatchCount = GetRule().IsTieNeeded() ? tableInfo.RoundNumber : tableInfo.RoundNumberWithoutTies;
-        if (totalMatchCount <= 0 || GetRule() is not VerticalSheetRule Rule || Rule.Sheet <= 0 || Rule.Interval <= 0 || Rule.OneWinShoeStop && LastOutcome == 87)
+        if (totalMatchCount <= 0 || GetRule() is not VerticalSheetRule Rule || Rule.Sheet <= 0 || Rule.Interval <= 0 || Rule.OneWinShoeStop && LastOutcome == 'W')
             return 0;
 
         // Sheet 6 with 14 results gives loop 2, cell 1. With Interval 1 the bet copies offset 7,

@@ -236,7 +236,7 @@ public class ControllerTests
             Assert.Equal(0, controller.GetProgression().GetLevel());
             Feed(controller, Evo.Shoe("PBPBPBP"));
             Assert.Equal(new[] { TableEvent.ROAD, TableEvent.UPDATED }, events);
-            Assert.Equal(1d, controller.GetProgression().Strategy.GetSecondaryFactor());
+            Assert.Equal(1d, controller.GetProgression().Strategy.GetBankerProbability());
         }
         finally
         {

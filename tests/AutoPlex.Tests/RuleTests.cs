@@ -111,7 +111,7 @@ public class RuleTests
             progression.Strategy.RecordResult(0, 0, "t", 'B', 76, false);
         progression.OnNotice("t", "PBPBBBB");
         // After "B", "BB" and "BBB" came B: 1 of 4, 2 of 2 and 1 of 1, weighted by length.
-        Assert.Equal((1 * 0.75 + 2 * 1 + 3 * 1) / 6d, progression.Strategy.GetSecondaryFactor(), 9);
+        Assert.Equal((1 * 0.75 + 2 * 1 + 3 * 1) / 6d, progression.Strategy.GetBankerProbability(), 9);
     }
 
     /// <summary>Settles a bet on P as a win or a loss and returns the level and unit after it.</summary>

@@ -107,14 +107,14 @@ namespace AutoPlex.RuleControl
         /// Strategies other than ProbabilityStrategy are ignored. Only MINDATASET reads args:
         /// args[0] must be a boxed int, and args[1] is formatted into the status text.
         /// </summary>
-        public void UpdateState(Strategy db, TableEvent eParam, params object[] args)
+        public void UpdateState(Strategy strategy, TableEvent state, params object[] args)
         {
-            if (db is not ProbabilityStrategy results)
+            if (strategy is not ProbabilityStrategy results)
             {
                 return;
             }
 
-            switch (eParam)
+            switch (state)
             {
                 case TableEvent.INITED:
                     StatusLabel.Visibility = Visibility.Collapsed;
@@ -132,9 +132,9 @@ namespace AutoPlex.RuleControl
                     break;
 
                 case TableEvent.UPDATED:
-                    // The factors are fractions, so 0.4567 shows as "P 45.7 %".
-                    PlayerPercentLabel.Content = $"P {results.GetPrimaryFactor() * 100:F1} %";
-                    BankerPercentLabel.Content = $"B {results.GetSecondaryFactor() * 100:F1} %";
+                    // The probabilities are fractions, so 0.4567 shows as "P 45.7 %".
+                    PlayerPercentLabel.Content = $"P {results.GetPlayerProbability() * 100:F1} %";
+                    BankerPercentLabel.Content = $"B {results.GetBankerProbability() * 100:F1} %";
                     PlayerPercentLabel.Visibility = Visibility.Visible;
                     BankerPercentLabel.Visibility = Visibility.Visible;
                     StatusLabel.Visibility = Visibility.Collapsed;
@@ -142,9 +142,9 @@ namespace AutoPlex.RuleControl
                     // The count and mode are reset so that a new blink starts from tick 0 and
                     // replaces any running status flash.
                     _timerCount = 0;
-                    // The side with the higher chance blinks: Banker when Primary < Secondary,
+                    // The side with the higher chance blinks: Banker when Player's is lower,
                     // otherwise Player, including ties.
-                    _showBetPlayerFlag = results.GetPrimaryFactor() < results.GetSecondaryFactor();
+                    _showBetPlayerFlag = results.GetPlayerProbability() < results.GetBankerProbability();
                     _showMinDataFlag = false;
                     _DispatcherTimer.IsEnabled = true;
                     break;
@@ -153,8 +153,8 @@ namespace AutoPlex.RuleControl
                     PlayerPercentLabel.Visibility = Visibility.Collapsed;
                     BankerPercentLabel.Visibility = Visibility.Collapsed;
 
-                    // Only the value 87 shows the hint and starts the flash, from tick 0.
-                    if ((int)args[0] == 87)
+                    // Only a win shows the hint and starts the flash, from tick 0.
+                    if ((int)args[0] == 'W')
                     {
                         _timerCount = 0;
                         StatusLabel.Text = string.Format(Localization.Translate("Min Reached & Bet Text"), args[1]);

@@ -35,8 +35,8 @@ namespace AutoPlex.RuleControl
             switch (state)
             {
                 case TableEvent.UPDATED:
-                    PlayerPercentLabel.Content = $"P {strategy.GetPrimaryFactor() * 100:F1} %";
-                    BankerPercentLabel.Content = $"B {strategy.GetSecondaryFactor() * 100:F1} %";
+                    PlayerPercentLabel.Content = $"P {strategy.GetPlayerProbability() * 100:F1} %";
+                    BankerPercentLabel.Content = $"B {strategy.GetBankerProbability() * 100:F1} %";
                     PlayerPercentLabel.Visibility = BankerPercentLabel.Visibility = Visibility.Visible;
                     break;
                 case TableEvent.INITED:
