@@ -1051,13 +1051,13 @@ public partial class TableState
     {
         // Fields are copied into the existing tally rather than replacing it, so the caller's
         // object is not kept. Both tallies must hold at least three entries.
-        this.Tally.RoundCount = tally.RoundCount;
-        this.Tally.ShoeCount = tally.ShoeCount;
+        this.Tally.BettorCount = tally.BettorCount;
+        this.Tally.WatcherCount = tally.WatcherCount;
         for (int i = 0; i < 3; i++)
         {
             this.Tally.tallies[i].Amount = tally.tallies[i].Amount;
-            this.Tally.tallies[i].WinCount = tally.tallies[i].WinCount;
-            this.Tally.tallies[i].LossCount = tally.tallies[i].LossCount;
+            this.Tally.tallies[i].BettorCount = tally.tallies[i].BettorCount;
+            this.Tally.tallies[i].Percentage = tally.tallies[i].Percentage;
         }
 
     }

@@ -9,45 +9,45 @@ public struct BetTally
 	/// </summary>
 	public BetTally()
 	{
-		this.RoundCount = 0U;
-		this.ShoeCount = 0U;
-		this.tallies = new BetTally.OutcomeTally[]
+		this.BettorCount = 0U;
+		this.WatcherCount = 0U;
+		this.tallies = new OutcomeTally[]
 		{
-			new BetTally.OutcomeTally
+			new OutcomeTally
 			{
 				Amount = 0.0,
-				WinCount = 0U,
-				LossCount = 0U
+				BettorCount = 0U,
+				Percentage = 0U
 			},
-			new BetTally.OutcomeTally
+			new OutcomeTally
 			{
 				Amount = 0.0,
-				WinCount = 0U,
-				LossCount = 0U
+				BettorCount = 0U,
+				Percentage = 0U
 			},
-			new BetTally.OutcomeTally
+			new OutcomeTally
 			{
 				Amount = 0.0,
-				WinCount = 0U,
-				LossCount = 0U
+				BettorCount = 0U,
+				Percentage = 0U
 			}
 		};
 	}
 
 	public void Reset()
 	{
-		this.RoundCount = 0U;
-		this.ShoeCount = 0U;
+		this.BettorCount = 0U;
+		this.WatcherCount = 0U;
 		// Index 0 is Player, 1 is Banker and 2 is Tie, matching the getters.
 		for (int i = 0; i < 3; i++)
 		{
 			this.tallies[i].Amount = 0.0;
-			this.tallies[i].WinCount = 0U;
-			this.tallies[i].LossCount = 0U;
+			this.tallies[i].BettorCount = 0U;
+			this.tallies[i].Percentage = 0U;
 		}
 	}
 
-	public BetTally.OutcomeTally Player
+	public OutcomeTally Player
 	{
 		get
 		{
@@ -55,7 +55,7 @@ public struct BetTally
 		}
 	}
 
-	public BetTally.OutcomeTally Banker
+	public OutcomeTally Banker
 	{
 		get
 		{
@@ -63,7 +63,7 @@ public struct BetTally
 		}
 	}
 
-	public BetTally.OutcomeTally Tie
+	public OutcomeTally Tie
 	{
 		get
 		{
@@ -71,9 +71,9 @@ public struct BetTally
 		}
 	}
 
-	public uint RoundCount;
+	public uint BettorCount;
 
-	public uint ShoeCount;
+	public uint WatcherCount;
 
     public OutcomeTally[] tallies;
 
@@ -81,8 +81,8 @@ public struct BetTally
 	{
 		public double Amount;
 
-        public uint WinCount;
+        public uint BettorCount;
 
-        public uint LossCount;
+        public uint Percentage;
 	}
 }

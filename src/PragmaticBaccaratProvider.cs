@@ -853,12 +853,12 @@ internal class PragmaticBaccaratProvider : GameAutomation
                     // Any missing or unparsable attribute on a present node throws, and no
                     // statistics are raised for that message.
                     tally.Amount = double.Parse(xmlNode.Attributes?["total"]?.Value ?? "");
-                    tally.WinCount = uint.Parse(xmlNode.Attributes?["count"]?.Value ?? "");
-                    tally.LossCount = (uint)float.Parse(xmlNode.Attributes?["percentage"]?.Value ?? "");
+                    tally.BettorCount = uint.Parse(xmlNode.Attributes?["count"]?.Value ?? "");
+                    tally.Percentage = (uint)float.Parse(xmlNode.Attributes?["percentage"]?.Value ?? "");
                 }
             }
 
-            value2.RoundCount = uint.Parse(element.SelectSingleNode("totalBets")?.Attributes?["count"]?.Value ?? "");
+            value2.BettorCount = uint.Parse(element.SelectSingleNode("totalBets")?.Attributes?["count"]?.Value ?? "");
             RaiseStatisticsReceived(value ?? "", "", value2);
         }
         catch (Exception)

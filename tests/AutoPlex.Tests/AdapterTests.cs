@@ -19,7 +19,7 @@ public class AdapterTests
         game.NewGameStarted += (_, id, gameId, number) => seen.Add($"NewGameStarted({id},{gameId},{number})");
         game.ResultReceived += (_, id, road) => seen.Add($"ResultReceived({id},{road})");
         game.CardDealt += (_, id, gameId, side, card) => seen.Add($"CardDealt({id},{gameId},{side},{card})");
-        game.StatisticsReceived += (_, id, gameId, tally) => seen.Add($"StatisticsReceived({id},{gameId},{tally.RoundCount},P={tally.Player.Amount}/{tally.Player.WinCount}/{tally.Player.LossCount})");
+        game.StatisticsReceived += (_, id, gameId, tally) => seen.Add($"StatisticsReceived({id},{gameId},{tally.BettorCount},P={tally.Player.Amount}/{tally.Player.BettorCount}/{tally.Player.Percentage})");
         game.HistoryReceived += (_, id, gameId, code, amounts, total) => seen.Add($"HistoryReceived({id},{gameId},{code},{string.Join(",", amounts)},{total})");
         game.BalanceReported += (_, balance) => seen.Add($"BalanceReported({balance})");
         game.PayoutReceived += (_, id, gameId, number, result) => seen.Add($"PayoutReceived({id},{gameId},{number},0x{result:X})");
