@@ -84,27 +84,19 @@ internal class PragmaticBaccaratProvider : GameAutomation
             {
                 if (response.Url.Contains("api/lobby/tables"))
                 {
-                    var utF8Encoding = new UTF8Encoding(false);
-                    var bytes = await response.BodyAsync();
-                    ParseLobbyTables(utF8Encoding.GetString(bytes));
+                    ParseLobbyTables(new UTF8Encoding(false).GetString(await response.BodyAsync()));
                 }
                 else if (response.Url.Contains("ko/table_name.json"))
                 {
-                    var utF8Encoding2 = new UTF8Encoding(false);
-                    byte[] bytes2 = await response.BodyAsync();
-                    ParseTableNames(utF8Encoding2.GetString(bytes2));
+                    ParseTableNames(new UTF8Encoding(false).GetString(await response.BodyAsync()));
                 }
                 else if (response.Url.Contains("cgibin/balance.jsp"))
                 {
-                    var utF8Encoding3 = new UTF8Encoding(false);
-                    byte[] bytes3 = await response.BodyAsync();
-                    ParseBalance(utF8Encoding3.GetString(bytes3), isJson: false);
+                    ParseBalance(new UTF8Encoding(false).GetString(await response.BodyAsync()), isJson: false);
                 }
                 else if (response.Url.Contains("api/wallet/balance"))
                 {
-                    var utF8Encoding4 = new UTF8Encoding(false);
-                    byte[] bytes4 = await response.BodyAsync();
-                    ParseBalance(utF8Encoding4.GetString(bytes4), isJson: true);
+                    ParseBalance(new UTF8Encoding(false).GetString(await response.BodyAsync()), isJson: true);
                 }
             }
             catch
@@ -350,14 +342,9 @@ internal class PragmaticBaccaratProvider : GameAutomation
         tableId = "";
         // The URL must be longer than "/ws" itself and end in it; no table id comes from a lobby
         // URL.
-        if (url.Length > 3)
+        if (url.Length > 3 && url[^3..] == "/ws")
         {
-            string text = url;
-            var range = new Range(text.Length - 3, text.Length);
-            if (text.Substring(range.Start.Value, range.End.Value - range.Start.Value) == "/ws")
-            {
-                return true;
-            }
+            return true;
         }
 
         return false;
@@ -502,24 +489,24 @@ internal class PragmaticBaccaratProvider : GameAutomation
                     continue;
                 }
 
-                var text = item.GetProperty("operatorGameId").GetString() ?? "";
-                if (text == string.Empty)
+                var gameId = item.GetProperty("operatorGameId").GetString() ?? "";
+                if (gameId == string.Empty)
                 {
                     continue;
                 }
 
-                var text2 = item.GetProperty("id").GetString() ?? "";
-                if (text2 == string.Empty)
+                var tableId = item.GetProperty("id").GetString() ?? "";
+                if (tableId == string.Empty)
                 {
                     continue;
                 }
 
-                var text3 = item.GetProperty("title").GetProperty("key").GetString() ?? "";
-                if (text3 != string.Empty)
+                var titleKey = item.GetProperty("title").GetProperty("key").GetString() ?? "";
+                if (titleKey != string.Empty)
                 {
                     // Keyed by operatorGameId; a later entry with the same key replaces the
                     // earlier one. Entries missing any of the three ids are skipped.
-                    tablesByGameId[text] = new Tuple<string, string>(text2, text3);
+                    tablesByGameId[gameId] = new Tuple<string, string>(tableId, titleKey);
                 }
             }
         }
@@ -550,24 +537,24 @@ internal class PragmaticBaccaratProvider : GameAutomation
         try
         {
             // -1 means no balance was read; any negative value is not raised.
-            var num = -1.0;
+            var balance = -1.0;
             if (isJson)
             {
                 using JsonDocument jsonDocument = JsonDocument.Parse(payload);
-                num = GameAutomation.ParseNumber(jsonDocument.RootElement.GetProperty("balance"));
+                balance = ParseNumber(jsonDocument.RootElement.GetProperty("balance"));
             }
             else
             {
                 var xmlDocument = new XmlDocument();
                 xmlDocument.LoadXml(payload);
                 // A missing balance node parses an empty string, which throws and is swallowed.
-                num = double.Parse(xmlDocument.DocumentElement?.SelectSingleNode("balance")?.InnerText ?? "");
+                balance = double.Parse(xmlDocument.DocumentElement?.SelectSingleNode("balance")?.InnerText ?? "");
             }
 
-            if (num >= 0.0)
+            if (balance >= 0.0)
             {
                 // The cast drops the fraction, so 1234.56 is raised as 1234.
-                RaiseBalanceReported((ulong)num);
+                RaiseBalanceReported((ulong)balance);
             }
         }
         catch
@@ -606,9 +593,8 @@ internal class PragmaticBaccaratProvider : GameAutomation
         {
             // The statistics value is a JSON string that itself holds JSON, so it is parsed a
             // second time; an empty array clears the table's history.
-            string? str = result.GetString();
-            using var jsonDocument1 = JsonDocument.Parse(str ?? "");
-            if (jsonDocument1.RootElement.GetArrayLength() == 0)
+            using var statistics = JsonDocument.Parse(result.GetString() ?? "");
+            if (statistics.RootElement.GetArrayLength() == 0)
             {
                 RaisePlayerInfoChanged(tableId ?? "", "", false);
             }
@@ -634,8 +620,8 @@ internal class PragmaticBaccaratProvider : GameAutomation
             return;
         }
 
-        var text = element.GetProperty("tableName").GetString() ?? "";
-        if (text == string.Empty || text.Contains("Korean", StringComparison.OrdinalIgnoreCase))
+        var name = element.GetProperty("tableName").GetString() ?? "";
+        if (name == string.Empty || name.Contains("Korean", StringComparison.OrdinalIgnoreCase))
         {
             return;
         }
@@ -655,22 +641,22 @@ internal class PragmaticBaccaratProvider : GameAutomation
         // when no mapping exists.
         if (!TryGetTableName(key, out var tableName))
         {
-            tableName = text;
+            tableName = name;
         }
 
-        var @bool = element.GetProperty("tableOpen").GetBoolean();
-        var jsonElement = element.GetProperty("tableLimits");
-        var num = GameAutomation.ParseNumber(jsonElement.GetProperty("minBet"));
-        var num2 = GameAutomation.ParseNumber(jsonElement.GetProperty("maxBet"));
-        var text2 = ParseGameResults(element.GetProperty("gameResult"));
-        RaisePlayerRegistered(tableId ?? "", "", tableName ?? "", SortOrder.Ascending, (uint)num, (uint)num2, false, @bool, 0);
-        if (text2 == string.Empty)
+        var open = element.GetProperty("tableOpen").GetBoolean();
+        var limits = element.GetProperty("tableLimits");
+        var minBet = ParseNumber(limits.GetProperty("minBet"));
+        var maxBet = ParseNumber(limits.GetProperty("maxBet"));
+        var road = ParseGameResults(element.GetProperty("gameResult"));
+        RaisePlayerRegistered(tableId ?? "", "", tableName ?? "", SortOrder.Ascending, (uint)minBet, (uint)maxBet, false, open, 0);
+        if (road == string.Empty)
         {
-            text2 = ParseBigRoad(element.GetProperty("statistics").GetString() ?? "");
+            road = ParseBigRoad(element.GetProperty("statistics").GetString() ?? "");
         }
 
-        RaisePlayerInfoChanged(tableId ?? "", text2, false);
-        RaisePlayerStatusChanged(tableId ?? "", @bool ? RoomStatus.Info : RoomStatus.Warning, "");
+        RaisePlayerInfoChanged(tableId ?? "", road, false);
+        RaisePlayerStatusChanged(tableId ?? "", open ? RoomStatus.Info : RoomStatus.Warning, "");
     }
 
     private bool TryGetTableId(string gameId, out string? tableId)
@@ -692,39 +678,39 @@ internal class PragmaticBaccaratProvider : GameAutomation
     {
         tableName = "";
         if (!tablesByGameId.TryGetValue(gameId, out var value) ||
-            !tableNames.TryGetValue(value.Item2, out var value2))
+            !tableNames.TryGetValue(value.Item2, out var name))
         {
             return false;
         }
 
-        tableName = value2;
+        tableName = name;
         return true;
     }
 
     private static string ParseGameResults(JsonElement element)
     {
-        var text = "";
+        var road = "";
         // Twenty or more entries yield an empty string, which makes HandleTableInfo fall back to
         // the big-road statistics.
         if (element.EnumerateArray().Count() >= 20)
         {
-            return text;
+            return road;
         }
 
         foreach (var item in element.EnumerateArray())
         {
-            var text2 = item.GetProperty("winner").GetString() ?? "";
-            if (text2 == string.Empty)
+            var winner = item.GetProperty("winner").GetString() ?? "";
+            if (winner == string.Empty)
             {
                 break;
             }
 
             // Reading stops at the first entry with an empty winner; any winner other than the
             // three known ones is recorded as X.
-            text = ((!(text2 == "PLAYER_WIN")) ? ((!(text2 == "BANKER_WIN")) ? ((!(text2 == "TIE")) ? (text + "X") : (text + "T")) : (text + "B")) : (text + "P"));
+            road += winner switch { "PLAYER_WIN" => "P", "BANKER_WIN" => "B", "TIE" => "T", _ => "X" };
         }
 
-        return text;
+        return road;
     }
 
     /// <summary>
@@ -813,43 +799,43 @@ internal class PragmaticBaccaratProvider : GameAutomation
 
     private void OnGame(XmlElement element)
     {
-        var value = element.Attributes["id"]?.Value;
-        var innerText = element.InnerText;
-        var value2 = element.Attributes["table"]?.Value;
+        var gameId = element.Attributes["id"]?.Value;
+        var gameNumber = element.InnerText;
+        var tableId = element.Attributes["table"]?.Value;
         // A new game starts with all bet totals at zero.
         betTotals.Reset();
-        RaiseNewGameStarted(value2 ?? "", value ?? "", innerText ?? "");
+        RaiseNewGameStarted(tableId ?? "", gameId ?? "", gameNumber ?? "");
     }
 
     private void OnTimer(XmlElement element)
     {
-        var value = element.Attributes["id"]?.Value;
-        var value2 = element.Attributes["table"]?.Value;
+        var gameId = element.Attributes["id"]?.Value;
+        var tableId = element.Attributes["table"]?.Value;
         // A non-numeric timer is ignored.
-        if (!uint.TryParse(element?.InnerText, out var result))
+        if (!uint.TryParse(element?.InnerText, out var seconds))
         {
             return;
         }
 
         // The timer is in seconds and is raised in milliseconds, so 15 becomes 15000; zero means
         // betting is closed.
-        RaiseStatusChanged(value2 ?? "", result > 0 ? ColorScheme.BettingOpen : ColorScheme.BettingClosed, value ?? "", "", result * 1000u);
+        RaiseStatusChanged(tableId ?? "", seconds > 0 ? ColorScheme.BettingOpen : ColorScheme.BettingClosed, gameId ?? "", "", seconds * 1000u);
     }
 
     private void OnBetStats(XmlElement element)
     {
-        var value = element.Attributes["table"]?.Value;
+        var tableId = element.Attributes["table"]?.Value;
         try
         {
-            BetTally value2 = new BetTally();
-            var array = new string[3] { "player", "banker", "tie" };
+            BetTally tallies = new BetTally();
+            var sides = new string[3] { "player", "banker", "tie" };
             // Slot order is player, banker, tie; an absent node leaves its slot at default values.
-            for (var i = 0; i < array.Length; i++)
+            for (var i = 0; i < sides.Length; i++)
             {
-                var xmlNode = element.SelectSingleNode(array[i]);
+                var xmlNode = element.SelectSingleNode(sides[i]);
                 if (xmlNode != null)
                 {
-                    ref BetTally.OutcomeTally tally = ref value2.tallies[i];
+                    ref BetTally.OutcomeTally tally = ref tallies.tallies[i];
                     // Any missing or unparsable attribute on a present node throws, and no
                     // statistics are raised for that message.
                     tally.Amount = double.Parse(xmlNode.Attributes?["total"]?.Value ?? "");
@@ -858,8 +844,8 @@ internal class PragmaticBaccaratProvider : GameAutomation
                 }
             }
 
-            value2.BettorCount = uint.Parse(element.SelectSingleNode("totalBets")?.Attributes?["count"]?.Value ?? "");
-            RaiseStatisticsReceived(value ?? "", "", value2);
+            tallies.BettorCount = uint.Parse(element.SelectSingleNode("totalBets")?.Attributes?["count"]?.Value ?? "");
+            RaiseStatisticsReceived(tableId ?? "", "", tallies);
         }
         catch (Exception)
         {
@@ -870,43 +856,43 @@ internal class PragmaticBaccaratProvider : GameAutomation
     {
         try
         {
-            var value = element.Attributes["table"]?.Value;
+            var tableId = element.Attributes["table"]?.Value;
             using var jsonDocument = JsonDocument.Parse(element.InnerText ?? "");
-            var jsonElement = jsonDocument.RootElement.GetProperty("beadPlate");
-            var text = "";
-            foreach (var item in jsonElement.EnumerateArray())
+            var beadPlate = jsonDocument.RootElement.GetProperty("beadPlate");
+            var road = "";
+            foreach (var item in beadPlate.EnumerateArray())
             {
                 // At most six cells per column are read.
                 for (var i = 0; i < 6 && i < item.EnumerateArray().Count(); i++)
                 {
-                    var text2 = item[i].GetString();
-                    if (text2 == null || text2.Length <= 0)
+                    var cell = item[i].GetString();
+                    if (cell == null || cell.Length <= 0)
                     {
                         continue;
                     }
 
                     // Cells are mapped by their first character: '-' is skipped, B gives P, G
                     // gives T, R gives B, and anything else gives X.
-                    switch (text2[0])
+                    switch (cell[0])
                     {
                         case '-':
                             continue;
                         case 'B':
-                            text += "P";
+                            road += "P";
                             continue;
                         case 'G':
-                            text += "T";
+                            road += "T";
                             continue;
                         case 'R':
-                            text += "B";
+                            road += "B";
                             continue;
                     }
 
-                    text += "X";
+                    road += "X";
                 }
             }
 
-            RaiseResultReceived(value ?? "", text);
+            RaiseResultReceived(tableId ?? "", road);
         }
         catch (Exception)
         {
@@ -917,59 +903,57 @@ internal class PragmaticBaccaratProvider : GameAutomation
     {
         try
         {
-            const string value = "table";
-            var value2 = element.Attributes[value]?.Value;
-            var value3 = element.Attributes["place"]?.Value;
+            var tableId = element.Attributes["table"]?.Value;
+            var place = element.Attributes["place"]?.Value;
             // Any place other than "player", including a missing one, is reported as not player.
-            int num = (value3 == "player" ? 1 : 0);
-            Func<string, int> @func = delegate (string cards)
+            bool player = place == "player";
+            static int Decode(string cards)
             {
                 if (cards.Length < 2)
                 {
                     return 0;
                 }
 
-                int num5;
+                int suit;
                 switch (cards[1])
                 {
                     case 'C':
-                        num5 = 2;
+                        suit = 2;
                         break;
                     case 'D':
-                        num5 = 3;
+                        suit = 3;
                         break;
                     case 'H':
-                        num5 = 1;
+                        suit = 1;
                         break;
                     case 'S':
-                        num5 = 0;
+                        suit = 0;
                         break;
                     default:
                         return 0;
                 }
 
-                int result;
+                int rank;
                 if (cards[0] >= '1' && cards[0] <= '9')
                 {
-                    // Subtracting 48 turns the digit characters '1' to '9' into 1 to 9; a ten is
-                    // written as '0'.
-                    result = cards[0] - 48;
+                    // The digit characters '1' to '9' give 1 to 9; a ten is written as '0'.
+                    rank = cards[0] - '0';
                 }
                 else
                 {
                     switch (cards[0])
                     {
                         case '0':
-                            result = 10;
+                            rank = 10;
                             break;
                         case 'J':
-                            result = 11;
+                            rank = 11;
                             break;
                         case 'K':
-                            result = 13;
+                            rank = 13;
                             break;
                         case 'Q':
-                            result = 12;
+                            rank = 12;
                             break;
                         default:
                             return 0;
@@ -979,10 +963,10 @@ internal class PragmaticBaccaratProvider : GameAutomation
                 // Suit times 13 plus rank gives 1 to 52; for example "KD" gives 3*13+13 = 52 and
                 // "0H" gives 1*13+10 = 23. A value that is too short or has an unknown suit or
                 // rank gives 0.
-                return num5 * 13 + result;
-            };
-            var num2 = @func(element.Attributes["sc"]?.Value ?? "");
-            RaiseCardDealt(value2 ?? "", "", num != 0, (uint)num2);
+                return suit * 13 + rank;
+            }
+            var card = Decode(element.Attributes["sc"]?.Value ?? "");
+            RaiseCardDealt(tableId ?? "", "", player, (uint)card);
         }
         catch
         {
@@ -993,43 +977,30 @@ internal class PragmaticBaccaratProvider : GameAutomation
     {
         try
         {
-            var value = element.Attributes["table"]?.Value;
-            var value2 = element.Attributes["id"]?.Value;
-            var value3 = element.Attributes["time"]?.Value;
-            uint num = 0u;
-            var value4 = element.Attributes["result"]?.Value;
-            if (!(value4 == "player"))
+            var tableId = element.Attributes["table"]?.Value;
+            var gameId = element.Attributes["id"]?.Value;
+            var time = element.Attributes["time"]?.Value;
+            uint result = element.Attributes["result"]?.Value switch
             {
-                if (!(value4 == "banker"))
-                {
-                    if (value4 == "tie")
-                    {
-                        num = 84u;
-                    }
-                }
-                else
-                {
-                    num = 66u;
-                }
-            }
-            else
-            {
-                num = 80u;
-            }
+                "player" => 'P',
+                "banker" => 'B',
+                "tie" => 'T',
+                _ => 0u,
+            };
 
             // The pair flags are separate high bits OR'd onto the outcome code, so both can be set
             // together with any outcome.
             if (element.Attributes["player_pair"]?.Value == "true")
             {
-                num |= 65536u;
+                result |= 1 << 16;
             }
 
             if (element.Attributes["banker_pair"]?.Value == "true")
             {
-                num |= 131072u;
+                result |= 1 << 17;
             }
 
-            RaisePayoutReceived(value ?? "", value2 ?? "", value3 ?? "", num);
+            RaisePayoutReceived(tableId ?? "", gameId ?? "", time ?? "", result);
         }
         catch
         {
@@ -1044,25 +1015,25 @@ internal class PragmaticBaccaratProvider : GameAutomation
     {
         try
         {
-            var value = element.Attributes["table"]?.Value;
-            var array = new ulong[6];
-            var num = 0uL;
-            var list = element.SelectNodes("bet");
-            for (var i = 0; i < (list?.Count ?? 0); i++)
+            var tableId = element.Attributes["table"]?.Value;
+            var amounts = new ulong[6];
+            var total = 0uL;
+            var bets = element.SelectNodes("bet");
+            for (var i = 0; i < (bets?.Count ?? 0); i++)
             {
-                var xmlNode = list![i];
-                var num2 = int.Parse(xmlNode?.Attributes?["betcode"]?.Value ?? "");
-                var num3 = ulong.Parse(xmlNode?.Attributes?["amount"]?.Value ?? "");
+                var xmlNode = bets![i];
+                var betCode = int.Parse(xmlNode?.Attributes?["betcode"]?.Value ?? "");
+                var amount = ulong.Parse(xmlNode?.Attributes?["amount"]?.Value ?? "");
                 // Only bet codes 0 to 5 are kept. A repeated code overwrites its slot but adds to
                 // the total again. Any unparsable bet ends the message with nothing raised.
-                if (num2 >= 0 && num2 < 6)
+                if (betCode >= 0 && betCode < 6)
                 {
-                    array[num2] = num3;
-                    num += num3;
+                    amounts[betCode] = amount;
+                    total += amount;
                 }
             }
 
-            RaiseHistoryReceived(value ?? "", "", 0u, array, num);
+            RaiseHistoryReceived(tableId ?? "", "", 0u, amounts, total);
         }
         catch
         {
@@ -1073,31 +1044,24 @@ internal class PragmaticBaccaratProvider : GameAutomation
     {
         try
         {
-            var value = element.Attributes["table"]?.Value;
-            var name = element.Name;
-            ColorScheme enum2;
-            if (!(name == "betsopen"))
+            var tableId = element.Attributes["table"]?.Value;
+            ColorScheme status;
+            switch (element.Name)
             {
-                if (!(name == "betsclosed"))
-                {
-                    if (!(name == "startDealing"))
-                    {
-                        return;
-                    }
-
-                    enum2 = ColorScheme.Dealing;
-                }
-                else
-                {
-                    enum2 = ColorScheme.BettingClosed;
-                }
-            }
-            else
-            {
-                enum2 = ColorScheme.BettingOpen;
+                case "betsopen":
+                    status = ColorScheme.BettingOpen;
+                    break;
+                case "betsclosed":
+                    status = ColorScheme.BettingClosed;
+                    break;
+                case "startDealing":
+                    status = ColorScheme.Dealing;
+                    break;
+                default:
+                    return;
             }
 
-            RaiseStatusChanged(value ?? "", enum2, "", "", 0u);
+            RaiseStatusChanged(tableId ?? "", status, "", "", 0u);
         }
         catch
         {
