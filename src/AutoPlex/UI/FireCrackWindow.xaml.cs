@@ -70,14 +70,14 @@ namespace AutoPlex.UI
             Top = 0.0;
             Width = ((System.Windows.Forms.Screen.PrimaryScreen != null) ? System.Windows.Forms.Screen.PrimaryScreen.Bounds.Width : 1920);
             Height = ((System.Windows.Forms.Screen.PrimaryScreen != null) ? System.Windows.Forms.Screen.PrimaryScreen.Bounds.Height : 1080);
-            double num = 100.0;
-            double num2 = 100.0;
+            double imageWidth = 100.0;
+            double imageHeight = 100.0;
             imageFiles = Directory.GetFiles("Data\\FireCrackerImage", "*.png");
             if (imageFiles != null && imageFiles.Length != 0)
             {
                 BitmapImage source = new BitmapImage(new Uri(Path.GetFullPath(imageFiles[0])));
-                num = source.Width;
-                num2 = source.Height;
+                imageWidth = source.Width;
+                imageHeight = source.Height;
             }
             spawnTimer.IsEnabled = true;
             spawnTimer.Interval = new TimeSpan(0, 0, 1);
@@ -85,17 +85,17 @@ namespace AutoPlex.UI
             {
                 if (imageFiles != null && imageFiles.Length != 0)
                 {
-                    double num3 = Math.Max(1.0, Width - num);
-                    double num4 = Math.Max(1.0, Height - num2);
-                    int num5 = random.Next(3) + 1;
-                    for (int i = 0; i < num5; i++)
+                    double maxLeft = Math.Max(1.0, Width - imageWidth);
+                    double maxTop = Math.Max(1.0, Height - imageHeight);
+                    int count = random.Next(3) + 1;
+                    for (int i = 0; i < count; i++)
                     {
-                        long x = random.Next((int)num3);
-                        long y = random.Next((int)num4);
+                        long x = random.Next((int)maxLeft);
+                        long y = random.Next((int)maxTop);
                         ContentGrid.Children.Add(new FireCrackImage
                         {
-                            Width = num,
-                            Height = num2,
+                            Width = imageWidth,
+                            Height = imageHeight,
                             Margin = new Thickness
                             {
                                 Left = (double)x,
@@ -125,19 +125,19 @@ namespace AutoPlex.UI
             animationTimer.Interval = new TimeSpan(700000L);
             animationTimer.Tick += delegate (object sender, EventArgs e)
             {
-                bool flag = true;
+                bool allHidden = true;
                 foreach (UIElement uielement in ContentGrid.Children)
                 {
                     if (uielement.IsVisible)
                     {
-                        if (flag)
+                        if (allHidden)
                         {
-                            flag = false;
+                            allHidden = false;
                         }
                         ((FireCrackImage)uielement).Advance();
                     }
                 }
-                if (!flag)
+                if (!allHidden)
                 {
                     return;
                 }
