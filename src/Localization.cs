@@ -62,7 +62,7 @@ internal class Localization
             // A missing or unparsable file returns false and keeps the previous language and
             // table. If a handler throws, this also returns false, after the language has already
             // changed.
-            translations = System.Text.Json.JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(GetLanguageFilePath(language))) ?? null;
+            translations = System.Text.Json.JsonSerializer.Deserialize<Dictionary<string, string>>(File.ReadAllText(GetLanguageFilePath(language)));
             SetCurrentLanguage(language);
             languageChanged?.Invoke(language);
             return true;

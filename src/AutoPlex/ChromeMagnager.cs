@@ -46,8 +46,7 @@ namespace AutoPlex
 		{
 			try
 			{
-				GetPortMappings();
-				ProcessData processData = GetPortMappings().Find((ProcessData x) => x.GetPort() == 9667);
+				ProcessData processData = GetPortMappings().Find((ProcessData x) => x.GetPort() == DebugPort);
 				if (processData != null)
 				{
 					// CheckTab ends the program when the targets cannot be read, so it stops reading

@@ -71,8 +71,8 @@ namespace AutoPlex.RuleControl
         #region Event Handlers
 
         /// <summary>
-        /// The name is checked first and the pattern is validated with warnings. Write errors are
-        /// swallowed, so a failed save shows no message.
+        /// The name is checked first and the pattern is validated with warnings. A write error
+        /// rebuilds the list from disk and is shown in a message box.
         /// </summary>
         public async void SaveButton_Click(object sender, RoutedEventArgs e)
         {
