@@ -145,10 +145,10 @@ internal partial class ProbabilityStrategy : Strategy
         lock (syncLock)
         {
             BuildPatternCounts(history, ref patternCounts);
-            if (history.Length >= 6)
+            if (history.Length >= PatternProbabilityRule.MaxPatternLength)
             {
                 // Keeps only the last six results, the longest suffix that is scored.
-                recentHistory = history[^6..];
+                recentHistory = history[^PatternProbabilityRule.MaxPatternLength..];
             }
             else
             {
@@ -172,7 +172,7 @@ internal partial class ProbabilityStrategy : Strategy
     /// </summary>
     protected static void CountNext(Dictionary<string, int[]> counts, string history, int index)
     {
-        for (int length = 1; length <= Math.Min(6, index); length++)
+        for (int length = 1; length <= Math.Min(PatternProbabilityRule.MaxPatternLength, index); length++)
         {
             string key = history.Substring(index - length, length);
             if (!counts.TryGetValue(key, out int[]? value))
@@ -205,7 +205,7 @@ internal partial class ProbabilityStrategy : Strategy
         {
             string history = recentHistory + (char)result;
             CountNext(patternCounts, history, recentHistory.Length);
-            recentHistory = history.Length > 6 ? history[^6..] : history;
+            recentHistory = history.Length > PatternProbabilityRule.MaxPatternLength ? history[^PatternProbabilityRule.MaxPatternLength..] : history;
         }
     }
 
@@ -217,7 +217,7 @@ internal partial class ProbabilityStrategy : Strategy
     {
         int[] array = [0, 0];
         result = [0d, 0d];
-        for (int i = 1; i <= Math.Min(6, history.Length); i++)
+        for (int i = 1; i <= Math.Min(PatternProbabilityRule.MaxPatternLength, history.Length); i++)
         {
             string subs = history[^i..];
             // Unseen suffixes and all-zero counts add no weight. With no matches both results stay

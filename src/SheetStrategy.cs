@@ -70,8 +70,8 @@ internal partial class SheetStrategy : Strategy
         if (GetRule() is not SheetProbabilityRule Rule)
             return;
 
-        // The sheet length passed on is capped at 9.
-        UpdateProbabilities(text, Math.Min(Rule.Sheet, 9));
+        // The sheet length passed on is capped at MaxSheet (9).
+        UpdateProbabilities(text, Math.Min(Rule.Sheet, SheetProbabilityRule.MaxSheet));
     }
 
     public override void OnTableReset()
