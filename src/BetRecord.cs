@@ -66,7 +66,7 @@ public class BetRecord
         Outcome = 0;
     }
 
-    public void Begin(string key, int target, ulong stake, bool isMirrored, string tag)
+    public void Begin(string key, int target, ulong stake, bool isReal, string tag)
     {
         // nextId is shared by every record and wraps to 0 after uint.MaxValue.
         Id = nextId++;
@@ -74,7 +74,7 @@ public class BetRecord
         Key = key;
         Target = target;
         Stake = stake;
-        IsReal = isMirrored;
+        IsReal = isReal;
         Tag = tag;
         Result = 0u;
         Payout = 0uL;

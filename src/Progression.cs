@@ -307,9 +307,9 @@ public class Progression
         return false;
     }
 
-    public void BeginBet(string key, int target, ulong stake, bool isMirrored, string tag)
+    public void BeginBet(string key, int target, ulong stake, bool isReal, string tag)
     {
-        CurrentBet.Begin(key, target, stake, isMirrored, tag);
+        CurrentBet.Begin(key, target, stake, isReal, tag);
     }
 
     public void ConfirmBet(string key, uint stake)
