@@ -109,7 +109,7 @@ internal class PragmaticBaccaratProvider : GameAutomation
     /// <summary>
     ///     배팅 버튼 클릭
     /// </summary>
-    public override async Task<bool> PlaceBet(int area, uint amount, int delay = 1)
+    public override async Task<bool> PlaceBet(int betSlot, uint chip, int count = 1)
     {
         return true;
     }
